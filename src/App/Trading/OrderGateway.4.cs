@@ -1,0 +1,237 @@
+using System;
+using System.Diagnostics;
+using System.Drawing.Imaging;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Runtime.CompilerServices;
+using System.Windows.Forms;
+using System.Windows.Forms.DataVisualization.Charting;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using WebSocketSharp;
+using WebSocketSharp.Server;
+
+namespace App.Trading
+{
+    internal partial class OrderGateway
+    {
+        private sealed partial class PostJsonStateMachine : IAsyncStateMachine
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+			void IAsyncStateMachine.MoveNext() {
+				// State 0 resumes after the response await and state 1 after the body read; any
+				// other value is a fresh start that runs the setup steps.
+				int state = State;
+				string result;
+				try {
+					// Setup runs only on a fresh start, so resuming never re-forces TLS 1.2 or
+					// overwrites the text that will be returned.
+					if (state != 0 && state != 1) {
+						responseText = (string)LookupString(6850);
+						SecurityProtocolConfigurator.OJOluKQZ5(SecurityProtocolType.Tls12, SecurityProtocolConfigurator.eXUZeBVdGl);
+					}
+					try {
+						if (state != 0 && state != 1) {
+							// A new nonce is taken for each call, and the same string goes into
+							// both the signed path and the header sent beside it, so both must
+							// come from this one value.
+							long nonceValue = NextNonce();
+							boundary = LongConverter.OJOluKQZ5(ref nonceValue, LongConverter.kMNIcWbWv);
+							requestUrl = Sparrow.OJOluKQZ5((string)LookupString(6964), url, boundary, Sparrow.Instance);
+							// The HMAC key is the API secret and the message is the path built
+							// from the url and nonce; both are encoded the same way before
+							// hashing.
+							responseBytes = ComputeHmac(HashProvider.OJOluKQZ5(Mosaic.OJOluKQZ5(Mosaic.RedInstance), (string)ApiSecret, HashProvider.ioIMpRjZe), HashProvider.OJOluKQZ5(Mosaic.OJOluKQZ5(Mosaic.RedInstance), requestUrl, HashProvider.ioIMpRjZe));
+							// The signature travels as text, so the raw HMAC bytes are turned into
+							// a hex string before they go into a header.
+							decodedText = (string)DecodeBytes(responseBytes);
+							jsonBytes = HashProvider.OJOluKQZ5(Mosaic.OJOluKQZ5(Mosaic.RedInstance), json, HashProvider.ioIMpRjZe);
+							content = new ByteArrayContent(jsonBytes);
+							ContentTypeSetter.OJOluKQZ5(Pebble.OJOluKQZ5(content, Pebble.Instance), new MediaTypeHeaderValue((string)LookupString(6670)), ContentTypeSetter.xgZZJePPi1);
+							HeaderWriter.OJOluKQZ5(Pebble.OJOluKQZ5(content, Pebble.Instance), Resources2.ResourceStrings.RYVJr5LpfR(6894), boundary, HeaderWriter.FHbZcMcTsP);
+							HeaderWriter.OJOluKQZ5(Pebble.OJOluKQZ5(content, Pebble.Instance), (string)LookupString(6916), (string)ApiKey, HeaderWriter.FHbZcMcTsP);
+							HeaderWriter.OJOluKQZ5(Pebble.OJOluKQZ5(content, Pebble.Instance), (string)LookupString(6934), decodedText, HeaderWriter.FHbZcMcTsP);
+							// A new client is made per call and disposed in the finally below, so
+							// no headers leak from one request to the next.
+							client = new HttpClient();
+						}
+						try {
+							if (state != 1) {
+								TaskAwaiter<HttpResponseMessage> responseWait;
+								if (state == 0) {
+									responseWait = responseAwaiter;
+									responseAwaiter = default(TaskAwaiter<HttpResponseMessage>);
+									State = state = -1;
+								} else {
+									// The same header names as on the content are written to the
+									// client's default headers, so they go out with the request
+									// itself.
+									HeaderWriter.OJOluKQZ5(HeadersAccessor.OJOluKQZ5(client, HeadersAccessor.YGcZqDYWK7), (string)LookupString(6980), (string)LookupString(6670), HeaderWriter.FHbZcMcTsP);
+									HeaderWriter.OJOluKQZ5(HeadersAccessor.OJOluKQZ5(client, HeadersAccessor.YGcZqDYWK7), Resources2.ResourceStrings.RYVJr5LpfR(6894), boundary, HeaderWriter.FHbZcMcTsP);
+									HeaderWriter.OJOluKQZ5(HeadersAccessor.OJOluKQZ5(client, HeadersAccessor.YGcZqDYWK7), (string)LookupString(6916), (string)ApiKey, HeaderWriter.FHbZcMcTsP);
+									HeaderWriter.OJOluKQZ5(HeadersAccessor.OJOluKQZ5(client, HeadersAccessor.YGcZqDYWK7), (string)LookupString(6934), decodedText, HeaderWriter.FHbZcMcTsP);
+									// Awaiting returns right away and leaves state 0 saved, so the
+									// finally blocks skip disposal while the call is still in
+									// flight.
+									responseWait = HttpGetter.OJOluKQZ5(client, new Uri(Willow.OJOluKQZ5((string)sharedState, url, Willow.Instance)), HttpGetter.wTDZI8CC4M).GetAwaiter();
+									if (!responseWait.IsCompleted) {
+										State = state = 0;
+										responseAwaiter = responseWait;
+										PostJsonStateMachine machine = this;
+										Builder.AwaitUnsafeOnCompleted(ref responseWait, ref machine);
+										return;
+									}
+								}
+								nextResponse = responseWait.GetResult();
+								response = nextResponse;
+								nextResponse = null;
+							}
+							try {
+								TaskAwaiter<byte[]> bytesWait;
+								if (state == 1) {
+									bytesWait = bytesAwaiter;
+									bytesAwaiter = default(TaskAwaiter<byte[]>);
+									State = state = -1;
+								} else {
+									bytesWait = Compass.OJOluKQZ5(HttpResponseReader.OJOluKQZ5(response, HttpResponseReader.VLWZdplDiB), Compass.Instance).GetAwaiter();
+									if (!bytesWait.IsCompleted) {
+										State = state = 1;
+										bytesAwaiter = bytesWait;
+										PostJsonStateMachine machine = this;
+										Builder.AwaitUnsafeOnCompleted(ref bytesWait, ref machine);
+										return;
+									}
+								}
+								readBytes = bytesWait.GetResult();
+								bodyBytes = readBytes;
+								readBytes = null;
+								// The body is decoded from the whole byte array, starting at 0 and
+								// running for its full length.
+								responseText = ByteDecoder.OJOluKQZ5(Mosaic.OJOluKQZ5(Mosaic.GreenInstance), bodyBytes, 0, bodyBytes.Length, ByteDecoder.pADEsLJWuq);
+								bodyBytes = null;
+							} finally {
+								// A state below zero means the method is not suspended, so the
+								// response is disposed only once the read has finished or failed.
+								if (state < 0 && response != null) {
+									DisposableHelper.OJOluKQZ5(response, DisposableHelper.fbfftVNgA);
+								}
+							}
+							response = null;
+						} finally {
+							if (state < 0 && client != null) {
+								DisposableHelper.OJOluKQZ5(client, DisposableHelper.fbfftVNgA);
+							}
+						}
+						client = null;
+						boundary = null;
+						requestUrl = null;
+						responseBytes = null;
+						decodedText = null;
+						jsonBytes = null;
+						content = null;
+					} catch (Exception ex) {
+						error = ex;
+						responseText = Willow.OJOluKQZ5(Resources2.ResourceStrings.RYVJr5LpfR(6876), ExceptionReader.OJOluKQZ5(error, ExceptionReader.hNnZDV8bu), Willow.Instance);
+					}
+					result = responseText;
+				} catch (Exception ex) {
+					State = -2;
+					Builder.SetException(ex);
+					return;
+				}
+				State = -2;
+				Builder.SetResult(result);
+			}
+
+			[DebuggerHidden]
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine) {
+			}
+
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			internal static void PrepareNetwork() {
+				Resources2.ResourceStrings.osKJNfbPRl();
+			}
+
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			internal static void PrepareRuntime() {
+				Bootstrapper.Startup.ElxsP1lzuQRFj();
+			}
+
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			internal static bool IsPendingNull()
+			{
+				// True when no cached instance has been set.
+				return cachedStateMachine == null;
+			}
+
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			internal static PostJsonStateMachine GetPendingInstance()
+			{
+				return cachedStateMachine;
+			}
+
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			internal static object LookupString(int e)
+			{
+				return Resources2.ResourceStrings.RYVJr5LpfR(e);
+			}
+
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			internal static object DecodeBytes(object e)
+			{
+				return ToHexString(e);
+			}
+		}
+
+		private sealed partial class PostJsonAltStateMachine : IAsyncStateMachine
+		{
+			public int State;
+
+			public AsyncTaskMethodBuilder<string> Builder;
+
+			public string json;
+
+			public string url;
+
+			private string responseText;
+
+			private string nonce;
+
+			private string requestUrl;
+
+			private byte[] responseBytes;
+
+			private string responseBody;
+
+			private byte[] jsonBytes;
+
+			private ByteArrayContent content;
+
+			private HttpClient httpClient;
+
+			private HttpResponseMessage response;
+
+			private HttpResponseMessage response2;
+
+			private byte[] rawBytes;
+
+			private byte[] readBytes;
+
+			private Exception error;
+
+			private TaskAwaiter<HttpResponseMessage> responseAwaiter;
+
+			private TaskAwaiter<byte[]> bytesAwaiter;
+
+			internal static PostJsonAltStateMachine Instance;
+
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			public PostJsonAltStateMachine() {
+				EnsureInitialized();
+				InitializeHelpers();
+			}
+		}
+	}
+}

@@ -1,0 +1,342 @@
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net.Http;
+using System.Runtime.CompilerServices;
+using System.Windows.Forms;
+using System.Windows.Forms.DataVisualization.Charting;
+using WebSocketSharp;
+
+namespace App.Trading
+{
+	internal partial class OrderGateway
+	{
+		private sealed partial class PlaceOrderStateMachine : IAsyncStateMachine
+		{
+			void IAsyncStateMachine.MoveNext()
+			{
+				int num = this.State;
+				OrderGateway.OrderResult result2;
+				try
+				{
+					TaskAwaiter<string> awaiter;
+					if (num != 0)
+					{
+						// Trims quantity down to a multiple of the symbol's entry in Prices
+						// (remainder dropped, never rounded up); e.g. 1.2345 with step 0.01 gives
+						// 1.23. A zero entry makes the decimal remainder throw, and the exception
+						// reaches the builder.
+						this.RoundedQuantity = this.quantity - this.quantity % OrderGateway.Prices[this.symbol];
+						// Price is rescaled by the symbol's Balances entry, passed through
+						// MathHelper with a fixed argument, then multiplied back, so the result
+						// lands on a multiple of that entry. Both dictionary lookups throw on an
+						// unknown symbol.
+						this.RoundedPrice = MathHelper.OJOluKQZ5(this.price / OrderGateway.Balances[this.symbol], MathHelper.uJ5Zjj9LTX) * OrderGateway.Balances[this.symbol];
+						// Commas in the formatted numbers are replaced by dots, so the body
+						// carries a dot decimal separator whatever the machine's culture.
+						this.RequestBody = StringJoiner.OJOluKQZ5(new string[]
+						{
+							(string)PlaceOrderStateMachine.GetResource(7016),
+							this.symbol,
+							(string)PlaceOrderStateMachine.GetResource(7042),
+							this.side,
+							Resources2.ResourceStrings.RYVJr5LpfR(7070),
+							CharacterSplitter.OJOluKQZ5(NumberFormatter.OJOluKQZ5(ref this.RoundedQuantity, NumberFormatter.tXqZ3EWZbd), ',', '.', CharacterSplitter.yEhApKQKV),
+							(string)PlaceOrderStateMachine.GetResource(7104),
+							CharacterSplitter.OJOluKQZ5(NumberFormatter.OJOluKQZ5(ref this.RoundedPrice, NumberFormatter.tXqZ3EWZbd), ',', '.', CharacterSplitter.yEhApKQKV),
+							Resources2.ResourceStrings.RYVJr5LpfR(7130)
+						}, StringJoiner.JXHzBfUT1);
+						this.RequestPath = Resources2.ResourceStrings.RYVJr5LpfR(7176);
+						// RequestBody and RequestPath must both be set before this call, because a
+						// resumed run (State 0) skips this block and goes on from the stored
+						// awaiter.
+						awaiter = OrderGateway.PostSignedJsonAsync(this.RequestBody, this.RequestPath).GetAwaiter();
+						if (!awaiter.IsCompleted)
+						{
+							// State 0 marks "waiting on the POST"; the awaiter is kept in a field
+							// so the continuation can pick it up after this method returns.
+							this.State = num = 0;
+							this.PendingAwaiter = awaiter;
+							OrderGateway.PlaceOrderStateMachine stateMachine = this;
+							this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter<string>, OrderGateway.PlaceOrderStateMachine>(ref awaiter, ref stateMachine);
+							return;
+						}
+					}
+					else
+					{
+						awaiter = this.PendingAwaiter;
+						// The stored awaiter is cleared and State reset to -1 before GetResult, so
+						// a throwing result is reported through the catch below like a synchronous
+						// failure.
+						this.PendingAwaiter = default(TaskAwaiter<string>);
+						this.State = num = -1;
+					}
+					this.RawResponse = awaiter.GetResult();
+					this.ResponseText = this.RawResponse;
+					this.RawResponse = null;
+					// OrderGateway.BaseUrl is overwritten with a string built from the request
+					// body and reply text on every call, whatever branch follows.
+					OrderGateway.BaseUrl = Sparrow.OJOluKQZ5(this.RequestBody, (string)PlaceOrderStateMachine.GetResource(532), this.ResponseText, Sparrow.Instance);
+					// Replies shorter than five characters are treated as no order and give null,
+					// never an exception.
+					bool flag = StringMeasure.OJOluKQZ5(this.ResponseText, StringMeasure.ofp9dbWgul) < 5;
+					if (flag)
+					{
+						result2 = null;
+					}
+					else
+					{
+						// Replies whose first five characters match a fixed resource string give
+						// null and set OrderGateway.BaseUrl to another fixed string.
+						bool flag3 = Rivet.OJOluKQZ5(TextSlicer.OJOluKQZ5(this.ResponseText, 0, 5, TextSlicer.nYo9vSXBPA), Resources2.ResourceStrings.RYVJr5LpfR(7206), Rivet.Default);
+						if (flag3)
+						{
+							OrderGateway.BaseUrl = (string)PlaceOrderStateMachine.GetResource(7220);
+							result2 = null;
+						}
+						else
+						{
+							bool flag2 = FileCheck.OJOluKQZ5(ExceptionReader.OJOluKQZ5(this.ResponseText, ExceptionReader.drSZHiq8K0), Resources2.ResourceStrings.RYVJr5LpfR(398), FileCheck.iOVSQ5r7O);
+							if (flag2)
+							{
+								result2 = null;
+							}
+							else
+							{
+								// Deserialization failures are swallowed, so callers see null for
+								// malformed JSON just as for the rejected replies above.
+								try
+								{
+									this.DeserializedOrder = JsonConvert.DeserializeObject<OrderGateway.OrderResult>(this.ResponseText);
+									result2 = this.DeserializedOrder;
+								}
+								catch
+								{
+									result2 = null;
+								}
+							}
+						}
+					}
+				}
+				catch (Exception exception)
+				{
+					// State -2 marks the machine finished; any exception outside the inner try
+					// completes the task as faulted.
+					this.State = -2;
+					this.Builder.SetException(exception);
+					return;
+				}
+				this.State = -2;
+				this.Builder.SetResult(result2);
+			}
+
+			void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+			{
+			}
+
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			internal static void InitializeRuntime()
+			{
+				Bootstrapper.Startup.ElxsP1lzuQRFj();
+			}
+
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			internal static bool IsInstanceMissing()
+			{
+				return OrderGateway.PlaceOrderStateMachine.ActiveInstance == null;
+			}
+
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			internal static OrderGateway.PlaceOrderStateMachine GetInstance()
+			{
+				return OrderGateway.PlaceOrderStateMachine.ActiveInstance;
+			}
+
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			internal static object GetResource(int id)
+			{
+				return Resources2.ResourceStrings.RYVJr5LpfR(id);
+			}
+		}
+
+		private sealed class CancelOrderState : IAsyncStateMachine
+		{
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			public CancelOrderState()
+			{
+				// The two static initializers run before any field is used, in this order.
+				OrderGateway.CancelOrderState.InitializeNetwork();
+				OrderGateway.CancelOrderState.InitializeRuntime();
+			}
+
+			void IAsyncStateMachine.MoveNext()
+			{
+				int num = this.State;
+				string result2;
+				try
+				{
+					TaskAwaiter<string> awaiter;
+					if (num != 0)
+					{
+						// Url and Path are both built from ID, so each ID gets its own request.
+						this.Url = Sparrow.OJOluKQZ5(Resources2.ResourceStrings.RYVJr5LpfR(7246), this.ID, (string)CancelOrderState.GetResource(7274), Sparrow.Instance);
+						this.Path = Willow.OJOluKQZ5((string)CancelOrderState.GetResource(7282), this.ID, Willow.Instance);
+						awaiter = OrderGateway.SendPrivateAsync(this.Url, this.Path).GetAwaiter();
+						if (!awaiter.IsCompleted)
+						{
+							this.State = num = 0;
+							this.PendingAwaiter = awaiter;
+							OrderGateway.CancelOrderState stateMachine = this;
+							this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter<string>, OrderGateway.CancelOrderState>(ref awaiter, ref stateMachine);
+							return;
+						}
+					}
+					else
+					{
+						awaiter = this.PendingAwaiter;
+						this.PendingAwaiter = default(TaskAwaiter<string>);
+						this.State = num = -1;
+					}
+					this.RawResponse = awaiter.GetResult();
+					this.ResponseBody = this.RawResponse;
+					this.RawResponse = null;
+					OrderGateway.BaseUrl = Sparrow.OJOluKQZ5(this.Url, (string)CancelOrderState.GetResource(532), this.ResponseBody, Sparrow.Instance);
+					// The same short, fixed-prefix and marker checks as for placing an order apply
+					// here, but failure yields an empty string instead of null.
+					bool flag = StringMeasure.OJOluKQZ5(this.ResponseBody, StringMeasure.ofp9dbWgul) < 5;
+					if (flag)
+					{
+						result2 = "";
+					}
+					else
+					{
+						bool flag3 = Rivet.OJOluKQZ5(TextSlicer.OJOluKQZ5(this.ResponseBody, 0, 5, TextSlicer.nYo9vSXBPA), (string)CancelOrderState.GetResource(7206), Rivet.Default);
+						if (flag3)
+						{
+							result2 = "";
+						}
+						else
+						{
+							bool flag2 = FileCheck.OJOluKQZ5(ExceptionReader.OJOluKQZ5(this.ResponseBody, ExceptionReader.drSZHiq8K0), (string)CancelOrderState.GetResource(398), FileCheck.iOVSQ5r7O);
+							if (flag2)
+							{
+								result2 = "";
+							}
+							else
+							{
+								try
+								{
+									this.Orders = JsonConvert.DeserializeObject<List<OrderGateway.OrderResult>>(this.ResponseBody);
+									// Only the first element of the list is read; an empty list
+									// throws here, is caught, and gives an empty string.
+									result2 = this.Orders[0].E1E59XASVB;
+								}
+								catch
+								{
+									result2 = "";
+								}
+							}
+						}
+					}
+				}
+				catch (Exception exception)
+				{
+					this.State = -2;
+					this.Builder.SetException(exception);
+					return;
+				}
+				this.State = -2;
+				this.Builder.SetResult(result2);
+			}
+
+			void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+			{
+			}
+
+			public int State;
+
+			public AsyncTaskMethodBuilder<string> Builder;
+
+			public string ID;
+
+			private string Url;
+
+			private string Path;
+
+			private string ResponseBody;
+
+			private string RawResponse;
+
+			private List<OrderGateway.OrderResult> Orders;
+
+			private TaskAwaiter<string> PendingAwaiter;
+
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			internal static void InitializeNetwork()
+			{
+				Resources2.ResourceStrings.osKJNfbPRl();
+			}
+
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			internal static void InitializeRuntime()
+			{
+				Bootstrapper.Startup.ElxsP1lzuQRFj();
+			}
+
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			internal static bool IsInstanceMissing()
+			{
+				return OrderGateway.CancelOrderState.ActiveInstance == null;
+			}
+
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			internal static OrderGateway.CancelOrderState GetInstance()
+			{
+				return OrderGateway.CancelOrderState.ActiveInstance;
+			}
+
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			internal static object GetResource(int id)
+			{
+				return Resources2.ResourceStrings.RYVJr5LpfR(id);
+			}
+
+			private static OrderGateway.CancelOrderState ActiveInstance;
+		}
+
+		private sealed partial class FetchOrdersStateMachine : IAsyncStateMachine
+		{
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			public FetchOrdersStateMachine()
+			{
+				OrderGateway.FetchOrdersStateMachine.InitializeSettings();
+				OrderGateway.FetchOrdersStateMachine.InitializeCache();
+			}
+
+			public int State;
+
+			public AsyncTaskMethodBuilder<List<OrderGateway.OrderResult>> Builder;
+
+			public string symbol;
+
+			private string BaseUrl;
+
+			private string RequestPath;
+
+			private string Cursor;
+
+			private List<OrderGateway.OrderResult> OrderList;
+
+			private string NextPage;
+
+			private List<OrderGateway.OrderResult> Result;
+
+			private int PageIndex;
+
+			private TaskAwaiter<string> PendingAwaiter;
+
+			internal static OrderGateway.FetchOrdersStateMachine ActiveInstance;
+		}
+	}
+}

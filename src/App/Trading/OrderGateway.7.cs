@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Windows.Forms;
+
+namespace App.Trading
+{
+    internal partial class OrderGateway
+    {
+        /// <summary>
+        /// Returns null on an error answer, a short answer or a parse failure, and an empty list
+        /// when nothing passes the filter; callers must tell these apart.
+        /// </summary>
+        public static async System.Threading.Tasks.Task<List<OrderResult>> GetOrderBooks(string symbol)
+        {
+            string requestPath = "";
+            if (Rivet.OJOluKQZ5(symbol, "", Rivet.Default))
+                requestPath = ResourceStrings.RYVJr5LpfR(7330);
+            else
+                requestPath = Sparrow.OJOluKQZ5(ResourceStrings.RYVJr5LpfR(7408), symbol, ResourceStrings.RYVJr5LpfR(7454), Sparrow.Instance);
+            string baseUrl = "";
+
+            // baseUrl stays empty here, so the request goes to whatever SendPublicAsync resolves
+            // for an empty base.
+            string cursor = await SendPublicAsync(baseUrl, requestPath);
+            BaseUrl = Sparrow.OJOluKQZ5(baseUrl, ResourceStrings.RYVJr5LpfR(532), cursor, Sparrow.Instance);
+            // -1 marks a failed or rejected answer; it is overwritten with 0 or the kept count
+            // only on the paths below.
+            DefaultQuantity = -1;
+
+            if (Rivet.OJOluKQZ5(cursor, ResourceStrings.RYVJr5LpfR(7504), Rivet.Default)) {
+                DefaultQuantity = 0;
+                return null;
+            }
+            // The five-character prefix check below needs at least five characters, so shorter
+            // answers are rejected first.
+            if (StringMeasure.OJOluKQZ5(cursor, StringMeasure.ofp9dbWgul) < 5) return null;
+            if (Rivet.OJOluKQZ5(TextSlicer.OJOluKQZ5(cursor, 0, 5, TextSlicer.nYo9vSXBPA), ResourceStrings.RYVJr5LpfR(7206), Rivet.Default)) return null;
+            if (FileCheck.OJOluKQZ5(ExceptionReader.OJOluKQZ5(cursor, ExceptionReader.drSZHiq8K0), ResourceStrings.RYVJr5LpfR(398), FileCheck.iOVSQ5r7O)) return null;
+
+            List<OrderResult> orderList = new List<OrderResult>();
+            try
+            {
+                List<OrderResult> result = Newtonsoft.Json.JsonConvert.DeserializeObject<List<OrderResult>>(cursor);
+                if (result != null && result.Count > 0) {
+                    for (int pageIndex = 0; pageIndex < result.Count; pageIndex++) {
+                        // An entry is kept only with an accepted kind and both values present;
+                        // when a symbol was given, its symbol must match too.
+                        if ((Rivet.OJOluKQZ5(result[pageIndex].N0P5w2Z90A, ResourceStrings.RYVJr5LpfR(7512), Rivet.Default)
+                                || Rivet.OJOluKQZ5(result[pageIndex].N0P5w2Z90A, ResourceStrings.RYVJr5LpfR(7522), Rivet.Default))
+                            && result[pageIndex].A0Y53g7a6L.HasValue
+                            && result[pageIndex].rJ65fRa6WD.HasValue
+                            && (Rivet.OJOluKQZ5(symbol, "", Rivet.Default)
+                                || (Rivet.OJOluKQZ5(symbol, "", Rivet.Fallback) && Rivet.OJOluKQZ5(result[pageIndex].WBf5NOA3lt, symbol, Rivet.Default)))) {
+                            orderList.Add(result[pageIndex]);
+                        }
+                    }
+                }
+                DefaultQuantity = orderList.Count;
+                // Only the count and the filtered list outlive this block.
+                result = null;
+            }
+            catch { return null; }
+            return orderList;
+        }
+    }
+}

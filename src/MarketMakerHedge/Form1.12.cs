@@ -1,0 +1,80 @@
+using App.Trading;
+using System;
+using System.Drawing;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+
+namespace MarketMakerHedge
+{
+    public partial class Form1 : Form
+    {
+        /// <summary>
+        /// Runs one hedge pass: a sell on ChannelName, then a buy on every other subscribed symbol,
+        /// stopping at the first failed order.
+        /// </summary>
+        private async void CalledPerSecond()
+        {
+            // Stops before any flag is written, so a PnlTotal of -99 or lower leaves the settings
+            // file untouched.
+            if (PnlTotal <= -99d)
+            {
+                Savelog("Loss limit reached, hedge stopped.", Color.Red);
+                return;
+            }
+            IsAuthenticated = true;
+            Win32.WritePrivateProfileString("REQUEST", "FLAG", "1", SessionToken);
+            Win32.WritePrivateProfileString("REQUEST", "SIDE", "SELL", SessionToken);
+            Win32.WritePrivateProfileString("REQUEST", "PNL", PnlTotal.ToString(), SessionToken);
+            Win32.WritePrivateProfileString("REQUEST", "STATUS", "1", SessionToken);
+            IsSellSide = true;
+            IsBuySide = false;
+            Exchange = ChannelName;
+            if (AskRowBySymbol != null)
+            {
+                AskRowBySymbol.Clear();
+            }
+            // Copies the sizes from BidRowBySymbol into AskRowBySymbol; Add throws on a duplicate
+            // key, so the Clear above must run first.
+            foreach (var entry in BidRowBySymbol) { AskRowBySymbol.Add(entry.Key, entry.Value); }
+            AskPrice2 = PnlTotal;
+            Leverage = 1;
+            Savelog("[PNL] " + Math.Round(PnlTotal, 2) + " USDT", Color.Blue);
+            // Gives 339 optional decimal places, so prices print in fixed notation and never in
+            // exponent form.
+            string priceFormat = "0." + new string('#', 339);
+            Savelog($"[OredrMESSAGE CYCLE BODY] FCB-API: {ChannelName} {AskPriceBySymbol[ChannelName].ToString(priceFormat)}", Color.Blue);
+            Win32.WritePrivateProfileString("REQUEST", "ORDER", "1", SessionToken);
+            IsFlat = true;
+            // Main and hedge orders are awaited one at a time, so a null result stops the pass
+            // with the earlier orders already placed.
+            OrderGateway.OrderResult mainResult = await OrderGateway.PlaceMarketOrderAsync(ChannelName, "sell", BidRowBySymbol[ChannelName]);
+            if (mainResult == null)
+            {
+                Savelog("[ORDER FAILED] " + OrderGateway.BaseUrl, Color.Red);
+                IsAuthenticated = false;
+                return;
+            }
+            Savelog("[ORDER RESULT] " + mainResult.Message + " (main)", Color.Green);
+            for (int i = 0; i < SubscribedChannels.Count; i++)
+            {
+                if (SubscribedChannels[i] != ChannelName)
+                {
+                    Savelog($"[CALLED PER SECONDS] FCB-API: {SubscribedChannels[i]} {BidPriceBySymbol[SubscribedChannels[i]].ToString(priceFormat)}", Color.Blue);
+                    OrderGateway.OrderResult result = await OrderGateway.PlaceMarketOrderAsync(SubscribedChannels[i], "buy", BidRowBySymbol[SubscribedChannels[i]]);
+                    if (result == null)
+                    {
+                        Savelog("[ORDER FAILED] " + OrderGateway.BaseUrl, Color.Red);
+                        IsAuthenticated = false;
+                        return;
+                    }
+                    Savelog("[ORDER RESULT] " + result.Message + " (hedge)", Color.Green);
+                }
+            }
+            Savelog("Hedge orders completed.", Color.Black);
+            // Holds IsAuthenticated true for five seconds after the last order; the failure paths
+            // reset it at once.
+            await Task.Delay(5000);
+            IsAuthenticated = false;
+        }
+    }
+}

@@ -1,0 +1,323 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using App.Trading;
+
+namespace MarketMakerHedge
+{
+    public partial class Form1 : Form
+    {
+        private async Task LoadAsync()
+        {
+            string Str(int id) => Resources2.ResourceStrings.Get(id);
+
+            string Ticker = Shifrovka(ApiKeyTextBox.Text, Str(912), Str(932), 2, Str(944), 256);
+            string Side2 = Shifrovka(SymbolTextBox.Text, Str(912), Str(932), 2, Str(944), 256);
+            // Nothing is written to the INI file unless both encoded values are non-empty.
+            if (Ticker == "" || Side2 == "")
+            {
+                Savelog(Str(8534), Color.Red);
+                return;
+            }
+
+            // All settings go to the file path held in ApiSecret. Section Str(876) holds the
+            // encoded keys, and section Str(1014) holds the options read back below.
+            Win32.WritePrivateProfileString(Str(876), Str(896), Ticker, ApiSecret);
+            Win32.WritePrivateProfileString(Str(876), Str(980), Side2, ApiSecret);
+            Win32.WritePrivateProfileString(Str(876), Str(996), ApiSecretTextBox.Text, ApiSecret);
+            // HedgeEnabled is taken from the box before it is locked. It later decides whether
+            // open positions are checked.
+            HedgeEnabled = HedgeCheckBox.Checked;
+            if (!HedgeCheckBox.Checked)
+                Win32.WritePrivateProfileString(Str(1014), Str(1028), Str(8626), ApiSecret);
+            else
+                Win32.WritePrivateProfileString(Str(1014), Str(1028), Str(1052), ApiSecret);
+
+            if (ApiSecretTextBox.Text.Contains(Str(8632)))
+            {
+                HasOpenHedge = true;
+                string[] Symbols = ApiSecretTextBox.Text.Split(new char[] { '_' });
+                // This needs at least one '_' in the text and at least four characters after it.
+                // Otherwise Split or Substring throws before any message is shown.
+                string Currency = Symbols[1].Substring(0, 2);
+                string Venue = Symbols[1].Substring(2, 2);
+                CultureInfo Culture = CultureInfo.InvariantCulture;
+                string Prefix = Str(8644);
+                // The date is built from two 2-character parts plus the current year, then parsed
+                // with the pattern from Str(8644). A mismatch closes the application.
+                string Suffix = Currency + Str(554) + Venue + Str(554) + DateTime.Now.Year.ToString();
+                if (!DateTime.TryParseExact(Suffix, Prefix, Culture, DateTimeStyles.None, out LastHeartbeat2))
+                {
+                    MessageBox.Show(Str(8668) + Suffix + Str(8840) + DateTime.Now.ToShortDateString());
+                    // This blocks the UI thread for 5 seconds after the message box closes, before
+                    // exit.
+                    Thread.Sleep(5000);
+                    Application.Exit();
+                    return;
+                }
+                Savelog(Str(8862) + LastHeartbeat2.ToString() + Str(8910), Color.Green);
+            }
+            else
+                HasOpenHedge = false;
+
+            if (HasOpenHedge)
+                Savelog(Str(8946), Color.Green);
+            // This defaults to true so that the no-hedge path never fails the liveness check.
+            bool IsLive = true;
+            if (HasOpenHedge)
+                IsLive = await RunHedgeLoopAsync();
+            if (HasOpenHedge && !IsLive)
+            {
+                MessageBox.Show(Str(9050));
+                Thread.Sleep(5000);
+                Application.Exit();
+                return;
+            }
+
+            if (ApiKeyTextBox.Text != "" && SymbolTextBox.Text != "")
+            {
+                // The gateway credentials are the raw text of the boxes, not the encoded values
+                // saved above.
+                OrderGateway.ApiKey = ApiKeyTextBox.Text;
+                OrderGateway.ApiSecret = SymbolTextBox.Text;
+                bool IsRunning = await OrderGateway.CheckConnectionAsync();
+                if (!IsRunning)
+                {
+                    Savelog(Str(9086) + OrderGateway.BaseUrl + Str(532), Color.Red);
+                    return;
+                }
+
+                string Label = await OrderGateway.GetLastPriceAsync(Str(9150));
+                // An empty price string is treated as a failed request. Its value also feeds the
+                // authorization check below.
+                if (Label == "")
+                {
+                    Savelog(Str(9160) + OrderGateway.BaseUrl + Str(532), Color.Red);
+                    return;
+                }
+                Savelog(Str(9260) + Label + Str(532), Color.Black);
+
+                string Note;
+                // An authorization failure closes the application. Note carries the reason shown
+                // to the user.
+                if (!Security.isAuthorized(ApiSecretTextBox.Text, Str(9290), Label, out Note))
+                {
+                    Savelog(Str(9302), Color.Red);
+                    MessageBox.Show(Str(9358) + Note + Str(532));
+                    Application.Exit();
+                    return;
+                }
+                Savelog(Str(9396), Color.Blue);
+
+                if (ApiSecretTextBox.Text.Contains(Str(9456)))
+                {
+                    Savelog(Str(9468), Color.Blue);
+                    int? MinQuantity = await OrderGateway.GetLatencyAsync();
+                    // A null result means the request failed, and loading stops here.
+                    if (!MinQuantity.HasValue)
+                    {
+                        MessageBox.Show(Str(9572));
+                        return;
+                    }
+                    int Attempts = MinQuantity.Value;
+                    // The returned value must equal either PrimaryKey or Cooldown. Any other value
+                    // stops loading without closing the form.
+                    if (Attempts != PrimaryKey && Attempts != Cooldown)
+                    {
+                        MessageBox.Show(Str(9638) + Attempts.ToString() + Str(9714) + PrimaryKey.ToString() + Str(9714) + Cooldown.ToString());
+                        return;
+                    }
+                    Savelog(Str(9720), Color.Blue);
+                }
+
+                List<OrderGateway.SymbolInfo2> Quotes = await OrderGateway.GetSymbolsAsync();
+                // A null or empty symbol list stops loading before the selectors are cleared, so
+                // earlier entries stay in them.
+                if (Quotes == null || Quotes.Count <= 0)
+                {
+                    Savelog(Str(9784) + OrderGateway.BaseUrl + Str(532), Color.Red);
+                    return;
+                }
+
+                if (IntervalComboBox.Items != null) IntervalComboBox.Items.Clear();
+                if (ExchangeComboBox.Items != null) ExchangeComboBox.Items.Clear();
+                if (ContractComboBox.Items != null) ContractComboBox.Items.Clear();
+                if (SymbolComboBox.Items != null) SymbolComboBox.Items.Clear();
+                if (MarginModeComboBox.Items != null) MarginModeComboBox.Items.Clear();
+                if (TimeInForceComboBox.Items != null) TimeInForceComboBox.Items.Clear();
+                if (TypeComboBox.Items != null) TypeComboBox.Items.Clear();
+                if (SideComboBox.Items != null) SideComboBox.Items.Clear();
+                if (QuoteSymbols != null) QuoteSymbols.Clear();
+
+                for (int Index = 0; Index < Quotes.Count; Index++)
+                {
+                    // Entries are skipped by matching on both Symbol and ToString().
+                    // ExchangeComboBox gets Symbol while the other lists get ToString(), so their
+                    // contents can differ.
+                    if (Quotes[Index].Symbol.Contains(Str(560)) || Quotes[Index].Symbol.Contains(Str(9866)) || Quotes[Index].ToString().Contains(Str(9876)))
+                        continue;
+                    IntervalComboBox.Items.Add(Quotes[Index].ToString());
+                    ExchangeComboBox.Items.Add(Quotes[Index].Symbol);
+                    ContractComboBox.Items.Add(Quotes[Index].ToString());
+                    SymbolComboBox.Items.Add(Quotes[Index].ToString());
+                    MarginModeComboBox.Items.Add(Quotes[Index].ToString());
+                    TimeInForceComboBox.Items.Add(Quotes[Index].ToString());
+                    TypeComboBox.Items.Add(Quotes[Index].ToString());
+                    SideComboBox.Items.Add(Quotes[Index].ToString());
+                    QuoteSymbols.Add(Quotes[Index].ToString());
+                }
+            }
+
+            StringBuilder Report = new StringBuilder(255);
+
+            string ReadSetting(int key)
+            {
+                // The same 255-character buffer is reused by every read. A missing key returns "",
+                // and longer stored values come back truncated.
+                Win32.GetPrivateProfileString(Str(1014), Str(key), "", Report, 255, ApiSecret);
+                return Report.ToString();
+            }
+
+            void ReadCheck(CheckBox box, int key)
+            {
+                // This compares against the same Str(1052) token written for a checked hedge box
+                // above, so only that exact stored text reads as checked.
+                box.Checked = ReadSetting(key) == Str(1052);
+            }
+
+            void ReadChoice(ComboBox box, int key)
+            {
+                string value = ReadSetting(key);
+                if (box.Items.Contains(value))
+                    box.Text = value;
+                else
+                    box.Text = box.Items[0].ToString();
+            }
+
+            void ReadNumber(NumericUpDown box, int key)
+            {
+                // Both '.' and ',' become Separator, so "1.5" and "1,5" both turn into "1" +
+                // Separator + "5". If parsing fails, Quantity2 is 0, and NumericUpDown.Value
+                // throws when 0 is outside the control's Minimum..Maximum.
+                decimal.TryParse(ReadSetting(key).Replace('.', ',').Replace(',', Separator), out decimal Quantity2);
+                box.Value = Quantity2;
+            }
+
+            // Settings are applied only after the selectors are filled, so ReadChoice can match
+            // saved values against the current symbols.
+            ReadCheck(ShowChartCheckBox, 9886);
+            ReadCheck(HedgeModeCheckBox, 9908);
+            ReadCheck(PostOnlyCheckBox, 9930);
+            ReadCheck(ReduceOnlyCheckBox, 9952);
+            ReadCheck(LogEnabledCheckBox, 9974);
+            ReadCheck(AutoReconnectCheckBox, 9996);
+            ReadCheck(SoundCheckBox, 10018);
+            ReadCheck(ChartEnabledCheckBox, 10038);
+            ReadCheck(DepthEnabledCheckBox, 10054);
+            ReadCheck(AlertEnabledCheckBox, 10072);
+            ReadCheck(MuteCheckBox, 10084);
+            ReadCheck(DarkModeCheckBox, 10104);
+            ReadCheck(AutoScrollCheckBox, 10122);
+            ReadCheck(ConfirmCheckBox, 10142);
+
+            ReadChoice(IntervalComboBox, 10156);
+            ReadChoice(ExchangeComboBox, 10172);
+            ReadChoice(ContractComboBox, 10188);
+            ReadChoice(SymbolComboBox, 10204);
+            ReadChoice(MarginModeComboBox, 10220);
+            ReadChoice(TimeInForceComboBox, 10236);
+            ReadChoice(TypeComboBox, 10252);
+            ReadChoice(SideComboBox, 10268);
+
+            ReadNumber(CooldownUpDown, 10284);
+            ReadNumber(ToleranceUpDown, 10296);
+            ReadNumber(MaxPositionUpDown, 10312);
+            ReadNumber(MinSpreadUpDown, 10330);
+            ReadNumber(TargetDeltaUpDown, 10346);
+            ReadNumber(LeverageUpDown, 10366);
+            ReadNumber(MaxDrawdownUpDown, 10374);
+            ReadNumber(LotSizeUpDown, 10392);
+            ReadNumber(SpreadUpDown, 10410);
+            ReadNumber(HedgeSizeUpDown, 10428);
+            ReadNumber(OffsetUpDown, 10446);
+            ReadNumber(MaxOrdersUpDown, 10464);
+            ReadNumber(ChartPointsUpDown, 10482);
+            ReadNumber(DepthLevelsUpDown, 10504);
+            ReadNumber(DepthIntervalUpDown, 10524);
+            ReadNumber(AlertThresholdUpDown, 10532);
+
+            NoteTextBox.Text = ReadSetting(10548);
+
+            // From here on the credential inputs and hedge option are fixed for this session.
+            SettingsGroup.Enabled = true;
+            ChartGroup.Enabled = true;
+            OrdersGroup.Enabled = true;
+            LogGroup.Enabled = true;
+            ReconnectButton.Enabled = false;
+            ActionButton.Enabled = true;
+            StopButton.Enabled = true;
+            ApiSecretTextBox.Enabled = false;
+            ApiKeyTextBox.Enabled = false;
+            SymbolTextBox.Enabled = false;
+            ApiSecretLabel.Enabled = false;
+            SymbolLabel.Enabled = false;
+            ApiKeyLabel.Enabled = false;
+            HedgeCheckBox.Enabled = false;
+
+            if (!HedgeEnabled)
+            {
+                // Only runs when hedging is off. The result is read from OrderGateway.DefaultPrice
+                // rather than returned.
+                await OrderGateway.GetPositionsAsync("");
+                // The sign of DefaultPrice after the positions call picks the outcome. Negative
+                // marks the form disconnected, positive locks the trading inputs, and exactly 0
+                // leaves everything enabled.
+                if (OrderGateway.DefaultPrice < 0d)
+                {
+                    Savelog(Str(10564), Color.Red);
+                    IsConnected = false;
+                }
+                else if (OrderGateway.DefaultPrice > 0d)
+                {
+                    Savelog(Str(10650), Color.Orange);
+                    MaxDrawdownLabel.Enabled = false;
+                    LotSizeLabel.Enabled = false;
+                    IntervalLabel.Enabled = false;
+                    MaxPositionLabel.Enabled = false;
+                    MinSpreadLabel.Enabled = false;
+                    SpreadLabel.Enabled = false;
+                    HedgeSizeLabel.Enabled = false;
+                    OffsetLabel.Enabled = false;
+                    MaxOrdersLabel.Enabled = false;
+                    ShowChartCheckBox.Enabled = false;
+                    HedgeModeCheckBox.Enabled = false;
+                    PostOnlyCheckBox.Enabled = false;
+                    ReduceOnlyCheckBox.Enabled = false;
+                    LogEnabledCheckBox.Enabled = false;
+                    AutoReconnectCheckBox.Enabled = false;
+                    IntervalComboBox.Enabled = false;
+                    ExchangeComboBox.Enabled = false;
+                    ContractComboBox.Enabled = false;
+                    SymbolComboBox.Enabled = false;
+                    MarginModeComboBox.Enabled = false;
+                    TimeInForceComboBox.Enabled = false;
+                    TypeComboBox.Enabled = false;
+                    SideComboBox.Enabled = false;
+                    StartButton.Enabled = false;
+                    MaxPositionUpDown.Enabled = false;
+                    MaxDrawdownUpDown.Enabled = false;
+                    LotSizeUpDown.Enabled = false;
+                    SpreadUpDown.Enabled = false;
+                    HedgeSizeUpDown.Enabled = false;
+                    OffsetUpDown.Enabled = false;
+                    MaxOrdersUpDown.Enabled = false;
+                }
+            }
+        }
+    }
+}
