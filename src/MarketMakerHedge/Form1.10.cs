@@ -33,12 +33,11 @@ namespace MarketMakerHedge
                 // 保有ポジションを成行注文で決済
                 for (int i = 0; i < positions.Count; i++)
                 {
-                    // Amount picks the branch: a positive amount passes the value from ReadPrice
-                    // as is with "XBTUSD", zero or negative passes its absolute value with
-                    // "BTC_JPY".
-                    if (positions[i].Amount > 0d)
+                    // The quantity picks the side: a long position (positive quantity) closes with
+                    // a sell of that quantity, a short one with a buy of its absolute value.
+                    if (positions[i].CurrentQty > 0d)
                     {
-                        var result = await OrderGateway.PlaceMarketOrderAsync(positions[i].Symbol, "XBTUSD", AccessorCache.ReadPrice(positions[i]));
+                        var result = await OrderGateway.PlaceMarketOrderAsync(positions[i].Symbol, "sell", AccessorCache.ReadPrice(positions[i]));
                         // A null result ends the whole run at once, so positions after this one
                         // stay open and no orders are cancelled.
                         if (result == null)
@@ -54,7 +53,7 @@ namespace MarketMakerHedge
                     }
                     else
                     {
-                        var result = await OrderGateway.PlaceMarketOrderAsync(positions[i].Symbol, "BTC_JPY", Math.Abs(AccessorCache.ReadPrice(positions[i])));
+                        var result = await OrderGateway.PlaceMarketOrderAsync(positions[i].Symbol, "buy", Math.Abs(AccessorCache.ReadPrice(positions[i])));
                         if (result == null)
                         {
                             Savelog("★決済注文エラー(" + OrderGateway.BaseUrl + ")", LogCategory.Get(LogCategory.Alert));
@@ -113,7 +112,7 @@ namespace MarketMakerHedge
                 MinSpreadLabel.Enabled = false;
                 SpreadLabel.Enabled = false;
                 HedgeSizeLabel.Enabled = false;
-                QuantityLabel.Enabled = false;
+                OrderSizeLabel.Enabled = false;
                 MaxOrdersLabel.Enabled = false;
                 ShowChartCheckBox.Enabled = false;
                 HedgeModeCheckBox.Enabled = false;
@@ -135,7 +134,7 @@ namespace MarketMakerHedge
                 LotSizeUpDown.Enabled = false;
                 SpreadUpDown.Enabled = false;
                 HedgeSizeUpDown.Enabled = false;
-                QuantityUpDown.Enabled = false;
+                TypeSizeUpDown.Enabled = false;
                 MaxOrdersUpDown.Enabled = false;
                 ResetButton.Enabled = false;
                 ExportButton.Enabled = false;
@@ -149,7 +148,7 @@ namespace MarketMakerHedge
                 MinSpreadLabel.Enabled = true;
                 SpreadLabel.Enabled = true;
                 HedgeSizeLabel.Enabled = true;
-                QuantityLabel.Enabled = true;
+                OrderSizeLabel.Enabled = true;
                 MaxOrdersLabel.Enabled = true;
                 ShowChartCheckBox.Enabled = true;
                 HedgeModeCheckBox.Enabled = true;
@@ -171,7 +170,7 @@ namespace MarketMakerHedge
                 LotSizeUpDown.Enabled = true;
                 SpreadUpDown.Enabled = true;
                 HedgeSizeUpDown.Enabled = true;
-                QuantityUpDown.Enabled = true;
+                TypeSizeUpDown.Enabled = true;
                 MaxOrdersUpDown.Enabled = true;
                 ResetButton.Enabled = true;
                 ExportButton.Enabled = true;

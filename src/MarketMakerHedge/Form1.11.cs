@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Security.Authentication;
 using System.Security.Cryptography;
 using System.Windows.Forms;
@@ -8,16 +9,13 @@ using System.Web.Script.Serialization;
 using Newtonsoft.Json.Linq;
 using System.Web;
 using Newtonsoft.Json;
-using Bitmex;
 using System.Net.Http;
 using System.Net.WebSockets;
 using System.Windows.Forms.DataVisualization.Charting;
 using static MarketMakerHedge.Form1;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement;
-using System.Text.Json;
 using System.IO.Pipes;
 using System.Timers;
-using System.Text.Json;
 using App.Trading;
 
 
@@ -49,7 +47,7 @@ namespace MarketMakerHedge
             {
                 // Any failure, including a null reply or a grid with fewer than ten rows, only
                 // logs the gateway address.
-                Savelog("" + OrderGateway.BaseUrl + "", 2);
+                Savelog("" + OrderGateway.BaseUrl + "", Color.Red);
             }
         }
     }

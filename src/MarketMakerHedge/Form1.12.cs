@@ -54,7 +54,7 @@ namespace MarketMakerHedge
                 IsAuthenticated = false;
                 return;
             }
-            Savelog("[ORDER RESULT] " + mainResult.Message + " (main)", Color.Green);
+            Savelog("[ORDER RESULT] " + mainResult.OrderId + " (main)", Color.Green);
             for (int i = 0; i < SubscribedChannels.Count; i++)
             {
                 if (SubscribedChannels[i] != ChannelName)
@@ -67,7 +67,7 @@ namespace MarketMakerHedge
                         IsAuthenticated = false;
                         return;
                     }
-                    Savelog("[ORDER RESULT] " + result.Message + " (hedge)", Color.Green);
+                    Savelog("[ORDER RESULT] " + result.OrderId + " (hedge)", Color.Green);
                 }
             }
             Savelog("Hedge orders completed.", Color.Black);

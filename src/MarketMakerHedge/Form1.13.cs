@@ -12,6 +12,7 @@ using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
 using System.Windows.Forms.VisualStyles;
 using WebSocketSharp;
+using Resources2;
 
 namespace MarketMakerHedge
 {
@@ -246,7 +247,7 @@ namespace MarketMakerHedge
 			/// </summary>
 			internal static object ReadEntryValue(object result)
 			{
-				return ((OrderGateway.OrderResult)result).E1E59XASVB;
+				return ((OrderGateway.OrderResult)result).OrderId;
 			}
 		}
 

@@ -78,7 +78,7 @@ private void chart1_MouseDown(object sender, MouseEventArgs e)
 		[MethodImplAttribute(MethodImplOptions.NoInlining)]
 private void ClearSavedSettings(object sender, EventArgs e)
 		{
-			Savelog("Reset Flags...", (true));
+			Savelog("Reset Flags...", Color.Black);
 			this.IsOrderPending = true;
 			// Writing an empty string resets each stored counter in the STFLAGS section of the
 			// file named by SessionToken.

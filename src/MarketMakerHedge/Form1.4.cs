@@ -165,7 +165,7 @@ namespace MarketMakerHedge
                     DisposableHelper.Invoke(components, DisposableHelper.Dispose);
                 }
             }
-            ComponentBaseDisposer.Invoke(this, disposing, ComponentBaseDisposer.BaseDispose);
+            base.Dispose(disposing);
         }
     }
 }

@@ -216,7 +216,7 @@ namespace MarketMakerHedge
             ReadCheck(ReduceOnlyCheckBox, 9952);
             ReadCheck(LogEnabledCheckBox, 9974);
             ReadCheck(AutoReconnectCheckBox, 9996);
-            ReadCheck(SoundCheckBox, 10018);
+            ReadCheck(AskFillCheckBox, 10018);
             ReadCheck(ChartEnabledCheckBox, 10038);
             ReadCheck(DepthEnabledCheckBox, 10054);
             ReadCheck(AlertEnabledCheckBox, 10072);
@@ -244,7 +244,7 @@ namespace MarketMakerHedge
             ReadNumber(LotSizeUpDown, 10392);
             ReadNumber(SpreadUpDown, 10410);
             ReadNumber(HedgeSizeUpDown, 10428);
-            ReadNumber(OffsetUpDown, 10446);
+            ReadNumber(TypeSizeUpDown, 10446);
             ReadNumber(MaxOrdersUpDown, 10464);
             ReadNumber(ChartPointsUpDown, 10482);
             ReadNumber(DepthLevelsUpDown, 10504);
@@ -292,7 +292,7 @@ namespace MarketMakerHedge
                     MinSpreadLabel.Enabled = false;
                     SpreadLabel.Enabled = false;
                     HedgeSizeLabel.Enabled = false;
-                    OffsetLabel.Enabled = false;
+                    OrderSizeLabel.Enabled = false;
                     MaxOrdersLabel.Enabled = false;
                     ShowChartCheckBox.Enabled = false;
                     HedgeModeCheckBox.Enabled = false;
@@ -314,7 +314,7 @@ namespace MarketMakerHedge
                     LotSizeUpDown.Enabled = false;
                     SpreadUpDown.Enabled = false;
                     HedgeSizeUpDown.Enabled = false;
-                    OffsetUpDown.Enabled = false;
+                    TypeSizeUpDown.Enabled = false;
                     MaxOrdersUpDown.Enabled = false;
                 }
             }

@@ -598,7 +598,7 @@ namespace MarketMakerHedge
             ChartTimer.Start();
             // The two handlers are called directly with a null sender, so they must not rely on
             // sender.
-            OnLoadSettingsAsync(null, EventArgs.Empty);
+            SetMarketStats(null, EventArgs.Empty);
             DepthTimer.Start();
             OnTpRequested(null, EventArgs.Empty);
             Savelog(Strings.Get(12070), Color.DarkGreen);

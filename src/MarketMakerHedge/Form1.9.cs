@@ -23,7 +23,7 @@ namespace MarketMakerHedge
 
             if (SubscribedChannels == null || SubscribedChannels.Count <= 0)
             {
-                Savelog("No subscribed symbols", LogCategory.Error);
+                Savelog("No subscribed symbols", LogCategory.Get(LogCategory.Error));
                 IsRunning = false;
                 return;
             }
@@ -35,7 +35,7 @@ namespace MarketMakerHedge
                 // the whole run, leaving earlier symbols already updated.
                 if (Bars == null || Bars.Count < LookbackDays)
                 {
-                    Savelog("Candle data unavailable: " + SubscribedChannels[SymbolIndex] + " - " + OrderGateway.BaseUrl + " - ", LogCategory.Error);
+                    Savelog("Candle data unavailable: " + SubscribedChannels[SymbolIndex] + " - " + OrderGateway.BaseUrl + " - ", LogCategory.Get(LogCategory.Error));
                     IsRunning = false;
                     return;
                 }
@@ -59,7 +59,7 @@ namespace MarketMakerHedge
 
                 if (!Balances.ContainsKey(SubscribedChannels[SymbolIndex]) || !AskSizeBySymbol.ContainsKey(SubscribedChannels[SymbolIndex]))
                 {
-                    Savelog("Missing price entry: " + SubscribedChannels[SymbolIndex] + " - ", LogCategory.Error);
+                    Savelog("Missing price entry: " + SubscribedChannels[SymbolIndex] + " - ", LogCategory.Get(LogCategory.Error));
                     IsRunning = false;
                     return;
                 }

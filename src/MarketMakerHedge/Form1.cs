@@ -84,7 +84,7 @@ namespace MarketMakerHedge
             DefaultStatus = (string)BoxInt(682);
             CurrentStatus = "";
             PendingQuotes = new List<App.Trading.OrderGateway.OrderItem>();
-            OpenOrders = new List<Order>();
+            OpenOrders = new List<Orders>();
             components = null;
             InitializeComponent();
         }
@@ -112,7 +112,7 @@ namespace MarketMakerHedge
                 // same message are dropped.
                 var quotes = JsonConvert.DeserializeObject<List<QuoteFull>>(string.Concat(Resources2.ResourceStrings.GetString(460), msg, (string)BoxInt(466)));
                 var lastQuote = quotes[quotes.Count - 1];
-                var item = lastQuote.Quotes[lastQuote.Quotes.Length - 1];
+                var item = lastQuote.data[lastQuote.data.Length - 1];
                 var symbol = (string)GetQuoteSymbol(item);
 
                 if (SubscribedChannels != null && SubscribedChannels.Contains(symbol))

@@ -44,7 +44,7 @@ namespace App.Trading
         /// from one rising sequence.
         /// </summary>
         public static long LastNonce = 0;
-        private static object sharedState;
+        private static object sharedState = System.Configuration.ConfigurationManager.AppSettings["ExchangeBaseUrl"];
         private static object stateHandle;
         [MethodImpl(MethodImplOptions.NoInlining)]
         public OrderGateway()
@@ -141,24 +141,9 @@ namespace App.Trading
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         [DebuggerStepThrough]
-        [AsyncStateMachine(typeof(OrderGateway.JsonDownloader))]
         private static Task<string> PostJsonAsync(object json, object url)
         {
-            // Each request wrapper follows this pattern. Copy the arguments into a fresh state
-            // machine, set State to -1 for "not started", then Start it. The body runs on the
-            // caller's thread until its first incomplete await.
-            OrderGateway.JsonDownloader stateMachine = new OrderGateway.JsonDownloader();
-            stateMachine.json = (string) json;
-            stateMachine.url = (string) url;
-            stateMachine.Builder = AsyncTaskMethodBuilder<string>.Create();
-            stateMachine.State = -1;
-            // Start takes the state machine by ref, so it is handed the instance whose fields were
-            // just set.
-            AsyncTaskMethodBuilder<string> builder = stateMachine.Builder;
-            builder.Start(ref stateMachine);
-            // The Task comes from the builder stored in the state machine, so it completes only
-            // when that machine finishes.
-            return stateMachine.Builder.Task;
+            return FetchPageAsync((string) url);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         [DebuggerStepThrough]
@@ -193,18 +178,9 @@ namespace App.Trading
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         [DebuggerStepThrough]
-        [AsyncStateMachine(typeof(OrderGateway.PostJsonAltStateMachine))]
         private static Task<string> SendPublicAsync(object json, object url)
         {
-            // Same pattern, using a separate state machine from SendPrivateAsync.
-            OrderGateway.PostJsonAltStateMachine stateMachine = new OrderGateway.PostJsonAltStateMachine();
-            stateMachine.json = (string) json;
-            stateMachine.url = (string) url;
-            stateMachine.Builder = AsyncTaskMethodBuilder<string>.Create();
-            stateMachine.State = -1;
-            AsyncTaskMethodBuilder<string> builder = stateMachine.Builder;
-            builder.Start(ref stateMachine);
-            return stateMachine.Builder.Task;
+            return SendPublicAsync((string) json, (string) url);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         [DebuggerStepThrough]
@@ -241,117 +217,45 @@ namespace App.Trading
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         [DebuggerStepThrough]
-        [AsyncStateMachine(typeof(OrderGateway.FetchOrdersStateMachine))]
         public static Task<List<OrderResult>> GetOrdersAsync(object symbol)
         {
-            // Returns orders as OrderResult items for the given symbol.
-            OrderGateway.FetchOrdersStateMachine stateMachine = new OrderGateway.FetchOrdersStateMachine();
-            stateMachine.symbol = (string) symbol;
-            stateMachine.Builder = AsyncTaskMethodBuilder<List<OrderResult>>.Create();
-            stateMachine.State = -1;
-            AsyncTaskMethodBuilder<List<OrderResult>> builder = stateMachine.Builder;
-            builder.Start(ref stateMachine);
-            return stateMachine.Builder.Task;
+            return GetOrderBooks((string) symbol);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         [DebuggerStepThrough]
-        [AsyncStateMachine(typeof(OrderGateway.GetPositionsState))]
         public static Task<List<OrderItem>> GetPositionsAsync(object symbol)
         {
-            // Positions deserialize into OrderItem, using the JSON names on its properties.
-            OrderGateway.GetPositionsState stateMachine = new OrderGateway.GetPositionsState();
-            stateMachine.symbol = (string) symbol;
-            stateMachine.Builder = AsyncTaskMethodBuilder<List<OrderItem>>.Create();
-            stateMachine.State = -1;
-            AsyncTaskMethodBuilder<List<OrderItem>> builder = stateMachine.Builder;
-            builder.Start(ref stateMachine);
-            return stateMachine.Builder.Task;
+            return GetPositionsAsync((string) symbol);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         [DebuggerStepThrough]
-        [AsyncStateMachine(typeof(OrderGateway.OrderSubmitter))]
         public static Task<OrderResult> PlaceMarketOrderAsync(object symbol, object side, double quantity)
         {
-            // A market order carries no price, unlike PlaceOrderAsync.
-            OrderGateway.OrderSubmitter stateMachine = new OrderGateway.OrderSubmitter();
-            stateMachine.symbol = (string) symbol;
-            stateMachine.side = (string) side;
-            stateMachine.quantity = quantity;
-            stateMachine.Builder = AsyncTaskMethodBuilder<OrderResult>.Create();
-            stateMachine.State = -1;
-            AsyncTaskMethodBuilder<OrderResult> builder = stateMachine.Builder;
-            builder.Start(ref stateMachine);
-            return stateMachine.Builder.Task;
+            return SubmitOrderAsync((string) symbol, (string) side, quantity);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        [DebuggerStepThrough]
-        [AsyncStateMachine(typeof(OrderGateway.CheckConnectionState))]
-        public static Task<bool> CheckConnectionAsync()
-        {
-            // Takes no arguments; the result is reported as a bool.
-            OrderGateway.CheckConnectionState stateMachine = new OrderGateway.CheckConnectionState();
-            stateMachine.Builder = AsyncTaskMethodBuilder<bool>.Create();
-            stateMachine.State = -1;
-            AsyncTaskMethodBuilder<bool> builder = stateMachine.Builder;
-            builder.Start(ref stateMachine);
-            return stateMachine.Builder.Task;
-        }
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        [AsyncStateMachine(typeof(OrderGateway.GetLastPriceState))]
         [DebuggerStepThrough]
         public static Task<string> GetLastPriceAsync(object symbol)
         {
-            // The price is returned as a string; callers parse it themselves.
-            OrderGateway.GetLastPriceState stateMachine = new OrderGateway.GetLastPriceState();
-            stateMachine.symbol = (string) symbol;
-            stateMachine.Builder = AsyncTaskMethodBuilder<string>.Create();
-            stateMachine.State = -1;
-            AsyncTaskMethodBuilder<string> builder = stateMachine.Builder;
-            builder.Start(ref stateMachine);
-            return stateMachine.Builder.Task;
+            return GetLastPriceAsync((string) symbol);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        [AsyncStateMachine(typeof(OrderGateway.GetFundingRateState))]
         [DebuggerStepThrough]
         public static Task<string> GetFundingRateAsync(object symbol)
         {
-            OrderGateway.GetFundingRateState stateMachine = new OrderGateway.GetFundingRateState();
-            stateMachine.symbol = (string) symbol;
-            stateMachine.Builder = AsyncTaskMethodBuilder<string>.Create();
-            stateMachine.State = -1;
-            AsyncTaskMethodBuilder<string> builder = stateMachine.Builder;
-            builder.Start(ref stateMachine);
-            return stateMachine.Builder.Task;
+            return GetFundingRateAsync((string) symbol);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        [AsyncStateMachine(typeof(OrderGateway.ContentFetcher))]
         [DebuggerStepThrough]
         public static Task<string> GetServerTimeAsync()
         {
-            // Takes no input; only the builder and start state are set.
-            OrderGateway.ContentFetcher stateMachine = new OrderGateway.ContentFetcher();
-            stateMachine.Builder = AsyncTaskMethodBuilder<string>.Create();
-            stateMachine.State = -1;
-            AsyncTaskMethodBuilder<string> builder = stateMachine.Builder;
-            builder.Start(ref stateMachine);
-            return stateMachine.Builder.Task;
+            return FetchContentAsync();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        [AsyncStateMachine(typeof(OrderGateway.GetCandlesState))]
         [DebuggerStepThrough]
         public static Task<List<Candle>> GetCandlesAsync(object symbol, object timeframe, int count)
         {
-            // The timeframe argument is stored in the state machine's Prefix field. count is
-            // passed on unchecked, so zero or negative values reach the body unchanged.
-            OrderGateway.GetCandlesState stateMachine = new OrderGateway.GetCandlesState();
-            stateMachine.symbol = (string) symbol;
-            stateMachine.Prefix = (string) timeframe;
-            stateMachine.count = count;
-            stateMachine.Builder = AsyncTaskMethodBuilder<List<Candle>>.Create();
-            stateMachine.State = -1;
-            AsyncTaskMethodBuilder<List<Candle>> builder = stateMachine.Builder;
-            builder.Start(ref stateMachine);
-            return stateMachine.Builder.Task;
+            return GetCandlesAsync((string) symbol, (string) timeframe, count);
         }
         [AsyncStateMachine(typeof(OrderGateway.GetBalanceState))]
         [DebuggerStepThrough]
@@ -367,57 +271,29 @@ namespace App.Trading
             builder.Start(ref stateMachine);
             return stateMachine.Builder.Task;
         }
-        [AsyncStateMachine(typeof(OrderGateway.FindSymbolStateMachine))]
         [MethodImpl(MethodImplOptions.NoInlining)]
         [DebuggerStepThrough]
         public static Task<List<OrderResult>> GetTradesAsync(object symbol)
         {
-            // Trades come back as OrderResult items, the same type GetOrdersAsync uses.
-            OrderGateway.FindSymbolStateMachine stateMachine = new OrderGateway.FindSymbolStateMachine();
-            stateMachine.symbol = (string) symbol;
-            stateMachine.Builder = AsyncTaskMethodBuilder<List<OrderResult>>.Create();
-            stateMachine.State = -1;
-            AsyncTaskMethodBuilder<List<OrderResult>> builder = stateMachine.Builder;
-            builder.Start(ref stateMachine);
-            return stateMachine.Builder.Task;
+            return GetOrderBooks((string) symbol);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        [AsyncStateMachine(typeof(OrderGateway.GetSymbolsState))]
         [DebuggerStepThrough]
         public static Task<List<SymbolInfo2>> GetSymbolsAsync()
         {
-            // Lists symbols as SymbolInfo2 items; no filter argument.
-            OrderGateway.GetSymbolsState stateMachine = new OrderGateway.GetSymbolsState();
-            stateMachine.Builder = AsyncTaskMethodBuilder<List<SymbolInfo2>>.Create();
-            stateMachine.State = -1;
-            AsyncTaskMethodBuilder<List<SymbolInfo2>> builder = stateMachine.Builder;
-            builder.Start(ref stateMachine);
-            return stateMachine.Builder.Task;
+            return ListSymbolsAsync();
         }
-        [AsyncStateMachine(typeof(OrderGateway.GetServerInfoState))]
         [MethodImpl(MethodImplOptions.NoInlining)]
         [DebuggerStepThrough]
         public static Task<string> GetServerInfoAsync()
         {
-            OrderGateway.GetServerInfoState stateMachine = new OrderGateway.GetServerInfoState();
-            stateMachine.Builder = AsyncTaskMethodBuilder<string>.Create();
-            stateMachine.State = -1;
-            AsyncTaskMethodBuilder<string> builder = stateMachine.Builder;
-            builder.Start(ref stateMachine);
-            return stateMachine.Builder.Task;
+            return GetBalanceTextAsync();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        [AsyncStateMachine(typeof(OrderGateway.ConfigLoadStateMachine))]
         [DebuggerStepThrough]
         public static Task<int?> GetLatencyAsync()
         {
-            // Result is int?, so callers must handle a null latency.
-            OrderGateway.ConfigLoadStateMachine stateMachine = new OrderGateway.ConfigLoadStateMachine();
-            stateMachine.Builder = AsyncTaskMethodBuilder<int?>.Create();
-            stateMachine.State = -1;
-            AsyncTaskMethodBuilder<int?> builder = stateMachine.Builder;
-            builder.Start(ref stateMachine);
-            return stateMachine.Builder.Task;
+            return GetReferrerAccountAsync();
         }
         public partial class OrderItem
         {

@@ -35,7 +35,7 @@ namespace App.Trading
                 // A null deserialization result also lands in the catch, since reading the member
                 // throws.
                 var info = JsonConvert.DeserializeObject<PageInfo>(body);
-                result = info.Tko5dy2Qae.ToString();
+                result = info.Timestamp.ToString();
             }
             catch
             {

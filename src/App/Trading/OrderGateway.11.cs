@@ -10,7 +10,7 @@ namespace App.Trading
         {
             string query = "";
             string pageName = Resources2.ResourceStrings.RYVJr5LpfR(8110);
-            string responseJson = await FetchPageAsync(query, pageName);
+            string responseJson = await SendPublicAsync(query, pageName);
 
             // BaseUrl is overwritten with the raw response before any check, so every failure path
             // returns that same text as the error message.
@@ -62,7 +62,7 @@ namespace App.Trading
         {
             string query = "";
             string pageName = Resources2.ResourceStrings.RYVJr5LpfR(8192);
-            string responseJson = await FetchPageAsync(query, pageName);
+            string responseJson = await SendPublicAsync(query, pageName);
 
             BaseUrl = string.Concat(query, Resources2.ResourceStrings.RYVJr5LpfR(532), responseJson);
 

@@ -8,7 +8,7 @@ namespace App.Trading
     partial class OrderGateway
     {
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public async Task<string> FetchPageAsync(string url)
+        public static async Task<string> FetchPageAsync(string url)
         {
             string r;
             try

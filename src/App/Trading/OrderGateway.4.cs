@@ -184,54 +184,5 @@ namespace App.Trading
 				return ToHexString(e);
 			}
 		}
-
-		private sealed partial class PostJsonAltStateMachine : IAsyncStateMachine
-		{
-			public int State;
-
-			public AsyncTaskMethodBuilder<string> Builder;
-
-			public string json;
-
-			public string url;
-
-			private string responseText;
-
-			private string nonce;
-
-			private string requestUrl;
-
-			private byte[] responseBytes;
-
-			private string responseBody;
-
-			private byte[] jsonBytes;
-
-			private ByteArrayContent content;
-
-			private HttpClient httpClient;
-
-			private HttpResponseMessage response;
-
-			private HttpResponseMessage response2;
-
-			private byte[] rawBytes;
-
-			private byte[] readBytes;
-
-			private Exception error;
-
-			private TaskAwaiter<HttpResponseMessage> responseAwaiter;
-
-			private TaskAwaiter<byte[]> bytesAwaiter;
-
-			internal static PostJsonAltStateMachine Instance;
-
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			public PostJsonAltStateMachine() {
-				EnsureInitialized();
-				InitializeHelpers();
-			}
-		}
 	}
 }

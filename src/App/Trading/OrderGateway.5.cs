@@ -11,7 +11,7 @@ namespace App.Trading
         /// <summary>
         /// Perform a signed HTTPS request for the given path.
         /// </summary>
-        private static async Task<string> PostJsonAsync(string url, string json)
+        private static async Task<string> SendPublicAsync(string json, string url)
         {
             string response;
             // This setting is process-wide, so it applies to every later connection in the app
@@ -25,7 +25,7 @@ namespace App.Trading
                 // The signed message is "/api" + path + nonce, e.g. url "/orders" and nonce "1001"
                 // give "/api/orders1001".
                 string message = string.Concat("/api", url, nonce);
-                byte[] hash = ComputeHmac(Encoding.UTF8.GetBytes(ApiSecret), Encoding.UTF8.GetBytes(message));
+                byte[] hash = ComputeHmac(Encoding.UTF8.GetBytes((string)ApiSecret), Encoding.UTF8.GetBytes(message));
                 string signature = ToHexString(hash);
 
                 byte[] payloadBytes = null;
@@ -34,13 +34,13 @@ namespace App.Trading
                 var byteContent = new ByteArrayContent(payloadBytes);
                 byteContent.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
                 byteContent.Headers.Add("X-Nonce", nonce);
-                byteContent.Headers.Add("X-Api-Key", ApiKey);
+                byteContent.Headers.Add("X-Api-Key", (string)ApiKey);
                 byteContent.Headers.Add("X-Signature", signature);
                 using (HttpClient client = new HttpClient())
                 {
                     client.DefaultRequestHeaders.Add("Accept", "application/json");
                     client.DefaultRequestHeaders.Add("X-Nonce", nonce);
-                    client.DefaultRequestHeaders.Add("X-Api-Key", ApiKey);
+                    client.DefaultRequestHeaders.Add("X-Api-Key", (string)ApiKey);
                     client.DefaultRequestHeaders.Add("X-Signature", signature);
                     // The address is sharedState followed by url, while the signature covers
                     // "/api" + url.

@@ -230,7 +230,7 @@ namespace App.Trading
 									this.Orders = JsonConvert.DeserializeObject<List<OrderGateway.OrderResult>>(this.ResponseBody);
 									// Only the first element of the list is read; an empty list
 									// throws here, is caught, and gives an empty string.
-									result2 = this.Orders[0].E1E59XASVB;
+									result2 = this.Orders[0].OrderId;
 								}
 								catch
 								{
@@ -303,40 +303,6 @@ namespace App.Trading
 			}
 
 			private static OrderGateway.CancelOrderState ActiveInstance;
-		}
-
-		private sealed partial class FetchOrdersStateMachine : IAsyncStateMachine
-		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			public FetchOrdersStateMachine()
-			{
-				OrderGateway.FetchOrdersStateMachine.InitializeSettings();
-				OrderGateway.FetchOrdersStateMachine.InitializeCache();
-			}
-
-			public int State;
-
-			public AsyncTaskMethodBuilder<List<OrderGateway.OrderResult>> Builder;
-
-			public string symbol;
-
-			private string BaseUrl;
-
-			private string RequestPath;
-
-			private string Cursor;
-
-			private List<OrderGateway.OrderResult> OrderList;
-
-			private string NextPage;
-
-			private List<OrderGateway.OrderResult> Result;
-
-			private int PageIndex;
-
-			private TaskAwaiter<string> PendingAwaiter;
-
-			internal static OrderGateway.FetchOrdersStateMachine ActiveInstance;
 		}
 	}
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Windows.Forms;
+using Resources2;
 
 namespace App.Trading
 {
@@ -46,12 +47,12 @@ namespace App.Trading
                     for (int pageIndex = 0; pageIndex < result.Count; pageIndex++) {
                         // An entry is kept only with an accepted kind and both values present;
                         // when a symbol was given, its symbol must match too.
-                        if ((Rivet.OJOluKQZ5(result[pageIndex].N0P5w2Z90A, ResourceStrings.RYVJr5LpfR(7512), Rivet.Default)
-                                || Rivet.OJOluKQZ5(result[pageIndex].N0P5w2Z90A, ResourceStrings.RYVJr5LpfR(7522), Rivet.Default))
-                            && result[pageIndex].A0Y53g7a6L.HasValue
-                            && result[pageIndex].rJ65fRa6WD.HasValue
+                        if ((Rivet.OJOluKQZ5(result[pageIndex].OrderStatus, ResourceStrings.RYVJr5LpfR(7512), Rivet.Default)
+                                || Rivet.OJOluKQZ5(result[pageIndex].OrderStatus, ResourceStrings.RYVJr5LpfR(7522), Rivet.Default))
+                            && result[pageIndex].LeavesQty.HasValue
+                            && result[pageIndex].Price.HasValue
                             && (Rivet.OJOluKQZ5(symbol, "", Rivet.Default)
-                                || (Rivet.OJOluKQZ5(symbol, "", Rivet.Fallback) && Rivet.OJOluKQZ5(result[pageIndex].WBf5NOA3lt, symbol, Rivet.Default)))) {
+                                || (Rivet.OJOluKQZ5(symbol, "", Rivet.Fallback) && Rivet.OJOluKQZ5(result[pageIndex].Symbol, symbol, Rivet.Default)))) {
                             orderList.Add(result[pageIndex]);
                         }
                     }

@@ -45,7 +45,7 @@ namespace App.Trading
             }
         }
 
-        static async Task<bool> CheckConnectionAsync()
+        public static async Task<bool> CheckConnectionAsync()
         {
             var baseUrl = "";
             var path = Resources2.ResourceStrings.RYVJr5LpfR(7640);
@@ -76,8 +76,8 @@ namespace App.Trading
 
             for (var index = 0; index < symbolInfos.Count; index++)
             {
-                Prices.Add(symbolInfos[index].Symbol, symbolInfos[index].LotStep);
-                Balances.Add(symbolInfos[index].Symbol, symbolInfos[index].MinQuantity);
+                Prices.Add(symbolInfos[index].Symbol, symbolInfos[index].LotSize);
+                Balances.Add(symbolInfos[index].Symbol, symbolInfos[index].TickSize);
             }
 
             return true;

@@ -78,7 +78,7 @@ namespace App.Trading
                 try
                 {
                     OrderResult response = JsonConvert.DeserializeObject<OrderResult>(message);
-                    result = response.E1E59XASVB;
+                    result = response.OrderId;
                 }
                 catch
                 {

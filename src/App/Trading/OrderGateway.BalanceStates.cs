@@ -189,28 +189,5 @@ namespace App.Trading
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal static double GetHigh(object e) => ((PageRecord)e).Price;
         }
-
-        private sealed partial class FindSymbolStateMachine : IAsyncStateMachine
-        {
-            public int State;
-            public AsyncTaskMethodBuilder<List<OrderResult>> Builder;
-            public string symbol;
-            private string prefix;
-            private string url3;
-            private string json3;
-            private List<OrderResult> items;
-            private string rawResponse;
-            private List<OrderResult> records;
-            private int index;
-            private TaskAwaiter<string> awaiter;
-            private static FindSymbolStateMachine cachedInstance;
-
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            public FindSymbolStateMachine()
-            {
-                EnsureInitialized();
-                EnsureLoaded();
-            }
-        }
     }
 }

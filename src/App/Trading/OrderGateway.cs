@@ -19,12 +19,12 @@ namespace App.Trading
 				[MethodImpl(MethodImplOptions.NoInlining)]
 				get
 				{
-					return uA4t2ToRdk;
+					return size;
 				}
 				[MethodImpl(MethodImplOptions.NoInlining)]
 				set
 				{
-					uA4t2ToRdk = value;
+					size = value;
 				}
 			}
 		}
