@@ -104,17 +104,7 @@ namespace MarketMakerHedge
         private void Form1_Load(object sender, EventArgs e)
         {
             // The log file takes the name Savelog rolls over to, with counter 0.
-            ApiKey = string.Concat(
-                Application.StartupPath,
-                (string)BoxInt(538),
-                DateTime.Now.Year.ToString(),
-                (string)BoxInt(554),
-                DateTime.Now.Month.ToString(),
-                (string)BoxInt(554),
-                DateTime.Now.Day.ToString(),
-                Resources2.ResourceStrings.GetString(560),
-                viLPPsexAs.ToString(),
-                (string)BoxInt(566));
+            ApiKey = LogFileName();
             ApiSecret = Path.Combine(Application.StartupPath, "settings.ini");
             SessionToken = Path.Combine(Application.StartupPath, "state.ini");
             ClientOrderId = Path.Combine(Application.StartupPath, "tp.wav");

@@ -160,17 +160,7 @@ namespace MarketMakerHedge
             if (logFile.Exists && logFile.Length > 5000000L)
             {
                 viLPPsexAs++;
-                ApiKey = string.Concat(
-                    Application.StartupPath,
-                    (string)BoxInt(538),
-                    DateTime.Now.Year.ToString(),
-                    (string)BoxInt(554),
-                    DateTime.Now.Month.ToString(),
-                    (string)BoxInt(554),
-                    DateTime.Now.Day.ToString(),
-                    Resources2.ResourceStrings.GetString(560),
-                    viLPPsexAs.ToString(),
-                    (string)BoxInt(566));
+                ApiKey = LogFileName();
             }
 
             try
@@ -193,6 +183,25 @@ namespace MarketMakerHedge
                 LogBox.Clear();
                 LogBox.AppendText(Resources2.ResourceStrings.GetString(586));
             }
+        }
+
+        /// <summary>
+        /// The dated log file in the start-up folder, numbered by the roll-over counter.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private string LogFileName()
+        {
+            return string.Concat(
+                Application.StartupPath,
+                (string)BoxInt(538),
+                DateTime.Now.Year.ToString(),
+                (string)BoxInt(554),
+                DateTime.Now.Month.ToString(),
+                (string)BoxInt(554),
+                DateTime.Now.Day.ToString(),
+                Resources2.ResourceStrings.GetString(560),
+                viLPPsexAs.ToString(),
+                (string)BoxInt(566));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

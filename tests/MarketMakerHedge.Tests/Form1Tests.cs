@@ -148,7 +148,7 @@ namespace MarketMakerHedge.Tests
             Form1.Win32.WritePrivateProfileString(S(2198), S(2224), savedMain, state);
             Form1.Win32.WritePrivateProfileString(S(2198), S(2212), savedRows, state);
             Form1.Win32.WritePrivateProfileString(S(2198), S(2238), (0.5).ToString(), state);
-            Call(form, "StartButton_Click", Control<Button>(form, "StartButton"), EventArgs.Empty);
+            Raise(form, "StartButton");
         }
 
         private static string StartReply(string request)
@@ -229,19 +229,19 @@ namespace MarketMakerHedge.Tests
             {
                 Set(form, "Socket", new WebSocket("ws://127.0.0.1:9/"));
                 DataGridView grid = Control<DataGridView>(form, "PositionsGrid");
-                Call(form, "RunMarketLoop", form, EventArgs.Empty);
+                Raise(form, "HeartbeatTimer");
                 Assert.Equal(S(1946), grid.Rows[7].Cells[1].Value);
                 Legs(form, "XBTUSD", "ETHUSD");
                 Set(form, "BidPriceBySymbol", new Dictionary<string, double> { { "XBTUSD", 99d }, { "ETHUSD", 199d } });
-                Call(form, "RunMarketLoop", form, EventArgs.Empty);
+                Raise(form, "HeartbeatTimer");
                 Assert.Equal(S(1982), grid.Rows[7].Cells[1].Value);
                 Set(form, "AskPriceBySymbol", new Dictionary<string, double> { { "XBTUSD", 101d }, { "ETHUSD", 201d } });
                 Set(form, "Balances", new Dictionary<string, double> { { "XBTUSD", 110d }, { "ETHUSD", 110d } });
                 Set(form, "AskSizeBySymbol", new Dictionary<string, double> { { "XBTUSD", 90d }, { "ETHUSD", 90d } });
-                Call(form, "RunMarketLoop", form, EventArgs.Empty);
+                Raise(form, "HeartbeatTimer");
                 Assert.Equal(S(1510) + S(1510) + S(1510), grid.Rows[6].Cells[1].Value);
                 Assert.Equal(S(1516) + S(2024) + "ETH" + S(2032), grid.Rows[7].Cells[1].Value);
-                Call(form, "RunMarketLoop", form, EventArgs.Empty);
+                Raise(form, "HeartbeatTimer");
                 string history = S(1510) + S(1510) + S(1510) + S(1510);
                 Assert.Equal(history.Substring(history.Length - 1), Get<string>(form, "LastRequestId"));
             });
@@ -261,7 +261,7 @@ namespace MarketMakerHedge.Tests
                     Set(form, "Balances", new Dictionary<string, double> { { "XBTUSD", 0d } });
                     Set(form, "AskSizeBySymbol", new Dictionary<string, double> { { "XBTUSD", 0d } });
                     Set(form, "BidPrice2", 2d);
-                    Call(form, "SetMarketStats", Control<System.Windows.Forms.Timer>(form, "ChartTimer"), EventArgs.Empty);
+                    Raise(form, "ChartTimer");
                     Pump(() => !Get<bool>(form, "IsRunning"));
                     Assert.Equal(110d, Get<Dictionary<string, double>>(form, "Balances")["XBTUSD"], 6);
                     Assert.Equal(90d, Get<Dictionary<string, double>>(form, "AskSizeBySymbol")["XBTUSD"], 6);
@@ -275,7 +275,7 @@ namespace MarketMakerHedge.Tests
             Run(form =>
             {
                 Set(form, "PnlTotal", -100d);
-                Call(form, "OnDataRequested", form, EventArgs.Empty);
+                Raise(form, "ExportButton");
                 Assert.Contains(S(16212), Log(form));
                 Assert.False(File.Exists(Get<string>(form, "SessionToken")));
 
@@ -285,7 +285,7 @@ namespace MarketMakerHedge.Tests
                 Set(form, "PnlTotal", 5d);
                 using (new Exchange("{\"orderID\":\"o1\"}"))
                 {
-                    Call(form, "OnDataRequested", form, EventArgs.Empty);
+                    Raise(form, "ExportButton");
                     Pump(() => !Get<bool>(form, "IsAuthenticated"));
                 }
                 string state = Get<string>(form, "SessionToken");
@@ -308,8 +308,8 @@ namespace MarketMakerHedge.Tests
                 Set(form, "MinSpread", 0.5d);
                 Set(form, "Exchange", "XBTUSD");
                 Set(form, "AskRowBySymbol", new Dictionary<string, int> { { "ETHUSD", 4 }, { "XBTUSD", 1 } });
-                Call(form, "OnTpRequested", Control<System.Windows.Forms.Timer>(form, "DepthTimer"), EventArgs.Empty);
-                Call(form, "OnSlRequested", Control<System.Windows.Forms.Timer>(form, "OrderTimer"), EventArgs.Empty);
+                Raise(form, "DepthTimer");
+                Raise(form, "OrderTimer");
                 string state = Get<string>(form, "SessionToken");
                 Assert.Equal("XBTUSD#3", Read(state, 2198, 2224));
                 Assert.Equal("ETHUSD#3*", Read(state, 2198, 2212));
@@ -331,20 +331,19 @@ namespace MarketMakerHedge.Tests
                 {
                     using (new Exchange(close.Item1))
                     {
-                        Task run = (Task)Call(form, "InitializeAsync");
-                        Pump(() => run.IsCompleted);
+                        Raise(form, "StopButton");
+                        Pump(() => Log(form).Contains("(" + string.Concat(S(7016), close.Item2, S(7042), close.Item3, S(7070), close.Item4, S(7592))));
                     }
-                    Assert.Contains("(" + string.Concat(S(7016), close.Item2, S(7042), close.Item3, S(7070), close.Item4, S(7592)), Log(form));
                 }
                 string orders = "[{\"orderID\":\"a\",\"ordStatus\":\"" + S(7512) + "\",\"leavesQty\":1,\"price\":1},{\"orderID\":\"b\",\"ordStatus\":\"" + S(7512) + "\",\"leavesQty\":1,\"price\":1}]";
+                Control<Button>(form, "StartButton").Enabled = false;
                 using (new Exchange(request => request.Contains("/position") ? S(7504) : orders))
                 {
-                    Task run = (Task)Call(form, "InitializeAsync");
-                    Pump(() => run.IsCompleted);
+                    Raise(form, "StopButton");
+                    Pump(() => Control<Button>(form, "StartButton").Enabled);
                 }
                 Assert.Equal(2, Log(form).Split(new[] { "●注文取消(" }, StringSplitOptions.None).Length - 1);
                 Assert.StartsWith(S(7246) + "b" + S(7274), (string)OrderGateway.BaseUrl);
-                Assert.True(Control<Button>(form, "StartButton").Enabled);
             });
         }
 
@@ -363,7 +362,7 @@ namespace MarketMakerHedge.Tests
                     grid.Rows[3].Cells[1].Value = "x";
                     Set(form, "PendingCount", 5);
                     form.AddPoints(1d, 2d);
-                    Call(form, "WF");
+                    Raise(form, "ConnectButton");
                     Assert.All(new[] { "HeartbeatTimer", "OrderTimer", "ChartTimer", "StatusTimer", "DepthTimer" }, timer => Assert.False(Control<System.Windows.Forms.Timer>(form, timer).Enabled));
                     Assert.Null(grid.Rows[3].Cells[1].Value);
                     Assert.Equal(0, Control<Chart>(form, "PriceChart").Series[1].Points.Count);
@@ -380,7 +379,7 @@ namespace MarketMakerHedge.Tests
             {
                 using (new Exchange("x#y"))
                 {
-                    Call(form, "ServerInfo_Click", form, EventArgs.Empty);
+                    Raise(form, "ActionButton");
                     DataGridView grid = Control<DataGridView>(form, "PositionsGrid");
                     Pump(() => "y".Equals(grid.Rows[9].Cells[1].Value));
                     Assert.Equal(S(532) + "x", grid.Rows[8].Cells[1].Value);
@@ -395,7 +394,7 @@ namespace MarketMakerHedge.Tests
             {
                 string state = Get<string>(form, "SessionToken");
                 Form1.Win32.WritePrivateProfileString("STFLAGS", "S_CNT", "4", state);
-                Call(form, "ClearSavedSettings", form, EventArgs.Empty);
+                Raise(form, "ResetButton");
                 StringBuilder value = new StringBuilder(255);
                 Form1.Win32.GetPrivateProfileString("STFLAGS", "S_CNT", "none", value, 255, state);
                 Assert.Equal("", value.ToString());
@@ -420,7 +419,8 @@ namespace MarketMakerHedge.Tests
                 Assert.Equal(2d - 2.8d, chart.ChartAreas[0].AxisY.Minimum, 9);
                 Assert.Equal(30d + 2.8d, chart.ChartAreas[0].AxisY.Maximum, 9);
                 form.ChartClear();
-                Assert.Equal(0, chart.Series[0].Points.Count + chart.Series[1].Points.Count);
+                Assert.Empty(chart.Series[0].Points);
+                Assert.Empty(chart.Series[1].Points);
             });
         }
 

@@ -199,6 +199,13 @@ namespace MarketMakerHedge.Tests
             return Priv.Get<T>(form, name);
         }
 
+        /// <summary>Raises a control's Click or a timer's Tick, as the control or timer does.</summary>
+        public static void Raise(Form1 form, string name)
+        {
+            object control = Priv.Get<object>(form, name);
+            control.GetType().GetMethod(control is System.Windows.Forms.Timer ? "OnTick" : "OnClick", Priv.All).Invoke(control, new object[] { EventArgs.Empty });
+        }
+
         public static string Log(Form1 form)
         {
             return Control<RichTextBox>(form, "LogBox").Text;

@@ -21,8 +21,7 @@ namespace App.Trading
                 requestPath = Sparrow.OJOluKQZ5(ResourceStrings.RYVJr5LpfR(7408), symbol, ResourceStrings.RYVJr5LpfR(7454), Sparrow.Instance);
             string baseUrl = "";
 
-            // baseUrl stays empty here, so the request goes to whatever SendPublicAsync resolves
-            // for an empty base.
+            // baseUrl is the empty body of this signed GET; the path goes second.
             string cursor = await SendPublicAsync(baseUrl, requestPath);
             BaseUrl = Sparrow.OJOluKQZ5(baseUrl, ResourceStrings.RYVJr5LpfR(532), cursor, Sparrow.Instance);
             // -1 marks a failed or rejected answer; it is overwritten with 0 or the kept count
