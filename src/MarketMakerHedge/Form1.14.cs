@@ -331,7 +331,7 @@ namespace MarketMakerHedge
                 if (File.Exists(filePath))
                 {
                     List<string> lines = new List<string>(File.ReadAllLines(filePath));
-                    int line = FindKey(lines, section, key, out int sectionEnd);
+                    int line = FindKey(lines, section, key, out _);
                     if (line >= 0)
                         value = lines[line].Substring(lines[line].IndexOf('=') + 1).Trim();
                 }
