@@ -425,6 +425,23 @@ namespace MarketMakerHedge.Tests
         }
 
         [Fact]
+        public void TakeProfitAndStopLossSoundsPlayTheShippedFiles()
+        {
+            Run(form =>
+            {
+                // The names Form1_Load gives, beside the program (the runner's folder is the start-up one).
+                string folder = Path.GetDirectoryName(new Uri(typeof(Form1).Assembly.CodeBase).LocalPath);
+                foreach (string sound in new[] { "ClientOrderId", "LastAskText" })
+                    Set(form, sound, Path.Combine(folder, Path.GetFileName(Get<string>(form, sound))));
+                form.PlayTP();
+                form.PlaySL();
+                System.Threading.Thread.Sleep(500); // SoundPlayer loads the file on a pool thread
+                Assert.DoesNotContain(S(2390), Log(form));
+                Assert.DoesNotContain(S(2456), Log(form));
+            });
+        }
+
+        [Fact]
         public void IniGivesTheDefaultOverwritesAndCutsToSize()
         {
             string file = Path.GetTempFileName();
