@@ -42,9 +42,9 @@ namespace MarketMakerHedge
             // Gives 339 optional decimal places, so prices print in fixed notation and never in
             // exponent form.
             string priceFormat = "0." + new string('#', 339);
-            Savelog($"[OredrMESSAGE CYCLE BODY] FCB-API: {ChannelName} {AskPriceBySymbol[ChannelName].ToString(priceFormat)}", Color.Blue);
+            Savelog($"[OredrMESSAGE CYCLE BODY] FCB-API: {ChannelName} {BidPriceBySymbol[ChannelName].ToString(priceFormat)}", Color.Blue);
             Win32.WritePrivateProfileString("REQUEST", "ORDER", "1", SessionToken);
-            IsFlat = true;
+            IsFlat = false;
             // Main and hedge orders are awaited one at a time, so a null result stops the pass
             // with the earlier orders already placed.
             OrderGateway.OrderResult mainResult = await OrderGateway.PlaceMarketOrderAsync(ChannelName, "sell", BidRowBySymbol[ChannelName]);
@@ -59,7 +59,7 @@ namespace MarketMakerHedge
             {
                 if (SubscribedChannels[i] != ChannelName)
                 {
-                    Savelog($"[CALLED PER SECONDS] FCB-API: {SubscribedChannels[i]} {BidPriceBySymbol[SubscribedChannels[i]].ToString(priceFormat)}", Color.Blue);
+                    Savelog($"[CALLED PER SECONDS] FCB-API: {SubscribedChannels[i]} {AskPriceBySymbol[SubscribedChannels[i]].ToString(priceFormat)}", Color.Blue);
                     OrderGateway.OrderResult result = await OrderGateway.PlaceMarketOrderAsync(SubscribedChannels[i], "buy", BidRowBySymbol[SubscribedChannels[i]]);
                     if (result == null)
                     {

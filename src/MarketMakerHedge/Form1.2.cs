@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using WebSocketSharp;
 
@@ -7,7 +8,7 @@ namespace MarketMakerHedge
 {
     public partial class Form1 : Form
     {
-        private void RunMarketLoop(Object sender, EventArgs e)
+        private async void RunMarketLoop(Object sender, EventArgs e)
         {
             try
             {
@@ -66,9 +67,9 @@ namespace MarketMakerHedge
                                     Savelog((string)BoxInt(1740), LogCategory.OJOluKQZ5(LogCategory.MTJLyrWSv));
                                     break;
                                 }
-                                // The wait blocks this thread up to five times 3000 ms, about 15
-                                // seconds, so the form does not respond while it polls.
-                                Thread.Sleep(3000);
+                                // The wait lasts up to five times 3000 ms, about 15 seconds, and
+                                // leaves the form responsive while it polls.
+                                await Task.Delay(3000);
                                 Savelog((string)BoxInt(1654), LogCategory.OJOluKQZ5(LogCategory.Ptg9CaaAgt));
                                 attempt++;
                             }

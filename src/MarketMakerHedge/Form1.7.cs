@@ -230,25 +230,6 @@ namespace MarketMakerHedge
             // A Windows Forms Timer rejects an interval below 1 with ArgumentOutOfRangeException.
             StatusTimer.Interval = (int)MinSpreadUpDown.Value * 1000;
 
-            if (ChartEnabledCheckBox.Checked)
-            {
-                Savelog(Strings.Get(11172) + ApiSecret2 + Strings.Get(532), Color.Blue);
-                try
-                {
-                    string text = "";
-                    for (int i = 0; i < OrdersGrid.Rows.Count; i++)
-                    {
-                        text = text + Strings.Get(2250) + OrdersGrid.Rows[i].Cells[0].Value + Strings.Get(11232) + OrdersGrid.Rows[i].Cells[0].Value + Strings.Get(11250);
-                    }
-                    File.WriteAllText(ApiSecret2, text + Strings.Get(532), Encoding.UTF8);
-                }
-                catch
-                {
-                    Savelog(Strings.Get(11266), Color.Black);
-                }
-                StatusTimer.Start();
-            }
-
             // Each per-symbol table is cleared here, and every key is added again below. Add would
             // throw on a key left over from an earlier start.
             if (SubscribedChannels != null)
@@ -447,6 +428,27 @@ namespace MarketMakerHedge
                 int row = OrdersGrid.Rows.Add();
                 OrdersGrid.Rows[row].Cells[0].Value = SubscribedChannels[i];
             }
+
+            // The data file's header names each leg, so it is written once the grid holds them.
+            if (ChartEnabledCheckBox.Checked)
+            {
+                Savelog(Strings.Get(11172) + ApiSecret2 + Strings.Get(532), Color.Blue);
+                try
+                {
+                    string text = "";
+                    for (int i = 0; i < OrdersGrid.Rows.Count; i++)
+                    {
+                        text = text + Strings.Get(2250) + OrdersGrid.Rows[i].Cells[0].Value + Strings.Get(11232) + OrdersGrid.Rows[i].Cells[0].Value + Strings.Get(11250);
+                    }
+                    File.WriteAllText(ApiSecret2, text + Strings.Get(532), Encoding.UTF8);
+                }
+                catch
+                {
+                    Savelog(Strings.Get(11266), Color.Black);
+                }
+                StatusTimer.Start();
+            }
+
             int count = 0;
             // The first channel is prefixed with DefaultStatus, and each later one is joined with
             // the separator string.

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using App.Trading;
 
@@ -18,59 +19,64 @@ namespace MarketMakerHedge
             if (IsRunning) { return; }
             IsRunning = true;
 
-            int PeriodCount = 3;
-            int LookbackDays = 50;
-
-            if (SubscribedChannels == null || SubscribedChannels.Count <= 0)
+            try
             {
-                Savelog("No subscribed symbols", LogCategory.Get(LogCategory.Error));
+                int PeriodCount = 3;
+                int LookbackDays = 50;
+
+                if (SubscribedChannels == null || SubscribedChannels.Count <= 0)
+                {
+                    Savelog("No subscribed symbols", LogCategory.Get(LogCategory.Error));
+                    IsRunning = false;
+                    return;
+                }
+
+                for (int SymbolIndex = 0; SymbolIndex < SubscribedChannels.Count; SymbolIndex++)
+                {
+                    List<OrderGateway.Candle> Bars = await OrderGateway.GetCandlesAsync(SubscribedChannels[SymbolIndex], "Day", LookbackDays + 1);
+                    // Requests LookbackDays + 1 bars but accepts as few as LookbackDays; fewer stops
+                    // the whole run, leaving earlier symbols already updated.
+                    if (Bars == null || Bars.Count < LookbackDays)
+                    {
+                        Savelog("Candle data unavailable: " + SubscribedChannels[SymbolIndex] + " - " + OrderGateway.BaseUrl + " - ", LogCategory.Get(LogCategory.Error));
+                        IsRunning = false;
+                        return;
+                    }
+
+                    double AverageReturn = 0;
+                    for (int BarIndex = 0; BarIndex < Bars.Count; BarIndex++)
+                    {
+                        AverageReturn += Bars[BarIndex].High - Bars[BarIndex].Low;
+                    }
+                    // Mean of High - Low over all returned bars, e.g. ranges 4, 6, 5 give 5.
+                    AverageReturn /= Bars.Count;
+
+                    // calc day moving average
+                    double MeanValue = 0;
+                    // Averages the first PeriodCount bars in the order the gateway returns them.
+                    for (int WindowIndex = 0; WindowIndex < PeriodCount; WindowIndex++)
+                    {
+                        MeanValue += Bars[WindowIndex].Close;
+                    }
+                    MeanValue /= PeriodCount;
+
+                    if (!Balances.ContainsKey(SubscribedChannels[SymbolIndex]) || !AskSizeBySymbol.ContainsKey(SubscribedChannels[SymbolIndex]))
+                    {
+                        Savelog("Missing price entry: " + SubscribedChannels[SymbolIndex] + " - ", LogCategory.Get(LogCategory.Error));
+                        IsRunning = false;
+                        return;
+                    }
+
+                    // Band = mean ± BidPrice2 × average range, e.g. 100 ± 2 × 5 gives 110 and 90.
+                    Balances[SubscribedChannels[SymbolIndex]] = MeanValue + BidPrice2 * AverageReturn;
+                    AskSizeBySymbol[SubscribedChannels[SymbolIndex]] = MeanValue - BidPrice2 * AverageReturn;
+                    await Task.Delay(1000);
+                }
+            }
+            finally
+            {
                 IsRunning = false;
-                return;
             }
-
-            for (int SymbolIndex = 0; SymbolIndex < SubscribedChannels.Count; SymbolIndex++)
-            {
-                List<OrderGateway.Candle> Bars = await OrderGateway.GetCandlesAsync(SubscribedChannels[SymbolIndex], "Day", LookbackDays + 1);
-                // Requests LookbackDays + 1 bars but accepts as few as LookbackDays; fewer stops
-                // the whole run, leaving earlier symbols already updated.
-                if (Bars == null || Bars.Count < LookbackDays)
-                {
-                    Savelog("Candle data unavailable: " + SubscribedChannels[SymbolIndex] + " - " + OrderGateway.BaseUrl + " - ", LogCategory.Get(LogCategory.Error));
-                    IsRunning = false;
-                    return;
-                }
-
-                double AverageReturn = 0;
-                for (int BarIndex = 0; BarIndex < Bars.Count; BarIndex++)
-                {
-                    AverageReturn += Bars[BarIndex].High - Bars[BarIndex].Low;
-                }
-                // Mean of High - Low over all returned bars, e.g. ranges 4, 6, 5 give 5.
-                AverageReturn /= Bars.Count;
-
-                // calc day moving average
-                double MeanValue = 0;
-                // Averages the first PeriodCount bars in the order the gateway returns them.
-                for (int WindowIndex = 0; WindowIndex < PeriodCount; WindowIndex++)
-                {
-                    MeanValue += Bars[WindowIndex].Close;
-                }
-                MeanValue /= PeriodCount;
-
-                if (!Balances.ContainsKey(SubscribedChannels[SymbolIndex]) || !AskSizeBySymbol.ContainsKey(SubscribedChannels[SymbolIndex]))
-                {
-                    Savelog("Missing price entry: " + SubscribedChannels[SymbolIndex] + " - ", LogCategory.Get(LogCategory.Error));
-                    IsRunning = false;
-                    return;
-                }
-
-                // Band = mean ± BidPrice2 × average range, e.g. 100 ± 2 × 5 gives 110 and 90.
-                Balances[SubscribedChannels[SymbolIndex]] = MeanValue + BidPrice2 * AverageReturn;
-                AskSizeBySymbol[SubscribedChannels[SymbolIndex]] = MeanValue - BidPrice2 * AverageReturn;
-                Thread.Sleep(1000);
-            }
-
-            IsRunning = false;
         }
     }
 }

@@ -165,8 +165,12 @@ namespace MarketMakerHedge.Tests
                 {
                     // The saved rows carry the start's own marker lookup, as its check requires.
                     Control<GroupBox>(form, "OrdersGroup").Enabled = true;
+                    Control<CheckBox>(form, "ChartEnabledCheckBox").Checked = true;
                     ClickStart(form, exchange, "XBTUSD#3#" + S(10960), "ETHUSD#2#" + S(10960) + "*");
                     Pump(() => Get<double>(form, "PnlTotal") == -100d);
+                    string dataFile = Get<string>(form, "ApiSecret2");
+                    Assert.Equal(string.Concat(S(2250), "XBTUSD", S(11232), "XBTUSD", S(11250), S(2250), "ETHUSD", S(11232), "ETHUSD", S(11250), S(532)), File.ReadAllText(dataFile));
+                    File.Delete(dataFile);
                     Assert.Equal(new[] { "XBTUSD", "ETHUSD" }, Get<List<string>>(form, "SubscribedChannels"));
                     Assert.Equal(new object[] { "XBTUSD", "ETHUSD" }, Control<DataGridView>(form, "OrdersGrid").Rows.Cast<DataGridViewRow>().Select(row => row.Cells[0].Value));
                     Assert.Equal(Get<string>(form, "DefaultStatus") + S(11460) + "XBTUSD" + S(11476) + "ETHUSD", Get<string>(form, "CurrentStatus"));
@@ -265,6 +269,11 @@ namespace MarketMakerHedge.Tests
                     Pump(() => !Get<bool>(form, "IsRunning"));
                     Assert.Equal(110d, Get<Dictionary<string, double>>(form, "Balances")["XBTUSD"], 6);
                     Assert.Equal(90d, Get<Dictionary<string, double>>(form, "AskSizeBySymbol")["XBTUSD"], 6);
+                    // A restart empties the legs while the candles are on their way: the run throws
+                    // and still frees its re-entry guard.
+                    Raise(form, "ChartTimer");
+                    Get<List<string>>(form, "SubscribedChannels").Clear();
+                    Pump(() => !Get<bool>(form, "IsRunning"));
                 }
             });
         }
@@ -296,6 +305,14 @@ namespace MarketMakerHedge.Tests
                 Assert.Equal(Get<Dictionary<string, int>>(form, "BidRowBySymbol"), Get<Dictionary<string, int>>(form, "AskRowBySymbol"));
                 // The signed order stops at its hidden content type; the log keeps the sell it built.
                 Assert.Contains(S(14048) + string.Concat(S(7016), "XBTUSD", S(7042), S(13104), S(7070), "3", S(7592)), Log(form));
+                // The per-second copy of the pass opens the hedge the same way.
+                Set(form, "IsFlat", true);
+                using (new Exchange("{\"orderID\":\"o1\"}"))
+                {
+                    Call(form, "CalledPerSecond");
+                    Pump(() => !Get<bool>(form, "IsAuthenticated"));
+                }
+                Assert.False(Get<bool>(form, "IsFlat"));
             });
         }
 

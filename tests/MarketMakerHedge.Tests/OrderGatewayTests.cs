@@ -160,8 +160,12 @@ namespace MarketMakerHedge.Tests
                 Assert.Equal((1700000000000d).ToString(), await OrderGateway.GetServerTimeAsync());
                 Assert.Equal(42, await OrderGateway.GetLatencyAsync());
             }
-            using (new Exchange("\"12345.5\""))
+            using (Exchange exchange = new Exchange("\"12345.5\""))
+            {
                 Assert.Equal("12345.5", await OrderGateway.GetLastPriceAsync("XBTUSD"));
+                // The symbol travels in the signed call's JSON body.
+                Assert.EndsWith(" " + S(7694) + "XBTUSD" + S(7274), exchange.Seen().Single());
+            }
         }
 
         public static readonly object[][] Rejected =

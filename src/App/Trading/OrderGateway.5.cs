@@ -43,8 +43,8 @@ namespace App.Trading
                     client.DefaultRequestHeaders.Add("X-Api-Key", (string)ApiKey);
                     client.DefaultRequestHeaders.Add("X-Signature", signature);
                     // The address is sharedState followed by url, while the signature covers
-                    // "/api" + url.
-                    using (var resp = await client.GetAsync(new Uri(sharedState + url)))
+                    // "/api" + url. A JSON body is posted; without one the request is a GET.
+                    using (var resp = await (json == "" ? client.GetAsync(new Uri(sharedState + url)) : client.PostAsync(new Uri(sharedState + url), byteContent)))
                     {
                         // The body is returned whatever the HTTP status, because no status check
                         // is made.
