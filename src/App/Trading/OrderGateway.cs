@@ -1,417 +1,360 @@
-using Newtonsoft.Json;
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
-
+using System.Windows.Forms;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Security.Cryptography;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System.IO;
 namespace App.Trading
 {
-	internal partial class OrderGateway
-	{
-		public partial class OrderItem
-		{
-			/// <summary>
-			/// Non-nullable, unlike OrderPayload.CurrentQty. An absent key leaves 0 and a JSON null
-			/// makes Json.NET throw, so a missing quantity cannot be told apart from zero.
-			/// </summary>
-			[JsonProperty("currentQty")]
-			public double CurrentQty
-			{
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				get
-				{
-					return size;
-				}
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				set
-				{
-					size = value;
-				}
-			}
-		}
+    internal partial class OrderGateway
+    {
+        /// <summary>
+        /// Last known price per symbol, shared by every caller because it is static. A plain
+        /// Dictionary has no locking, so concurrent writers need outside coordination.
+        /// </summary>
+        public static Dictionary<string, double> Prices = new Dictionary<string, double>();
+        /// <summary>
+        /// Balance per asset, shared process-wide like Prices.
+        /// </summary>
+        public static Dictionary<string, double> Balances = new Dictionary<string, double>();
+        /// <summary>
+        /// Held as object; the signing and request paths must cast it to the type they expect
+        /// before use.
+        /// </summary>
+        public static object ApiKey = null;
+        public static object ApiSecret = null;
+        public static object BaseUrl = null;
+        
+        /// <summary>
+        /// Order defaults start at zero until the caller sets them, so an unset default sends a
+        /// zero quantity or price.
+        /// </summary>
+        public static double DefaultQuantity = 0.0;
+        public static double DefaultPrice = 0.0;
+        public static double Leverage;
+        /// <summary>
+        /// Highest nonce handed out so far. It is static, so every request in the process draws
+        /// from one rising sequence.
+        /// </summary>
+        public static long LastNonce = 0;
+        private static object sharedState = System.Configuration.ConfigurationManager.AppSettings["ExchangeBaseUrl"];
+        private static object stateHandle;
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public OrderGateway()
+        {
+            // Runs before InitializeDependencies; keep this order when adding setup steps.
+            Resources2.ResourceStrings.osKJNfbPRl();
+            InitializeDependencies();
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static bool IsStateEmpty()
+        {
+            // True until stateHandle has been assigned, which GetStateInstance relies on to return
+            // a usable instance.
+            return stateHandle == null;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void ResetSession()
+        {
+            Resources2.ResourceStrings.osKJNfbPRl();
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void InitializeDependencies()
+        {
+            Bootstrapper.Startup.ElxsP1lzuQRFj();
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static object LookupString(int index)
+        {
+            return Resources2.ResourceStrings.RYVJr5LpfR(index);
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static OrderGateway GetStateInstance()
+        {
+            // The cast returns null while IsStateEmpty is true, so callers should check that
+            // first.
+            return (OrderGateway)stateHandle;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static string ToHexString(object bytes)
+        {
+            // Two hex characters per byte, so the builder never has to grow; 32 bytes reserve 64
+            // characters.
+            StringBuilder builder = new StringBuilder(((Array) bytes).Length * 2);
+            // bytes must be a byte[]; any other array type passes the Length read above but throws
+            // InvalidCastException here.
+            byte[] data = (byte[]) bytes;
+            for (int i = 0; i < data.Length; i++)
+            {
+                byte value = data[i];
+                // Appends one formatted entry per byte, in array order, so the output keeps the
+                // byte order of the input.
+                LogWriter.OJOluKQZ5(builder, (string) LookupString(0), (object) value, LogWriter.E1kEEJtr0);
+            }
 
-		/// <summary>
-		/// Every numeric member is nullable, so a reply that omits a figure or sends null leaves it
-		/// null instead of 0 or a deserialization error. Callers must check HasValue.
-		/// </summary>
-		public class OrderPayload
-		{
-			/// <summary>
-			/// Never hides each backing field from debugger windows so only the property shows.
-			/// NoInlining on the accessors keeps every get and set as a real call.
-			/// </summary>
-			[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-			private string symbol;
-
-			[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-			private double? unrealisedPnl;
-
-			[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-			private double? avgEntryPrice;
-
-			[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-			private double? currentQty;
-
-			[JsonProperty("symbol")]
-			public string Symbol
-			{
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				get
-				{
-					return symbol;
-				}
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				set
-				{
-					symbol = value;
-				}
-			}
-
-			[JsonProperty("unrealisedPnl")]
-			public double? UnrealisedPnl
-			{
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				get
-				{
-					return unrealisedPnl;
-				}
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				set
-				{
-					unrealisedPnl = value;
-				}
-			}
-
-			[JsonProperty("avgEntryPrice")]
-			public double? AvgEntryPrice
-			{
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				get
-				{
-					return avgEntryPrice;
-				}
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				set
-				{
-					avgEntryPrice = value;
-				}
-			}
-
-			[JsonProperty("currentQty")]
-			public double? CurrentQty
-			{
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				get
-				{
-					return currentQty;
-				}
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				set
-				{
-					currentQty = value;
-				}
-			}
-		}
-
-		public class OrderResult
-		{
-			[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-			private string symbol;
-
-			[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-			private string orderId;
-
-			[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-			private string side;
-
-			[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-			private int? leavesQty;
-
-			[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-			private double? price;
-
-			[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-			private string orderType;
-
-			[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-			private string orderStatus;
-
-			[JsonProperty("symbol")]
-			public string Symbol
-			{
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				get
-				{
-					return symbol;
-				}
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				set
-				{
-					symbol = value;
-				}
-			}
-
-			/// <summary>
-			/// The wire name is "orderID". Json.NET matches names case-insensitively when reading
-			/// but writes exactly this name, so the attribute, not the property name, decides what
-			/// is sent.
-			/// </summary>
-			[JsonProperty("orderID")]
-			public string OrderId
-			{
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				get
-				{
-					return orderId;
-				}
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				set
-				{
-					orderId = value;
-				}
-			}
-
-			/// <summary>
-			/// Side, type and status are kept as the raw strings the server sends, and nothing here
-			/// checks them against a fixed set of values.
-			/// </summary>
-			[JsonProperty("side")]
-			public string Side
-			{
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				get
-				{
-					return side;
-				}
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				set
-				{
-					side = value;
-				}
-			}
-
-			[JsonProperty("leavesQty")]
-			public int? LeavesQty
-			{
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				get
-				{
-					return leavesQty;
-				}
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				set
-				{
-					leavesQty = value;
-				}
-			}
-
-			[JsonProperty("price")]
-			public double? Price
-			{
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				get
-				{
-					return price;
-				}
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				set
-				{
-					price = value;
-				}
-			}
-
-			[JsonProperty("ordType")]
-			public string OrderType
-			{
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				get
-				{
-					return orderType;
-				}
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				set
-				{
-					orderType = value;
-				}
-			}
-
-			[JsonProperty("ordStatus")]
-			public string OrderStatus
-			{
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				get
-				{
-					return orderStatus;
-				}
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				set
-				{
-					orderStatus = value;
-				}
-			}
-		}
-
-		public class OrderReference
-		{
-			[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-			private string symbol;
-
-			[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-			private string orderId;
-
-			[JsonProperty("symbol")]
-			public string Symbol
-			{
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				get
-				{
-					return symbol;
-				}
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				set
-				{
-					symbol = value;
-				}
-			}
-
-			[JsonProperty("orderID")]
-			public string OrderId
-			{
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				get
-				{
-					return orderId;
-				}
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				set
-				{
-					orderId = value;
-				}
-			}
-		}
-
-		public class SymbolInfo
-		{
-			[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-			private string symbol;
-
-			[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-			private double lotSize;
-
-			[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-			private double tickSize;
-
-			[JsonProperty("symbol")]
-			public string Symbol
-			{
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				get
-				{
-					return symbol;
-				}
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				set
-				{
-					symbol = value;
-				}
-			}
-
-			/// <summary>
-			/// An absent lotSize or tickSize deserializes as 0 and a null one throws, so a zero
-			/// here cannot be told apart from a zero sent by the server.
-			/// </summary>
-			[JsonProperty("lotSize")]
-			public double LotSize
-			{
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				get
-				{
-					return lotSize;
-				}
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				set
-				{
-					lotSize = value;
-				}
-			}
-
-			[JsonProperty("tickSize")]
-			public double TickSize
-			{
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				get
-				{
-					return tickSize;
-				}
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				set
-				{
-					tickSize = value;
-				}
-			}
-		}
-
-		public class PageInfo
-		{
-			[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-			private double timestamp;
-
-			/// <summary>
-			/// Stored as a plain number with no conversion to DateTime, unlike Candle.Timestamp.
-			/// </summary>
-			[JsonProperty("timestamp")]
-			public double Timestamp
-			{
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				get
-				{
-					return timestamp;
-				}
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				set
-				{
-					timestamp = value;
-				}
-			}
-		}
-
-		public partial class Candle
-		{
-			[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-			private DateTime timestamp;
-
-			[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-			private double open;
-
-			[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-			private double high;
-
-			[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-			private double low;
-
-			[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-			private double close;
-
-			[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-			private long volume;
-
-			/// <summary>
-			/// With default settings Json.NET parses an ISO 8601 string here, giving Kind Utc for a
-			/// trailing "Z" and converting an offset to local time.
-			/// </summary>
-			[JsonProperty("timestamp")]
-			public DateTime Timestamp
-			{
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				get
-				{
-					return timestamp;
-				}
-				[MethodImpl(MethodImplOptions.NoInlining)]
-				set
-				{
-					timestamp = value;
-				}
-			}
-		}
-	}
+            // An empty array yields an empty string.
+            return ExceptionReader.OJOluKQZ5(builder, ExceptionReader.hNnZDV8bu);
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static byte[] ComputeHmac(object key, object data)
+        {
+            // The key must be a byte[] and is used as the HMAC-SHA256 secret. The digest is always
+            // 32 bytes, whatever the length of data.
+            HMACSHA256 hmac = new HMACSHA256((byte[]) key);
+            try
+            {
+                return Keystone.OJOluKQZ5(hmac, (byte[]) data, Keystone.Instance);
+            }
+            finally
+            {
+                // Disposing in finally releases the keyed hash even when hashing throws.
+                if (hmac != null)
+                    DisposableHelper.OJOluKQZ5(hmac, DisposableHelper.fbfftVNgA);
+            }
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static long NextNonce()
+        {
+            // Fixed reference point. Both times go through the same conversion, so the nonce is
+            // the scaled distance from this date to now.
+            DateTime epoch = new DateTime(1990, 1, 1);
+            DateTime now = ClockSource.OJOluKQZ5(ClockSource.Ge6nQcEVe);
+            // Each side is divided by 1000 before the subtraction, so one step of the nonce is a
+            // thousand units of the converted value.
+            long nonce = TimeConverter.OJOluKQZ5(ref now, TimeConverter.n2emLOKGx) / 1000L -
+                         TimeConverter.OJOluKQZ5(ref epoch, TimeConverter.n2emLOKGx) / 1000L;
+            // The nonce must strictly increase. Two calls within one step, or a clock that moved
+            // back, would otherwise repeat or lower it. With LastNonce = 500 and a computed 500
+            // (or 480), the result is 501.
+            if (nonce <= LastNonce)
+                nonce = LastNonce + 1;
+            // Recorded before returning so the next call compares against it.
+            LastNonce = nonce;
+            return nonce;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [DebuggerStepThrough]
+        private static Task<string> PostJsonAsync(object json, object url)
+        {
+            return FetchPageAsync((string) url);
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [DebuggerStepThrough]
+        [AsyncStateMachine(typeof(OrderGateway.JsonPostStateMachine))]
+        private static Task<string> PostSignedJsonAsync(object json, object url)
+        {
+            // Same pattern as PostJsonAsync, with its own state machine type for the body.
+            OrderGateway.JsonPostStateMachine stateMachine = new OrderGateway.JsonPostStateMachine();
+            stateMachine.json = (string) json;
+            stateMachine.url = (string) url;
+            stateMachine.Builder = AsyncTaskMethodBuilder<string>.Create();
+            stateMachine.State = -1;
+            AsyncTaskMethodBuilder<string> builder = stateMachine.Builder;
+            builder.Start(ref stateMachine);
+            return stateMachine.Builder.Task;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [DebuggerStepThrough]
+        [AsyncStateMachine(typeof(OrderGateway.PostJsonStateMachine))]
+        private static Task<string> SendPrivateAsync(object json, object url)
+        {
+            // Same pattern; the json and url casts throw here, before any request is sent, when
+            // the arguments are not strings.
+            OrderGateway.PostJsonStateMachine stateMachine = new OrderGateway.PostJsonStateMachine();
+            stateMachine.json = (string) json;
+            stateMachine.url = (string) url;
+            stateMachine.Builder = AsyncTaskMethodBuilder<string>.Create();
+            stateMachine.State = -1;
+            AsyncTaskMethodBuilder<string> builder = stateMachine.Builder;
+            builder.Start(ref stateMachine);
+            return stateMachine.Builder.Task;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [DebuggerStepThrough]
+        private static Task<string> SendPublicAsync(object json, object url)
+        {
+            return SendPublicAsync((string) json, (string) url);
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [DebuggerStepThrough]
+        [AsyncStateMachine(typeof(OrderGateway.PlaceOrderStateMachine))]
+        public static Task<OrderResult> PlaceOrderAsync(object symbol, object side, double quantity, double price)
+        {
+            // The limit order's symbol and side must be strings. quantity and price are passed
+            // through exactly as given, with no check for zero or negative values here.
+            OrderGateway.PlaceOrderStateMachine stateMachine = new OrderGateway.PlaceOrderStateMachine();
+            stateMachine.symbol = (string) symbol;
+            stateMachine.side = (string) side;
+            stateMachine.quantity = quantity;
+            stateMachine.price = price;
+            stateMachine.Builder = AsyncTaskMethodBuilder<OrderResult>.Create();
+            stateMachine.State = -1;
+            AsyncTaskMethodBuilder<OrderResult> builder = stateMachine.Builder;
+            builder.Start(ref stateMachine);
+            return stateMachine.Builder.Task;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [DebuggerStepThrough]
+        [AsyncStateMachine(typeof(OrderGateway.CancelOrderState))]
+        public static Task<string> CancelOrderAsync(object orderId)
+        {
+            // orderId must be a string; a null passes the cast and reaches the state machine as
+            // null.
+            OrderGateway.CancelOrderState stateMachine = new OrderGateway.CancelOrderState();
+            stateMachine.ID = (string) orderId;
+            stateMachine.Builder = AsyncTaskMethodBuilder<string>.Create();
+            stateMachine.State = -1;
+            AsyncTaskMethodBuilder<string> builder = stateMachine.Builder;
+            builder.Start(ref stateMachine);
+            return stateMachine.Builder.Task;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [DebuggerStepThrough]
+        public static Task<List<OrderResult>> GetOrdersAsync(object symbol)
+        {
+            return GetOrderBooks((string) symbol);
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [DebuggerStepThrough]
+        public static Task<List<OrderItem>> GetPositionsAsync(object symbol)
+        {
+            return GetPositionsAsync((string) symbol);
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [DebuggerStepThrough]
+        public static Task<OrderResult> PlaceMarketOrderAsync(object symbol, object side, double quantity)
+        {
+            return SubmitOrderAsync((string) symbol, (string) side, quantity);
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [DebuggerStepThrough]
+        public static Task<string> GetLastPriceAsync(object symbol)
+        {
+            return GetLastPriceAsync((string) symbol);
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [DebuggerStepThrough]
+        public static Task<string> GetFundingRateAsync(object symbol)
+        {
+            return GetFundingRateAsync((string) symbol);
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [DebuggerStepThrough]
+        public static Task<string> GetServerTimeAsync()
+        {
+            return FetchContentAsync();
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [DebuggerStepThrough]
+        public static Task<List<Candle>> GetCandlesAsync(object symbol, object timeframe, int count)
+        {
+            return GetCandlesAsync((string) symbol, (string) timeframe, count);
+        }
+        [AsyncStateMachine(typeof(OrderGateway.GetBalanceState))]
+        [DebuggerStepThrough]
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static Task<AccountBalance> GetBalanceAsync(object symbol)
+        {
+            // symbol selects which balance to read; the result is an AccountBalance.
+            OrderGateway.GetBalanceState stateMachine = new OrderGateway.GetBalanceState();
+            stateMachine.symbol = (string) symbol;
+            stateMachine.Builder = AsyncTaskMethodBuilder<AccountBalance>.Create();
+            stateMachine.State = -1;
+            AsyncTaskMethodBuilder<AccountBalance> builder = stateMachine.Builder;
+            builder.Start(ref stateMachine);
+            return stateMachine.Builder.Task;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [DebuggerStepThrough]
+        public static Task<List<OrderResult>> GetTradesAsync(object symbol)
+        {
+            return GetOrderBooks((string) symbol);
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [DebuggerStepThrough]
+        public static Task<List<SymbolInfo2>> GetSymbolsAsync()
+        {
+            return ListSymbolsAsync();
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [DebuggerStepThrough]
+        public static Task<string> GetServerInfoAsync()
+        {
+            return GetBalanceTextAsync();
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [DebuggerStepThrough]
+        public static Task<int?> GetLatencyAsync()
+        {
+            return GetReferrerAccountAsync();
+        }
+        public partial class OrderItem
+        {
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            private string symbol2;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            private double unrealisedPnl;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            private double avgEntryPrice;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            private double size;
+            internal static object sharedCache;
+            /// <summary>
+            /// JSON names must match the server's field names exactly. A name that does not match
+            /// leaves the property at its default (null or 0) instead of raising an error.
+            /// </summary>
+            [JsonProperty("symbol")]
+            public string Symbol
+            {
+                [MethodImpl(MethodImplOptions.NoInlining)]
+                get
+                {
+                    return this.symbol2;
+                }
+                [MethodImpl(MethodImplOptions.NoInlining)]
+                set
+                {
+                    this.symbol2 = value;
+                }
+            }
+            /// <summary>
+            /// The JSON spelling "unrealisedPnl" must be kept as it is to bind.
+            /// </summary>
+            [JsonProperty("unrealisedPnl")]
+            public double UnrealisedPnl
+            {
+                [MethodImpl(MethodImplOptions.NoInlining)]
+                set
+                {
+                    this.unrealisedPnl = value;
+                }
+                [MethodImpl(MethodImplOptions.NoInlining)]
+                get
+                {
+                    return this.unrealisedPnl;
+                }
+            }
+            [JsonProperty("avgEntryPrice")]
+            public double AvgEntryPrice
+            {
+                [MethodImpl(MethodImplOptions.NoInlining)]
+                get
+                {
+                    return this.avgEntryPrice;
+                }
+                [MethodImpl(MethodImplOptions.NoInlining)]
+                set
+                {
+                    this.avgEntryPrice = value;
+                }
+            }
+        }
+    }
 }
