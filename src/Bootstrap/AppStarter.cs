@@ -12,10 +12,10 @@ namespace Bootstrap
 		private static void Main()
 		{
 			// Runs the startup calls in this order before the main form is created and shown.
-			StateReset.OJOluKQZ5(StateReset.b28pPDufZ0);
-			Tundra.OJOluKQZ5(false, Tundra.SecondaryInstance);
+			Application.EnableVisualStyles();
+			Application.SetCompatibleTextRenderingDefault(false);
 			Bootstrapper.Startup.ElxsP1lzuQRFj();
-			HNDqJSpAUmibxlIc3k9.OJOluKQZ5(new Form1(), HNDqJSpAUmibxlIc3k9.rQtpN57MKP);
+			Application.Run(new Form1());
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using App.Trading;
 using System;
+using System.Drawing;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 
@@ -14,14 +15,14 @@ namespace MarketMakerHedge
         /// </summary>
         private async Task InitializeAsync()
         {
-            Savelog("★保有ポジション有無チェック！！", LogCategory.Get(LogCategory.Notice));
+            Savelog("★保有ポジション有無チェック！！", Color.Blue);
             var positions = await OrderGateway.GetPositionsAsync("");
 
             // A negative DefaultPrice aborts before any order is sent; zero skips closing but
             // still goes on to the order cancellation step.
             if (OrderGateway.DefaultPrice < 0d)
             {
-                Savelog("★処理を中断しました", LogCategory.Get(LogCategory.Alert));
+                Savelog("★処理を中断しました", Color.Red);
                 IsConnected = false;
                 return;
             }
@@ -37,31 +38,31 @@ namespace MarketMakerHedge
                     // a sell of that quantity, a short one with a buy of its absolute value.
                     if (positions[i].CurrentQty > 0d)
                     {
-                        var result = await OrderGateway.PlaceMarketOrderAsync(positions[i].Symbol, "sell", AccessorCache.ReadPrice(positions[i]));
+                        var result = await OrderGateway.PlaceMarketOrderAsync(positions[i].Symbol, "sell", positions[i].CurrentQty);
                         // A null result ends the whole run at once, so positions after this one
                         // stay open and no orders are cancelled.
                         if (result == null)
                         {
-                            Savelog("★決済注文エラー(" + OrderGateway.BaseUrl + ")", LogCategory.Get(LogCategory.Alert));
+                            Savelog("★決済注文エラー(" + OrderGateway.BaseUrl + ")", Color.Red);
                             IsConnected = false;
                             return;
                         }
-                        Savelog("●決済注文：" + AccessorCache.ReadPayload(result) + " を送信しました", LogCategory.Get(LogCategory.Order));
+                        Savelog("●決済注文：" + result.OrderId + " を送信しました", Color.Green);
                         // The logged quantity is always the absolute value, even in the branch
                         // that sent it signed.
-                        Savelog("●" + AccessorCache.ReadTag(positions[i]) + "：数量 " + Math.Abs(AccessorCache.ReadPrice(positions[i])) + " を決済", LogCategory.Get(LogCategory.Detail));
+                        Savelog("●" + positions[i].Symbol + "：数量 " + Math.Abs(positions[i].CurrentQty) + " を決済", Color.Black);
                     }
                     else
                     {
-                        var result = await OrderGateway.PlaceMarketOrderAsync(positions[i].Symbol, "buy", Math.Abs(AccessorCache.ReadPrice(positions[i])));
+                        var result = await OrderGateway.PlaceMarketOrderAsync(positions[i].Symbol, "buy", Math.Abs(positions[i].CurrentQty));
                         if (result == null)
                         {
-                            Savelog("★決済注文エラー(" + OrderGateway.BaseUrl + ")", LogCategory.Get(LogCategory.Alert));
+                            Savelog("★決済注文エラー(" + OrderGateway.BaseUrl + ")", Color.Red);
                             IsConnected = false;
                             return;
                         }
-                        Savelog("●決済注文：" + AccessorCache.ReadPayload(result) + " を送信しました", LogCategory.Get(LogCategory.Order));
-                        Savelog("●" + AccessorCache.ReadTag(positions[i]) + "：数量 " + Math.Abs(AccessorCache.ReadPrice(positions[i])) + " を決済", LogCategory.Get(LogCategory.Detail));
+                        Savelog("●決済注文：" + result.OrderId + " を送信しました", Color.Green);
+                        Savelog("●" + positions[i].Symbol + "：数量 " + Math.Abs(positions[i].CurrentQty) + " を決済", Color.Black);
                     }
                 }
             }
@@ -74,7 +75,7 @@ namespace MarketMakerHedge
             // aborts, zero skips.
             if (OrderGateway.DefaultQuantity < 0d)
             {
-                Savelog("★処理を中断しました", LogCategory.Get(LogCategory.Alert));
+                Savelog("★処理を中断しました", Color.Red);
                 IsConnected = false;
                 return;
             }
@@ -83,12 +84,12 @@ namespace MarketMakerHedge
             if (OrderGateway.DefaultQuantity > 0d && orders != null)
             {
                 // 未約定注文の取消
-                for (int j = 0; j < AccessorCache.CountOrders(orders); j++)
+                for (int j = 0; j < orders.Count; j++)
                 {
                     // The cancel result is only logged; a failed cancel does not stop the loop or
                     // change IsConnected.
-                    var message = await OrderGateway.CancelOrderAsync(AccessorCache.ReadPayload(orders[j]));
-                    Savelog("●注文取消(" + message + ")", LogCategory.Get(LogCategory.Alert));
+                    var message = await OrderGateway.CancelOrderAsync(orders[j].OrderId);
+                    Savelog("●注文取消(" + message + ")", Color.Red);
                 }
             }
 
@@ -96,7 +97,7 @@ namespace MarketMakerHedge
             // above aborts before the controls change.
             if (OrderGateway.DefaultPrice < 0d)
             {
-                Savelog("★処理を中断しました", LogCategory.Get(LogCategory.Alert));
+                Savelog("★処理を中断しました", Color.Red);
                 IsConnected = false;
                 return;
             }

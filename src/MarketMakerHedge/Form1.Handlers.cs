@@ -1,10 +1,12 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Drawing;
 using System.IO;
 using System.Media;
 using System.Net.Http;
 using System.Security.Cryptography;
+using System.Text;
 using System.Windows.Forms;
 using WebSocketSharp;
 using System.Runtime.CompilerServices;
@@ -22,23 +24,23 @@ namespace MarketMakerHedge
             try
             {
                 string password = (string)BoxInt(2328);
-                bool flag = InputValidator.Invoke(ciphText, InputValidator.IsEmpty);
+                bool flag = string.IsNullOrEmpty(ciphText);
                 if (flag)
                 {
                     text = "";
                 }
                 else
                 {
-                    byte[] rgbIV = HashProvider.Invoke(Mosaic.Invoke(Mosaic.GreenInstance), initVec, HashProvider.GetBytes);
-                    byte[] sol2 = HashProvider.Invoke(Mosaic.Invoke(Mosaic.GreenInstance), sol, HashProvider.GetBytes);
-                    byte[] array = Base64Decoder.Invoke(ciphText, Base64Decoder.FromBase64);
+                    byte[] rgbIV = Encoding.ASCII.GetBytes(initVec);
+                    byte[] sol2 = Encoding.ASCII.GetBytes(sol);
+                    byte[] array = Convert.FromBase64String(ciphText);
                     PasswordDeriveBytes passwordDeriveBytes = new PasswordDeriveBytes(password, sol2, cryptographicAlgorithm, passIter);
-                    byte[] rgbKey = KeyDerivationHelper.Invoke(passwordDeriveBytes, keySize / 8, KeyDerivationHelper.GetBytes);
+                    byte[] rgbKey = passwordDeriveBytes.GetBytes(keySize / 8);
                     RijndaelManaged rijndaelManaged = new RijndaelManaged();
-                    CipherModeSetter.Invoke(rijndaelManaged, CipherMode.CBC, CipherModeSetter.SetMode);
+                    rijndaelManaged.Mode = CipherMode.CBC;
                     bytes = new byte[array.Length];
                     int count = 0;
-                    ICryptoTransform transform = CryptoTransformFactory.Invoke(rijndaelManaged, rgbKey, rgbIV, CryptoTransformFactory.CreateDecryptor);
+                    ICryptoTransform transform = rijndaelManaged.CreateDecryptor(rgbKey, rgbIV);
                     try
                     {
                         MemoryStream memoryStream = new MemoryStream(array);
@@ -47,15 +49,15 @@ namespace MarketMakerHedge
                             CryptoStream cryptoStream = new CryptoStream(memoryStream, transform, CryptoStreamMode.Read);
                             try
                             {
-                                count = StreamReaderHelper.Invoke(cryptoStream, bytes, 0, bytes.Length, StreamReaderHelper.Read);
-                                DisposableHelper.Invoke(memoryStream, DisposableHelper.Close);
-                                DisposableHelper.Invoke(cryptoStream, DisposableHelper.Close);
+                                count = cryptoStream.Read(bytes, 0, bytes.Length);
+                                memoryStream.Close();
+                                cryptoStream.Close();
                             }
                             finally
                             {
                                 if (cryptoStream != null)
                                 {
-                                    DisposableHelper.Invoke(cryptoStream, DisposableHelper.Dispose);
+                                    cryptoStream.Dispose();
                                 }
                             }
                         }
@@ -63,7 +65,7 @@ namespace MarketMakerHedge
                         {
                             if (memoryStream != null)
                             {
-                                DisposableHelper.Invoke(memoryStream, DisposableHelper.Dispose);
+                                memoryStream.Dispose();
                             }
                         }
                     }
@@ -71,16 +73,16 @@ namespace MarketMakerHedge
                     {
                         if (transform != null)
                         {
-                            DisposableHelper.Invoke(transform, DisposableHelper.Dispose);
+                            transform.Dispose();
                         }
                     }
-                    DisposableHelper.Invoke(rijndaelManaged, DisposableHelper.Clear);
-                    text = ByteDecoder.Invoke(Mosaic.Invoke(Mosaic.RedInstance), bytes, 0, count, ByteDecoder.GetString);
+                    rijndaelManaged.Clear();
+                    text = Encoding.UTF8.GetString(bytes, 0, count);
                 }
             }
             catch (Exception e)
             {
-                Quarry.Invoke(Sparrow.Invoke(ExceptionReader.Invoke(e, ExceptionReader.Origin), (string)BoxInt(532), ExceptionReader.Invoke(e, ExceptionReader.Message), Sparrow.Instance), (string)BoxInt(2352), Quarry.Instance);
+                MessageBox.Show(string.Concat(e.Source, (string)BoxInt(532), e.Message), (string)BoxInt(2352));
                 text = "";
             }
             return text;
@@ -93,7 +95,7 @@ namespace MarketMakerHedge
             stateMachine.owner = this;
             stateMachine.sender = sender;
             stateMachine.Args = e;
-            stateMachine.builder = AsyncBuilderHelper.Invoke(AsyncBuilderHelper.Create);
+            stateMachine.builder = AsyncVoidMethodBuilder.Create();
             stateMachine.state = -1;
             AsyncVoidMethodBuilder builder = stateMachine.builder;
             builder.Start(ref stateMachine);
@@ -106,7 +108,7 @@ namespace MarketMakerHedge
             stateMachine.owner = this;
             stateMachine.sender = sender;
             stateMachine.Args = e;
-            stateMachine.builder = AsyncBuilderHelper.Invoke(AsyncBuilderHelper.Create);
+            stateMachine.builder = AsyncVoidMethodBuilder.Create();
             stateMachine.state = -1;
             AsyncVoidMethodBuilder builder = stateMachine.builder;
             builder.Start(ref stateMachine);
@@ -119,7 +121,7 @@ namespace MarketMakerHedge
             stateMachine.Owner = this;
             stateMachine.sender = sender;
             stateMachine.Args = e;
-            stateMachine.Builder = AsyncBuilderHelper.Invoke(AsyncBuilderHelper.Create);
+            stateMachine.Builder = AsyncVoidMethodBuilder.Create();
             stateMachine.State = -1;
             AsyncVoidMethodBuilder builder = stateMachine.Builder;
             builder.Start(ref stateMachine);
@@ -131,11 +133,11 @@ namespace MarketMakerHedge
             try
             {
                 SoundPlayer soundPlayer = new SoundPlayer(ClientOrderId);
-                DisposableHelper.Invoke(soundPlayer, DisposableHelper.Play);
+                soundPlayer.Play();
             }
             catch (Exception ex)
             {
-                Savelog(Sparrow.Invoke((string)BoxInt(2390), ExceptionReader.Invoke(ex, ExceptionReader.Message), (string)BoxInt(532), Sparrow.Instance), LogCategory.Invoke(LogCategory.Error));
+                Savelog(string.Concat((string)BoxInt(2390), ex.Message, (string)BoxInt(532)), Color.Red);
             }
         }
 
@@ -145,11 +147,11 @@ namespace MarketMakerHedge
             try
             {
                 SoundPlayer soundPlayer = new SoundPlayer(LastAskText);
-                DisposableHelper.Invoke(soundPlayer, DisposableHelper.Play);
+                soundPlayer.Play();
             }
             catch (Exception ex)
             {
-                Savelog(Sparrow.Invoke((string)BoxInt(2456), ExceptionReader.Invoke(ex, ExceptionReader.Message), (string)BoxInt(532), Sparrow.Instance), LogCategory.Invoke(LogCategory.Error));
+                Savelog(string.Concat((string)BoxInt(2456), ex.Message, (string)BoxInt(532)), Color.Red);
             }
         }
 
@@ -162,7 +164,7 @@ namespace MarketMakerHedge
                 bool num2 = components != null;
                 if (num2)
                 {
-                    DisposableHelper.Invoke(components, DisposableHelper.Dispose);
+                    components.Dispose();
                 }
             }
             base.Dispose(disposing);

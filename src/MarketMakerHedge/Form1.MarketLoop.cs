@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using WebSocketSharp;
@@ -37,7 +38,7 @@ namespace MarketMakerHedge
                     bool stalled = LastRequestId.Substring(LastRequestId.Length - 5, 5) == (string)BoxInt(1522);
                     if (stalled)
                     {
-                        Savelog((string)BoxInt(1536), LogCategory.OJOluKQZ5(LogCategory.d3PWSlr3J));
+                        Savelog((string)BoxInt(1536), Color.Red);
                         // The last character is swapped before reconnecting so the same
                         // five-character run does not match again on the next tick and trigger a
                         // second reconnect.
@@ -63,24 +64,24 @@ namespace MarketMakerHedge
                             {
                                 if (Socket.IsAlive)
                                 {
-                                    Savelog((string)BoxInt(1740), LogCategory.OJOluKQZ5(LogCategory.MTJLyrWSv));
+                                    Savelog((string)BoxInt(1740), Color.Blue);
                                     break;
                                 }
                                 // The wait lasts up to five times 3000 ms, about 15 seconds, and
                                 // leaves the form responsive while it polls.
                                 await Task.Delay(3000);
-                                Savelog((string)BoxInt(1654), LogCategory.OJOluKQZ5(LogCategory.Ptg9CaaAgt));
+                                Savelog((string)BoxInt(1654), Color.Gray);
                                 attempt++;
                             }
                         } catch (Exception ex)
                         {
-                            Savelog((string)BoxInt(1814) + ex.Message + (string)BoxInt(532), LogCategory.OJOluKQZ5(LogCategory.d3PWSlr3J));
+                            Savelog((string)BoxInt(1814) + ex.Message + (string)BoxInt(532), Color.Red);
                         }
                     }
                 }
             } catch (Exception ex)
             {
-                Savelog((string)BoxInt(1878) + ex.Message + Resources2.ResourceStrings.RYVJr5LpfR(532), LogCategory.OJOluKQZ5(LogCategory.d3PWSlr3J));
+                Savelog((string)BoxInt(1878) + ex.Message + Resources2.ResourceStrings.RYVJr5LpfR(532), Color.Red);
             }
 
             try
@@ -124,7 +125,7 @@ namespace MarketMakerHedge
                 PositionsGrid.Rows[7].Cells[1].Value = LastOrderId;
             } catch (Exception ex)
             {
-                Savelog((string)BoxInt(2038) + ex.Message + (string)BoxInt(532), LogCategory.OJOluKQZ5(LogCategory.d3PWSlr3J));
+                Savelog((string)BoxInt(2038) + ex.Message + (string)BoxInt(532), Color.Red);
                 LastOrderId = (string)BoxInt(2124);
                 PositionsGrid.Rows[7].Cells[1].Value = LastOrderId;
             }

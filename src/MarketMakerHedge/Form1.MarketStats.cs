@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -25,7 +26,7 @@ namespace MarketMakerHedge
 
                 if (SubscribedChannels == null || SubscribedChannels.Count <= 0)
                 {
-                    Savelog("No subscribed symbols", LogCategory.Get(LogCategory.Error));
+                    Savelog("No subscribed symbols", Color.Red);
                     IsRunning = false;
                     return;
                 }
@@ -37,7 +38,7 @@ namespace MarketMakerHedge
                     // the whole run, leaving earlier symbols already updated.
                     if (Bars == null || Bars.Count < LookbackDays)
                     {
-                        Savelog("Candle data unavailable: " + SubscribedChannels[SymbolIndex] + " - " + OrderGateway.BaseUrl + " - ", LogCategory.Get(LogCategory.Error));
+                        Savelog("Candle data unavailable: " + SubscribedChannels[SymbolIndex] + " - " + OrderGateway.BaseUrl + " - ", Color.Red);
                         IsRunning = false;
                         return;
                     }
@@ -61,7 +62,7 @@ namespace MarketMakerHedge
 
                     if (!Balances.ContainsKey(SubscribedChannels[SymbolIndex]) || !AskSizeBySymbol.ContainsKey(SubscribedChannels[SymbolIndex]))
                     {
-                        Savelog("Missing price entry: " + SubscribedChannels[SymbolIndex] + " - ", LogCategory.Get(LogCategory.Error));
+                        Savelog("Missing price entry: " + SubscribedChannels[SymbolIndex] + " - ", Color.Red);
                         IsRunning = false;
                         return;
                     }

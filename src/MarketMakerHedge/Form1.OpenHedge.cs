@@ -8,6 +8,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
 using System.Windows.Forms.VisualStyles;
@@ -55,7 +56,7 @@ namespace MarketMakerHedge
 					// Marking the machine finished before reporting the exception keeps it from
 					// ever resuming.
 					State = -2;
-					ExceptionLogger.OJOluKQZ5(ref Builder, ex, ExceptionLogger.UdMUbQmHu6);
+					Builder.SetException(ex);
 					return;
 				}
 				if (!finished)
@@ -63,7 +64,7 @@ namespace MarketMakerHedge
 					return;
 				}
 				State = -2;
-				MachineDisposer.OJOluKQZ5(ref Builder, MachineDisposer.sjBUgUftvo);
+				Builder.SetResult();
 			}
 
 			void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
@@ -105,13 +106,13 @@ namespace MarketMakerHedge
 				// saved or placed.
 				if (form.PnlTotal <= -99d)
 				{
-					form.Savelog(ResourceStrings.RYVJr5LpfR(16212), LogCategory.OJOluKQZ5(LogCategory.d3PWSlr3J));
+					form.Savelog(ResourceStrings.RYVJr5LpfR(16212), Color.Red);
 					return true;
 				}
 				form.IsAuthenticated = true;
 				Form1.Win32.WritePrivateProfileString(ResourceStrings.RYVJr5LpfR(10820), ResourceStrings.RYVJr5LpfR(10888), ResourceStrings.RYVJr5LpfR(1052), form.SessionToken);
 				Form1.Win32.WritePrivateProfileString(ResourceStrings.RYVJr5LpfR(10820), ResourceStrings.RYVJr5LpfR(10874), ResourceStrings.RYVJr5LpfR(8626), form.SessionToken);
-				Form1.Win32.WritePrivateProfileString(ResourceStrings.RYVJr5LpfR(10820), ResourceStrings.RYVJr5LpfR(10850), NumberFormatter.OJOluKQZ5(ref form.PnlTotal, NumberFormatter.tXqZ3EWZbd), form.SessionToken);
+				Form1.Win32.WritePrivateProfileString(ResourceStrings.RYVJr5LpfR(10820), ResourceStrings.RYVJr5LpfR(10850), form.PnlTotal.ToString(), form.SessionToken);
 				Form1.Win32.WritePrivateProfileString(ResourceStrings.RYVJr5LpfR(10820), ResourceStrings.RYVJr5LpfR(10832), ResourceStrings.RYVJr5LpfR(1052), form.SessionToken);
 				form.IsSellSide = true;
 				form.IsBuySide = false;
@@ -139,18 +140,18 @@ namespace MarketMakerHedge
 				dictEnumerator = default(Dictionary<string, int>.Enumerator);
 				form.AskPrice2 = form.PnlTotal;
 				form.Leverage = 1;
-				form.Savelog(fQQVveU5Q6CyZD4sthD.OJOluKQZ5(ResourceStrings.RYVJr5LpfR(13532), DecimalRounder.OJOluKQZ5(form.PnlTotal, 2, DecimalRounder.Y2ZZy5ORxW), ResourceStrings.RYVJr5LpfR(13094), fQQVveU5Q6CyZD4sthD.slXU31MtLh), LogCategory.OJOluKQZ5(LogCategory.MTJLyrWSv));
+				form.Savelog(string.Concat(ResourceStrings.RYVJr5LpfR(13532), Math.Round(form.PnlTotal, 2), ResourceStrings.RYVJr5LpfR(13094)), Color.Blue);
 				// Throws KeyNotFoundException if the main exchange has no bid price yet, before
 				// any order is sent.
 				double bidPrice = form.BidPriceBySymbol[form.ChannelName];
-				form.Savelog(StringJoiner.OJOluKQZ5(new string[]
+				form.Savelog(string.Concat(new string[]
 				{
 					ResourceStrings.RYVJr5LpfR(13794),
 					form.ChannelName,
 					ResourceStrings.RYVJr5LpfR(13588),
-					iZebVMUPN2mMJTcjtoj.OJOluKQZ5(ref bidPrice, Willow.OJOluKQZ5(ResourceStrings.RYVJr5LpfR(12696), new string('#', 339), Willow.Instance), iZebVMUPN2mMJTcjtoj.NTBUBA2CfN),
+					bidPrice.ToString(string.Concat(ResourceStrings.RYVJr5LpfR(12696), new string('#', 339))),
 					ResourceStrings.RYVJr5LpfR(532)
-				}, StringJoiner.JXHzBfUT1), LogCategory.OJOluKQZ5(LogCategory.MTJLyrWSv));
+				}), Color.Blue);
 				Form1.Win32.WritePrivateProfileString(ResourceStrings.RYVJr5LpfR(10820), ResourceStrings.RYVJr5LpfR(10900), ResourceStrings.RYVJr5LpfR(8626), form.SessionToken);
 				form.IsFlat = false;
 				// The main exchange order must come first; the channel orders are only placed
@@ -174,11 +175,11 @@ namespace MarketMakerHedge
 				// and the session is marked unauthenticated.
 				if (current == null)
 				{
-					form.Savelog(Sparrow.OJOluKQZ5(ResourceStrings.RYVJr5LpfR(14048), (string)OrderGateway.BaseUrl, ResourceStrings.RYVJr5LpfR(532), Sparrow.Instance), LogCategory.OJOluKQZ5(LogCategory.d3PWSlr3J));
+					form.Savelog(string.Concat(ResourceStrings.RYVJr5LpfR(14048), (string)OrderGateway.BaseUrl, ResourceStrings.RYVJr5LpfR(532)), Color.Red);
 					form.IsAuthenticated = false;
 					return true;
 				}
-				form.Savelog(Sparrow.OJOluKQZ5(ResourceStrings.RYVJr5LpfR(13958), (string)ReadEntryValue(current), ResourceStrings.RYVJr5LpfR(13252), Sparrow.Instance), LogCategory.OJOluKQZ5(LogCategory.S3uUmqYZOi));
+				form.Savelog(string.Concat(ResourceStrings.RYVJr5LpfR(13958), (string)ReadEntryValue(current), ResourceStrings.RYVJr5LpfR(13252)), Color.Green);
 				// The index lives on the machine so the loop can resume at the same channel after
 				// an await.
 				index = 0;
@@ -192,19 +193,19 @@ namespace MarketMakerHedge
 				{
 					// The main exchange is also in the subscription list, and this check decides
 					// which entries get an order.
-					if (Rivet.OJOluKQZ5(form.SubscribedChannels[index], form.ChannelName, Rivet.Fallback))
+					if (form.SubscribedChannels[index] != form.ChannelName)
 					{
 						// Each hedge order is sized from the bid rows, while the logged price
 						// comes from the ask prices of that channel.
 						double askPrice = form.AskPriceBySymbol[form.SubscribedChannels[index]];
-						form.Savelog(StringJoiner.OJOluKQZ5(new string[]
+						form.Savelog(string.Concat(new string[]
 						{
 							ResourceStrings.RYVJr5LpfR(13566),
 							form.SubscribedChannels[index],
 							ResourceStrings.RYVJr5LpfR(13814),
-							iZebVMUPN2mMJTcjtoj.OJOluKQZ5(ref askPrice, Willow.OJOluKQZ5(ResourceStrings.RYVJr5LpfR(12696), new string('#', 339), Willow.Instance), iZebVMUPN2mMJTcjtoj.NTBUBA2CfN),
+							askPrice.ToString(string.Concat(ResourceStrings.RYVJr5LpfR(12696), new string('#', 339))),
 							ResourceStrings.RYVJr5LpfR(532)
-						}, StringJoiner.JXHzBfUT1), LogCategory.OJOluKQZ5(LogCategory.MTJLyrWSv));
+						}), Color.Blue);
 						TaskAwaiter<OrderGateway.OrderResult> channelOrder = OrderGateway.PlaceMarketOrderAsync(form.SubscribedChannels[index], ResourceStrings.RYVJr5LpfR(13276), form.BidRowBySymbol[form.SubscribedChannels[index]]).GetAwaiter();
 						if (!channelOrder.IsCompleted)
 						{
@@ -218,10 +219,10 @@ namespace MarketMakerHedge
 					}
 					index++;
 				}
-				form.Savelog(ResourceStrings.RYVJr5LpfR(16476), LogCategory.OJOluKQZ5(LogCategory.wFiUSyPsJF));
+				form.Savelog(ResourceStrings.RYVJr5LpfR(16476), Color.Black);
 				// Five-second pause after the last channel before the session is marked
 				// unauthenticated.
-				DelayInvoker.OJOluKQZ5(5000, DelayInvoker.y6hrfL7Xx);
+				Thread.Sleep(5000);
 				form.IsAuthenticated = false;
 				return true;
 			}
@@ -234,11 +235,11 @@ namespace MarketMakerHedge
 				completedQuote = null;
 				if (current == null)
 				{
-					form.Savelog(Sparrow.OJOluKQZ5(ResourceStrings.RYVJr5LpfR(14150), (string)OrderGateway.BaseUrl, ResourceStrings.RYVJr5LpfR(532), Sparrow.Instance), LogCategory.OJOluKQZ5(LogCategory.d3PWSlr3J));
+					form.Savelog(string.Concat(ResourceStrings.RYVJr5LpfR(14150), (string)OrderGateway.BaseUrl, ResourceStrings.RYVJr5LpfR(532)), Color.Red);
 					form.IsAuthenticated = false;
 					return false;
 				}
-				form.Savelog(Sparrow.OJOluKQZ5(ResourceStrings.RYVJr5LpfR(13730), (string)ReadEntryValue(current), ResourceStrings.RYVJr5LpfR(14022), Sparrow.Instance), LogCategory.OJOluKQZ5(LogCategory.S3uUmqYZOi));
+				form.Savelog(string.Concat(ResourceStrings.RYVJr5LpfR(13730), (string)ReadEntryValue(current), ResourceStrings.RYVJr5LpfR(14022)), Color.Green);
 				return true;
 			}
 

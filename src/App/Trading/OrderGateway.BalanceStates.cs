@@ -22,7 +22,7 @@ namespace App.Trading
                         // pageUrl is reset to an empty string before each request; the composed
                         // query text goes in pageSymbol and is sent as the body.
                         pageUrl = "";
-                        pageSymbol = Sparrow.OJOluKQZ5((string)GetString(7990), symbol, (string)GetString(8050), Sparrow.Instance);
+                        pageSymbol = string.Concat((string)GetString(7990), symbol, (string)GetString(8050));
                         taskAwaiter = OrderGateway.PostJsonAsync(pageUrl, pageSymbol).GetAwaiter();
                         if (!taskAwaiter.IsCompleted)
                         {
@@ -52,19 +52,19 @@ namespace App.Trading
                     pageBody = null;
                     // BaseUrl is overwritten on every call that gets a response, including ones
                     // that later return null, so it always reflects the latest query.
-                    OrderGateway.BaseUrl = Sparrow.OJOluKQZ5(pageSymbol, Resources2.ResourceStrings.RYVJr5LpfR(532), json2, Sparrow.Instance);
+                    OrderGateway.BaseUrl = string.Concat(pageSymbol, Resources2.ResourceStrings.RYVJr5LpfR(532), json2);
 
                     // Answers shorter than five characters are treated as no data; for example
                     // "[]" has length 2 and returns null without being parsed.
-                    if (StringMeasure.OJOluKQZ5(json2, StringMeasure.ofp9dbWgul) < 5)
+                    if (json2.Length < 5)
                     {
                         result = null;
                     }
-                    else if (Rivet.OJOluKQZ5(TextSlicer.OJOluKQZ5(json2, 0, 5, TextSlicer.nYo9vSXBPA), (string)GetString(7206), Rivet.Default))
+                    else if (json2.Substring(0, 5) == (string)GetString(7206))
                     {
                         result = null;
                     }
-                    else if (FileCheck.OJOluKQZ5(ExceptionReader.OJOluKQZ5(json2, ExceptionReader.drSZHiq8K0), Resources2.ResourceStrings.RYVJr5LpfR(398), FileCheck.iOVSQ5r7O))
+                    else if (json2.ToLower().Contains(Resources2.ResourceStrings.RYVJr5LpfR(398)))
                     {
                         result = null;
                     }
@@ -88,7 +88,7 @@ namespace App.Trading
                                 {
                                     // Records whose Side matches this label go to the bid list in
                                     // response order.
-                                    if (Rivet.OJOluKQZ5(ExceptionReader.OJOluKQZ5(GetLabel(records[forwardIndex]), ExceptionReader.drSZHiq8K0), (string)GetString(8072), Rivet.Default))
+                                    if (((string)GetLabel(records[forwardIndex])).ToLower() == (string)GetString(8072))
                                     {
                                         currentLink = new DataPoint2();
                                         SetLow(currentLink, GetLow(records[forwardIndex]));
@@ -104,7 +104,7 @@ namespace App.Trading
                                 // that read this list rely on that order.
                                 for (linkCount = CountRecords(records) - 1; linkCount >= 0; linkCount--)
                                 {
-                                    if (Rivet.OJOluKQZ5(ExceptionReader.OJOluKQZ5(GetLabel(records[linkCount]), ExceptionReader.drSZHiq8K0), (string)GetString(8082), Rivet.Default))
+                                    if (((string)GetLabel(records[linkCount])).ToLower() == (string)GetString(8082))
                                     {
                                         lastLink = new DataPoint2();
                                         // On this side Size is read straight from the record and

@@ -15,28 +15,28 @@ namespace App.Trading
         public static async System.Threading.Tasks.Task<List<OrderResult>> GetOrderBooks(string symbol)
         {
             string requestPath = "";
-            if (Rivet.OJOluKQZ5(symbol, "", Rivet.Default))
+            if (symbol == "")
                 requestPath = ResourceStrings.RYVJr5LpfR(7330);
             else
-                requestPath = Sparrow.OJOluKQZ5(ResourceStrings.RYVJr5LpfR(7408), symbol, ResourceStrings.RYVJr5LpfR(7454), Sparrow.Instance);
+                requestPath = string.Concat(ResourceStrings.RYVJr5LpfR(7408), symbol, ResourceStrings.RYVJr5LpfR(7454));
             string baseUrl = "";
 
             // baseUrl is the empty body of this signed GET; the path goes second.
             string cursor = await SendPublicAsync(baseUrl, requestPath);
-            BaseUrl = Sparrow.OJOluKQZ5(baseUrl, ResourceStrings.RYVJr5LpfR(532), cursor, Sparrow.Instance);
+            BaseUrl = string.Concat(baseUrl, ResourceStrings.RYVJr5LpfR(532), cursor);
             // -1 marks a failed or rejected answer; it is overwritten with 0 or the kept count
             // only on the paths below.
             DefaultQuantity = -1;
 
-            if (Rivet.OJOluKQZ5(cursor, ResourceStrings.RYVJr5LpfR(7504), Rivet.Default)) {
+            if (cursor == ResourceStrings.RYVJr5LpfR(7504)) {
                 DefaultQuantity = 0;
                 return null;
             }
             // The five-character prefix check below needs at least five characters, so shorter
             // answers are rejected first.
-            if (StringMeasure.OJOluKQZ5(cursor, StringMeasure.ofp9dbWgul) < 5) return null;
-            if (Rivet.OJOluKQZ5(TextSlicer.OJOluKQZ5(cursor, 0, 5, TextSlicer.nYo9vSXBPA), ResourceStrings.RYVJr5LpfR(7206), Rivet.Default)) return null;
-            if (FileCheck.OJOluKQZ5(ExceptionReader.OJOluKQZ5(cursor, ExceptionReader.drSZHiq8K0), ResourceStrings.RYVJr5LpfR(398), FileCheck.iOVSQ5r7O)) return null;
+            if (cursor.Length < 5) return null;
+            if (cursor.Substring(0, 5) == ResourceStrings.RYVJr5LpfR(7206)) return null;
+            if (cursor.ToLower().Contains(ResourceStrings.RYVJr5LpfR(398))) return null;
 
             List<OrderResult> orderList = new List<OrderResult>();
             try
@@ -46,12 +46,12 @@ namespace App.Trading
                     for (int pageIndex = 0; pageIndex < result.Count; pageIndex++) {
                         // An entry is kept only with an accepted kind and both values present;
                         // when a symbol was given, its symbol must match too.
-                        if ((Rivet.OJOluKQZ5(result[pageIndex].OrderStatus, ResourceStrings.RYVJr5LpfR(7512), Rivet.Default)
-                                || Rivet.OJOluKQZ5(result[pageIndex].OrderStatus, ResourceStrings.RYVJr5LpfR(7522), Rivet.Default))
+                        if ((result[pageIndex].OrderStatus == ResourceStrings.RYVJr5LpfR(7512)
+                                || result[pageIndex].OrderStatus == ResourceStrings.RYVJr5LpfR(7522))
                             && result[pageIndex].LeavesQty.HasValue
                             && result[pageIndex].Price.HasValue
-                            && (Rivet.OJOluKQZ5(symbol, "", Rivet.Default)
-                                || (Rivet.OJOluKQZ5(symbol, "", Rivet.Fallback) && Rivet.OJOluKQZ5(result[pageIndex].Symbol, symbol, Rivet.Default)))) {
+                            && (symbol == ""
+                                || (symbol != "" && result[pageIndex].Symbol == symbol))) {
                             orderList.Add(result[pageIndex]);
                         }
                     }

@@ -28,25 +28,25 @@ namespace App.Trading
 						// 1.23. A zero entry makes the decimal remainder throw, and the exception
 						// reaches the builder.
 						this.RoundedQuantity = this.quantity - this.quantity % OrderGateway.Prices[this.symbol];
-						// Price is rescaled by the symbol's Balances entry, passed through
-						// MathHelper with a fixed argument, then multiplied back, so the result
+						// Price is rescaled by the symbol's Balances entry,
+						// rounded to a whole number, then multiplied back, so the result
 						// lands on a multiple of that entry. Both dictionary lookups throw on an
 						// unknown symbol.
-						this.RoundedPrice = MathHelper.OJOluKQZ5(this.price / OrderGateway.Balances[this.symbol], MathHelper.uJ5Zjj9LTX) * OrderGateway.Balances[this.symbol];
+						this.RoundedPrice = Math.Round(this.price / OrderGateway.Balances[this.symbol]) * OrderGateway.Balances[this.symbol];
 						// Commas in the formatted numbers are replaced by dots, so the body
 						// carries a dot decimal separator whatever the machine's culture.
-						this.RequestBody = StringJoiner.OJOluKQZ5(new string[]
+						this.RequestBody = string.Concat(new string[]
 						{
 							(string)PlaceOrderStateMachine.GetResource(7016),
 							this.symbol,
 							(string)PlaceOrderStateMachine.GetResource(7042),
 							this.side,
 							Resources2.ResourceStrings.RYVJr5LpfR(7070),
-							CharacterSplitter.OJOluKQZ5(NumberFormatter.OJOluKQZ5(ref this.RoundedQuantity, NumberFormatter.tXqZ3EWZbd), ',', '.', CharacterSplitter.yEhApKQKV),
+							this.RoundedQuantity.ToString().Replace(',', '.'),
 							(string)PlaceOrderStateMachine.GetResource(7104),
-							CharacterSplitter.OJOluKQZ5(NumberFormatter.OJOluKQZ5(ref this.RoundedPrice, NumberFormatter.tXqZ3EWZbd), ',', '.', CharacterSplitter.yEhApKQKV),
+							this.RoundedPrice.ToString().Replace(',', '.'),
 							Resources2.ResourceStrings.RYVJr5LpfR(7130)
-						}, StringJoiner.JXHzBfUT1);
+						});
 						this.RequestPath = Resources2.ResourceStrings.RYVJr5LpfR(7176);
 						// RequestBody and RequestPath must both be set before this call, because a
 						// resumed run (State 0) skips this block and goes on from the stored
@@ -77,10 +77,10 @@ namespace App.Trading
 					this.RawResponse = null;
 					// OrderGateway.BaseUrl is overwritten with a string built from the request
 					// body and reply text on every call, whatever branch follows.
-					OrderGateway.BaseUrl = Sparrow.OJOluKQZ5(this.RequestBody, (string)PlaceOrderStateMachine.GetResource(532), this.ResponseText, Sparrow.Instance);
+					OrderGateway.BaseUrl = string.Concat(this.RequestBody, (string)PlaceOrderStateMachine.GetResource(532), this.ResponseText);
 					// Replies shorter than five characters are treated as no order and give null,
 					// never an exception.
-					bool flag = StringMeasure.OJOluKQZ5(this.ResponseText, StringMeasure.ofp9dbWgul) < 5;
+					bool flag = this.ResponseText.Length < 5;
 					if (flag)
 					{
 						result2 = null;
@@ -89,7 +89,7 @@ namespace App.Trading
 					{
 						// Replies whose first five characters match a fixed resource string give
 						// null and set OrderGateway.BaseUrl to another fixed string.
-						bool flag3 = Rivet.OJOluKQZ5(TextSlicer.OJOluKQZ5(this.ResponseText, 0, 5, TextSlicer.nYo9vSXBPA), Resources2.ResourceStrings.RYVJr5LpfR(7206), Rivet.Default);
+						bool flag3 = this.ResponseText.Substring(0, 5) == Resources2.ResourceStrings.RYVJr5LpfR(7206);
 						if (flag3)
 						{
 							OrderGateway.BaseUrl = (string)PlaceOrderStateMachine.GetResource(7220);
@@ -97,7 +97,7 @@ namespace App.Trading
 						}
 						else
 						{
-							bool flag2 = FileCheck.OJOluKQZ5(ExceptionReader.OJOluKQZ5(this.ResponseText, ExceptionReader.drSZHiq8K0), Resources2.ResourceStrings.RYVJr5LpfR(398), FileCheck.iOVSQ5r7O);
+							bool flag2 = this.ResponseText.ToLower().Contains(Resources2.ResourceStrings.RYVJr5LpfR(398));
 							if (flag2)
 							{
 								result2 = null;
@@ -180,8 +180,8 @@ namespace App.Trading
 					if (num != 0)
 					{
 						// Url and Path are both built from ID, so each ID gets its own request.
-						this.Url = Sparrow.OJOluKQZ5(Resources2.ResourceStrings.RYVJr5LpfR(7246), this.ID, (string)CancelOrderState.GetResource(7274), Sparrow.Instance);
-						this.Path = Willow.OJOluKQZ5((string)CancelOrderState.GetResource(7282), this.ID, Willow.Instance);
+						this.Url = string.Concat(Resources2.ResourceStrings.RYVJr5LpfR(7246), this.ID, (string)CancelOrderState.GetResource(7274));
+						this.Path = string.Concat((string)CancelOrderState.GetResource(7282), this.ID);
 						awaiter = OrderGateway.SendPrivateAsync(this.Url, this.Path).GetAwaiter();
 						if (!awaiter.IsCompleted)
 						{
@@ -201,24 +201,24 @@ namespace App.Trading
 					this.RawResponse = awaiter.GetResult();
 					this.ResponseBody = this.RawResponse;
 					this.RawResponse = null;
-					OrderGateway.BaseUrl = Sparrow.OJOluKQZ5(this.Url, (string)CancelOrderState.GetResource(532), this.ResponseBody, Sparrow.Instance);
+					OrderGateway.BaseUrl = string.Concat(this.Url, (string)CancelOrderState.GetResource(532), this.ResponseBody);
 					// The same short, fixed-prefix and marker checks as for placing an order apply
 					// here, but failure yields an empty string instead of null.
-					bool flag = StringMeasure.OJOluKQZ5(this.ResponseBody, StringMeasure.ofp9dbWgul) < 5;
+					bool flag = this.ResponseBody.Length < 5;
 					if (flag)
 					{
 						result2 = "";
 					}
 					else
 					{
-						bool flag3 = Rivet.OJOluKQZ5(TextSlicer.OJOluKQZ5(this.ResponseBody, 0, 5, TextSlicer.nYo9vSXBPA), (string)CancelOrderState.GetResource(7206), Rivet.Default);
+						bool flag3 = this.ResponseBody.Substring(0, 5) == (string)CancelOrderState.GetResource(7206);
 						if (flag3)
 						{
 							result2 = "";
 						}
 						else
 						{
-							bool flag2 = FileCheck.OJOluKQZ5(ExceptionReader.OJOluKQZ5(this.ResponseBody, ExceptionReader.drSZHiq8K0), (string)CancelOrderState.GetResource(398), FileCheck.iOVSQ5r7O);
+							bool flag2 = this.ResponseBody.ToLower().Contains((string)CancelOrderState.GetResource(398));
 							if (flag2)
 							{
 								result2 = "";

@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Runtime.CompilerServices;
+using System.Text;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
 using Newtonsoft.Json;
@@ -29,7 +30,7 @@ namespace App.Trading
 					// overwrites the text that will be returned.
 					if (state != 0 && state != 1) {
 						responseText = (string)LookupString(6850);
-						SecurityProtocolConfigurator.OJOluKQZ5(SecurityProtocolType.Tls12, SecurityProtocolConfigurator.eXUZeBVdGl);
+						ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 					}
 					try {
 						if (state != 0 && state != 1) {
@@ -37,21 +38,21 @@ namespace App.Trading
 							// both the signed path and the header sent beside it, so both must
 							// come from this one value.
 							long nonceValue = NextNonce();
-							boundary = LongConverter.OJOluKQZ5(ref nonceValue, LongConverter.kMNIcWbWv);
-							requestUrl = Sparrow.OJOluKQZ5((string)LookupString(6964), url, boundary, Sparrow.Instance);
+							boundary = nonceValue.ToString();
+							requestUrl = string.Concat((string)LookupString(6964), url, boundary);
 							// The HMAC key is the API secret and the message is the path built
 							// from the url and nonce; both are encoded the same way before
 							// hashing.
-							responseBytes = ComputeHmac(HashProvider.OJOluKQZ5(Mosaic.OJOluKQZ5(Mosaic.RedInstance), (string)ApiSecret, HashProvider.ioIMpRjZe), HashProvider.OJOluKQZ5(Mosaic.OJOluKQZ5(Mosaic.RedInstance), requestUrl, HashProvider.ioIMpRjZe));
+							responseBytes = ComputeHmac(Encoding.UTF8.GetBytes((string)ApiSecret), Encoding.UTF8.GetBytes(requestUrl));
 							// The signature travels as text, so the raw HMAC bytes are turned into
 							// a hex string before they go into a header.
 							decodedText = (string)DecodeBytes(responseBytes);
-							jsonBytes = HashProvider.OJOluKQZ5(Mosaic.OJOluKQZ5(Mosaic.RedInstance), json, HashProvider.ioIMpRjZe);
+							jsonBytes = Encoding.UTF8.GetBytes(json);
 							content = new ByteArrayContent(jsonBytes);
-							ContentTypeSetter.OJOluKQZ5(Pebble.OJOluKQZ5(content, Pebble.Instance), new MediaTypeHeaderValue((string)LookupString(6670)), ContentTypeSetter.xgZZJePPi1);
-							HeaderWriter.OJOluKQZ5(Pebble.OJOluKQZ5(content, Pebble.Instance), Resources2.ResourceStrings.RYVJr5LpfR(6894), boundary, HeaderWriter.FHbZcMcTsP);
-							HeaderWriter.OJOluKQZ5(Pebble.OJOluKQZ5(content, Pebble.Instance), (string)LookupString(6916), (string)ApiKey, HeaderWriter.FHbZcMcTsP);
-							HeaderWriter.OJOluKQZ5(Pebble.OJOluKQZ5(content, Pebble.Instance), (string)LookupString(6934), decodedText, HeaderWriter.FHbZcMcTsP);
+							content.Headers.ContentType = new MediaTypeHeaderValue((string)LookupString(6670));
+							content.Headers.Add(Resources2.ResourceStrings.RYVJr5LpfR(6894), boundary);
+							content.Headers.Add((string)LookupString(6916), (string)ApiKey);
+							content.Headers.Add((string)LookupString(6934), decodedText);
 							// A new client is made per call and disposed in the finally below, so
 							// no headers leak from one request to the next.
 							client = new HttpClient();
@@ -67,14 +68,14 @@ namespace App.Trading
 									// The same header names as on the content are written to the
 									// client's default headers, so they go out with the request
 									// itself.
-									HeaderWriter.OJOluKQZ5(HeadersAccessor.OJOluKQZ5(client, HeadersAccessor.YGcZqDYWK7), (string)LookupString(6980), (string)LookupString(6670), HeaderWriter.FHbZcMcTsP);
-									HeaderWriter.OJOluKQZ5(HeadersAccessor.OJOluKQZ5(client, HeadersAccessor.YGcZqDYWK7), Resources2.ResourceStrings.RYVJr5LpfR(6894), boundary, HeaderWriter.FHbZcMcTsP);
-									HeaderWriter.OJOluKQZ5(HeadersAccessor.OJOluKQZ5(client, HeadersAccessor.YGcZqDYWK7), (string)LookupString(6916), (string)ApiKey, HeaderWriter.FHbZcMcTsP);
-									HeaderWriter.OJOluKQZ5(HeadersAccessor.OJOluKQZ5(client, HeadersAccessor.YGcZqDYWK7), (string)LookupString(6934), decodedText, HeaderWriter.FHbZcMcTsP);
+									client.DefaultRequestHeaders.Add((string)LookupString(6980), (string)LookupString(6670));
+									client.DefaultRequestHeaders.Add(Resources2.ResourceStrings.RYVJr5LpfR(6894), boundary);
+									client.DefaultRequestHeaders.Add((string)LookupString(6916), (string)ApiKey);
+									client.DefaultRequestHeaders.Add((string)LookupString(6934), decodedText);
 									// Awaiting returns right away and leaves state 0 saved, so the
 									// finally blocks skip disposal while the call is still in
 									// flight.
-									responseWait = HttpGetter.OJOluKQZ5(client, new Uri(Willow.OJOluKQZ5((string)sharedState, url, Willow.Instance)), HttpGetter.wTDZI8CC4M).GetAwaiter();
+									responseWait = client.DeleteAsync(new Uri(string.Concat((string)sharedState, url))).GetAwaiter();
 									if (!responseWait.IsCompleted) {
 										State = state = 0;
 										responseAwaiter = responseWait;
@@ -94,7 +95,7 @@ namespace App.Trading
 									bytesAwaiter = default(TaskAwaiter<byte[]>);
 									State = state = -1;
 								} else {
-									bytesWait = Compass.OJOluKQZ5(HttpResponseReader.OJOluKQZ5(response, HttpResponseReader.VLWZdplDiB), Compass.Instance).GetAwaiter();
+									bytesWait = response.Content.ReadAsByteArrayAsync().GetAwaiter();
 									if (!bytesWait.IsCompleted) {
 										State = state = 1;
 										bytesAwaiter = bytesWait;
@@ -108,19 +109,19 @@ namespace App.Trading
 								readBytes = null;
 								// The body is decoded from the whole byte array, starting at 0 and
 								// running for its full length.
-								responseText = ByteDecoder.OJOluKQZ5(Mosaic.OJOluKQZ5(Mosaic.GreenInstance), bodyBytes, 0, bodyBytes.Length, ByteDecoder.pADEsLJWuq);
+								responseText = Encoding.ASCII.GetString(bodyBytes, 0, bodyBytes.Length);
 								bodyBytes = null;
 							} finally {
 								// A state below zero means the method is not suspended, so the
 								// response is disposed only once the read has finished or failed.
 								if (state < 0 && response != null) {
-									DisposableHelper.OJOluKQZ5(response, DisposableHelper.fbfftVNgA);
+									response.Dispose();
 								}
 							}
 							response = null;
 						} finally {
 							if (state < 0 && client != null) {
-								DisposableHelper.OJOluKQZ5(client, DisposableHelper.fbfftVNgA);
+								client.Dispose();
 							}
 						}
 						client = null;
@@ -132,7 +133,7 @@ namespace App.Trading
 						content = null;
 					} catch (Exception ex) {
 						error = ex;
-						responseText = Willow.OJOluKQZ5(Resources2.ResourceStrings.RYVJr5LpfR(6876), ExceptionReader.OJOluKQZ5(error, ExceptionReader.hNnZDV8bu), Willow.Instance);
+						responseText = string.Concat(Resources2.ResourceStrings.RYVJr5LpfR(6876), error.ToString());
 					}
 					result = responseText;
 				} catch (Exception ex) {

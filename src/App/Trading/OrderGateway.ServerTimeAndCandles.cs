@@ -61,17 +61,17 @@ namespace App.Trading
             var response = await PostJsonAsync(url, query);
 
             var body = response;
-            BaseUrl = Willow.OJOluKQZ5((string)sharedState, query, Willow.Instance);
+            BaseUrl = string.Concat((string)sharedState, query);
 
             if (body.Length < 5)
             {
                 return null;
             }
-            if (Rivet.OJOluKQZ5(body.Substring(0, 5), Resources2.ResourceStrings.RYVJr5LpfR(7206), Rivet.Default))
+            if (body.Substring(0, 5) == Resources2.ResourceStrings.RYVJr5LpfR(7206))
             {
                 return null;
             }
-            if (FileCheck.OJOluKQZ5(ExceptionReader.OJOluKQZ5(body, ExceptionReader.drSZHiq8K0), Resources2.ResourceStrings.RYVJr5LpfR(398), FileCheck.iOVSQ5r7O))
+            if (body.ToLower().Contains(Resources2.ResourceStrings.RYVJr5LpfR(398)))
             {
                 return null;
             }

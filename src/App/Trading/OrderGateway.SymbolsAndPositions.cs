@@ -43,7 +43,7 @@ namespace App.Trading
         {
             string baseUrl = "";
             string response = await SendPublicAsync(baseUrl, "/position");
-            BaseUrl = Sparrow.OJOluKQZ5(baseUrl, Resources2.ResourceStrings.RYVJr5LpfR(532), response, Sparrow.Instance);
+            BaseUrl = string.Concat(baseUrl, Resources2.ResourceStrings.RYVJr5LpfR(532), response);
             DefaultPrice = -1;
 
             if (response == Resources2.ResourceStrings.RYVJr5LpfR(7504))

@@ -96,11 +96,11 @@ namespace App.Trading
                 byte value = data[i];
                 // Appends one formatted entry per byte, in array order, so the output keeps the
                 // byte order of the input.
-                LogWriter.OJOluKQZ5(builder, (string) LookupString(0), (object) value, LogWriter.E1kEEJtr0);
+                builder.AppendFormat((string) LookupString(0), (object) value);
             }
 
             // An empty array yields an empty string.
-            return ExceptionReader.OJOluKQZ5(builder, ExceptionReader.hNnZDV8bu);
+            return builder.ToString();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static byte[] ComputeHmac(object key, object data)
@@ -110,13 +110,13 @@ namespace App.Trading
             HMACSHA256 hmac = new HMACSHA256((byte[]) key);
             try
             {
-                return Keystone.OJOluKQZ5(hmac, (byte[]) data, Keystone.Instance);
+                return hmac.ComputeHash((byte[]) data);
             }
             finally
             {
                 // Disposing in finally releases the keyed hash even when hashing throws.
                 if (hmac != null)
-                    DisposableHelper.OJOluKQZ5(hmac, DisposableHelper.fbfftVNgA);
+                    hmac.Dispose();
             }
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -125,11 +125,11 @@ namespace App.Trading
             // Fixed reference point. Both times go through the same conversion, so the nonce is
             // the scaled distance from this date to now.
             DateTime epoch = new DateTime(1990, 1, 1);
-            DateTime now = ClockSource.OJOluKQZ5(ClockSource.Ge6nQcEVe);
+            DateTime now = DateTime.Now;
             // Each side is divided by 1000 before the subtraction, so one step of the nonce is a
             // thousand units of the converted value.
-            long nonce = TimeConverter.OJOluKQZ5(ref now, TimeConverter.n2emLOKGx) / 1000L -
-                         TimeConverter.OJOluKQZ5(ref epoch, TimeConverter.n2emLOKGx) / 1000L;
+            long nonce = now.Ticks / 1000L -
+                         epoch.Ticks / 1000L;
             // The nonce must strictly increase. Two calls within one step, or a clock that moved
             // back, would otherwise repeat or lower it. With LastNonce = 500 and a computed 500
             // (or 480), the result is 501.
