@@ -29,7 +29,7 @@ namespace MarketMakerHedge
         /// Runs after the await on the UI thread, so the grid can be written directly; async void
         /// means any exception not caught below would reach the WinForms thread handler.
         /// </summary>
-        private async void ServerInfo_Click(object sender, EventArgs e)
+        private async void BalanceButton_Click(object sender, EventArgs e)
         {
             try
             {
@@ -40,8 +40,8 @@ namespace MarketMakerHedge
                 // A reply holding '#' always splits into at least two parts, so parts[1] exists;
                 // "a#b#c" keeps only "a" and "b".
                 string[] parts = serverInfo.Split(new char[] { '#' });
-                PositionsGrid.Rows[8].Cells[1].Value = parts[0];
-                PositionsGrid.Rows[9].Cells[1].Value = parts[1];
+                StatusGrid.Rows[8].Cells[1].Value = parts[0];
+                StatusGrid.Rows[9].Cells[1].Value = parts[1];
             }
             catch
             {

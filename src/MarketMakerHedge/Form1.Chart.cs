@@ -40,7 +40,7 @@ public void AddPoints(double Pnt1, double Pnt2)
 
 			// Both series always gain one point per call, so trimming only series 0's count keeps
 			// them the same length and drops the oldest pair together.
-			if (this.PriceChart.Series[0].Points.Count > PendingCount)
+			if (this.PriceChart.Series[0].Points.Count > MaxChartPoints)
 			{
 				this.PriceChart.Series[0].Points.RemoveAt(0);
 				this.PriceChart.Series[1].Points.RemoveAt(0);
@@ -68,7 +68,7 @@ public void AddPoints(double Pnt1, double Pnt2)
 		}
 		
 		[MethodImplAttribute(MethodImplOptions.NoInlining)]
-private void chart1_MouseDown(object sender, MouseEventArgs e)
+private void PriceChart_MouseDown(object sender, MouseEventArgs e)
 		{
 			var mPos = new System.Drawing.Point(e.X, e.Y);
 			this.PriceChart.ChartAreas[0].CursorX.SetCursorPixelPosition(mPos, true);
@@ -81,10 +81,10 @@ private void ClearSavedSettings(object sender, EventArgs e)
 			Savelog("Reset Flags...", Color.Black);
 			this.IsOrderPending = true;
 			// Writing an empty string resets each stored counter in the STFLAGS section of the
-			// file named by SessionToken.
-			Form1.Win32.WritePrivateProfileString("STFLAGS", "SET_CNT", "", this.SessionToken);
-			Form1.Win32.WritePrivateProfileString("STFLAGS", "S_CNT", "", this.SessionToken);
-			Form1.Win32.WritePrivateProfileString("STFLAGS", "B_CNT", "", this.SessionToken);
+			// file named by StateFile.
+			Form1.Win32.WritePrivateProfileString("STFLAGS", "SET_CNT", "", this.StateFile);
+			Form1.Win32.WritePrivateProfileString("STFLAGS", "S_CNT", "", this.StateFile);
+			Form1.Win32.WritePrivateProfileString("STFLAGS", "B_CNT", "", this.StateFile);
 		}
 	}
 }

@@ -13,14 +13,14 @@ namespace MarketMakerHedge
         /// controls. Any failure or negative mode value stops the run early and sets IsConnected to
         /// false, leaving later steps undone.
         /// </summary>
-        private async Task InitializeAsync()
+        private async Task CloseAllAsync()
         {
             Savelog("★保有ポジション有無チェック！！", Color.Blue);
             var positions = await OrderGateway.GetPositionsAsync("");
 
             // A negative DefaultPrice aborts before any order is sent; zero skips closing but
             // still goes on to the order cancellation step.
-            if (OrderGateway.DefaultPrice < 0d)
+            if (OrderGateway.PositionCount < 0d)
             {
                 Savelog("★処理を中断しました", Color.Red);
                 IsConnected = false;
@@ -29,7 +29,7 @@ namespace MarketMakerHedge
 
             // Only a positive DefaultPrice closes positions, and the same check later decides
             // whether the controls are locked.
-            if (OrderGateway.DefaultPrice > 0d)
+            if (OrderGateway.PositionCount > 0d)
             {
                 // 保有ポジションを成行注文で決済
                 for (int i = 0; i < positions.Count; i++)
@@ -73,7 +73,7 @@ namespace MarketMakerHedge
 
             // DefaultQuantity gates cancellation the way DefaultPrice gates closing: negative
             // aborts, zero skips.
-            if (OrderGateway.DefaultQuantity < 0d)
+            if (OrderGateway.OrderCount < 0d)
             {
                 Savelog("★処理を中断しました", Color.Red);
                 IsConnected = false;
@@ -81,7 +81,7 @@ namespace MarketMakerHedge
             }
 
             // A null order list skips cancellation without aborting.
-            if (OrderGateway.DefaultQuantity > 0d && orders != null)
+            if (OrderGateway.OrderCount > 0d && orders != null)
             {
                 // 未約定注文の取消
                 for (int j = 0; j < orders.Count; j++)
@@ -95,7 +95,7 @@ namespace MarketMakerHedge
 
             // DefaultPrice is read again here, so a value that turned negative during the awaits
             // above aborts before the controls change.
-            if (OrderGateway.DefaultPrice < 0d)
+            if (OrderGateway.PositionCount < 0d)
             {
                 Savelog("★処理を中断しました", Color.Red);
                 IsConnected = false;
@@ -104,77 +104,77 @@ namespace MarketMakerHedge
 
             // A positive DefaultPrice disables every settings control, including StartButton; any
             // other value enables them all, so both lists must list the same controls.
-            if (OrderGateway.DefaultPrice > 0d)
+            if (OrderGateway.PositionCount > 0d)
             {
-                MaxDrawdownLabel.Enabled = false;
-                LotSizeLabel.Enabled = false;
-                IntervalLabel.Enabled = false;
-                MaxPositionLabel.Enabled = false;
-                MinSpreadLabel.Enabled = false;
-                SpreadLabel.Enabled = false;
-                HedgeSizeLabel.Enabled = false;
-                OrderSizeLabel.Enabled = false;
-                MaxOrdersLabel.Enabled = false;
-                ShowChartCheckBox.Enabled = false;
-                HedgeModeCheckBox.Enabled = false;
-                PostOnlyCheckBox.Enabled = false;
-                ReduceOnlyCheckBox.Enabled = false;
-                LogEnabledCheckBox.Enabled = false;
-                AutoReconnectCheckBox.Enabled = false;
-                IntervalComboBox.Enabled = false;
-                ExchangeComboBox.Enabled = false;
-                ContractComboBox.Enabled = false;
-                SymbolComboBox.Enabled = false;
-                MarginModeComboBox.Enabled = false;
-                TimeInForceComboBox.Enabled = false;
-                TypeComboBox.Enabled = false;
-                SideComboBox.Enabled = false;
+                Leg3SizeLabel.Enabled = false;
+                Leg4SizeLabel.Enabled = false;
+                MainLegLabel.Enabled = false;
+                Leg2Label.Enabled = false;
+                StatusIntervalLabel.Enabled = false;
+                Leg5SizeLabel.Enabled = false;
+                Leg6SizeLabel.Enabled = false;
+                Leg7SizeLabel.Enabled = false;
+                Leg8SizeLabel.Enabled = false;
+                Leg3CheckBox.Enabled = false;
+                Leg4CheckBox.Enabled = false;
+                Leg5CheckBox.Enabled = false;
+                Leg6CheckBox.Enabled = false;
+                Leg7CheckBox.Enabled = false;
+                Leg8CheckBox.Enabled = false;
+                MainLegComboBox.Enabled = false;
+                Leg2ComboBox.Enabled = false;
+                Leg3ComboBox.Enabled = false;
+                Leg4ComboBox.Enabled = false;
+                Leg5ComboBox.Enabled = false;
+                Leg6ComboBox.Enabled = false;
+                Leg7ComboBox.Enabled = false;
+                Leg8ComboBox.Enabled = false;
                 StartButton.Enabled = false;
-                MaxPositionUpDown.Enabled = false;
-                MaxDrawdownUpDown.Enabled = false;
-                LotSizeUpDown.Enabled = false;
-                SpreadUpDown.Enabled = false;
-                HedgeSizeUpDown.Enabled = false;
-                TypeSizeUpDown.Enabled = false;
-                MaxOrdersUpDown.Enabled = false;
+                Leg2SizeUpDown.Enabled = false;
+                Leg3SizeUpDown.Enabled = false;
+                Leg4SizeUpDown.Enabled = false;
+                Leg5SizeUpDown.Enabled = false;
+                Leg6SizeUpDown.Enabled = false;
+                Leg7SizeUpDown.Enabled = false;
+                Leg8SizeUpDown.Enabled = false;
                 ResetButton.Enabled = false;
-                ExportButton.Enabled = false;
+                OpenHedgeButton.Enabled = false;
             }
             else
             {
-                MaxDrawdownLabel.Enabled = true;
-                LotSizeLabel.Enabled = true;
-                IntervalLabel.Enabled = true;
-                MaxPositionLabel.Enabled = true;
-                MinSpreadLabel.Enabled = true;
-                SpreadLabel.Enabled = true;
-                HedgeSizeLabel.Enabled = true;
-                OrderSizeLabel.Enabled = true;
-                MaxOrdersLabel.Enabled = true;
-                ShowChartCheckBox.Enabled = true;
-                HedgeModeCheckBox.Enabled = true;
-                PostOnlyCheckBox.Enabled = true;
-                ReduceOnlyCheckBox.Enabled = true;
-                LogEnabledCheckBox.Enabled = true;
-                AutoReconnectCheckBox.Enabled = true;
-                IntervalComboBox.Enabled = true;
-                ExchangeComboBox.Enabled = true;
-                ContractComboBox.Enabled = true;
-                SymbolComboBox.Enabled = true;
-                MarginModeComboBox.Enabled = true;
-                TimeInForceComboBox.Enabled = true;
-                TypeComboBox.Enabled = true;
-                SideComboBox.Enabled = true;
+                Leg3SizeLabel.Enabled = true;
+                Leg4SizeLabel.Enabled = true;
+                MainLegLabel.Enabled = true;
+                Leg2Label.Enabled = true;
+                StatusIntervalLabel.Enabled = true;
+                Leg5SizeLabel.Enabled = true;
+                Leg6SizeLabel.Enabled = true;
+                Leg7SizeLabel.Enabled = true;
+                Leg8SizeLabel.Enabled = true;
+                Leg3CheckBox.Enabled = true;
+                Leg4CheckBox.Enabled = true;
+                Leg5CheckBox.Enabled = true;
+                Leg6CheckBox.Enabled = true;
+                Leg7CheckBox.Enabled = true;
+                Leg8CheckBox.Enabled = true;
+                MainLegComboBox.Enabled = true;
+                Leg2ComboBox.Enabled = true;
+                Leg3ComboBox.Enabled = true;
+                Leg4ComboBox.Enabled = true;
+                Leg5ComboBox.Enabled = true;
+                Leg6ComboBox.Enabled = true;
+                Leg7ComboBox.Enabled = true;
+                Leg8ComboBox.Enabled = true;
                 StartButton.Enabled = true;
-                MaxPositionUpDown.Enabled = true;
-                MaxDrawdownUpDown.Enabled = true;
-                LotSizeUpDown.Enabled = true;
-                SpreadUpDown.Enabled = true;
-                HedgeSizeUpDown.Enabled = true;
-                TypeSizeUpDown.Enabled = true;
-                MaxOrdersUpDown.Enabled = true;
+                Leg2SizeUpDown.Enabled = true;
+                Leg3SizeUpDown.Enabled = true;
+                Leg4SizeUpDown.Enabled = true;
+                Leg5SizeUpDown.Enabled = true;
+                Leg6SizeUpDown.Enabled = true;
+                Leg7SizeUpDown.Enabled = true;
+                Leg8SizeUpDown.Enabled = true;
                 ResetButton.Enabled = true;
-                ExportButton.Enabled = true;
+                OpenHedgeButton.Enabled = true;
             }
         }
     }

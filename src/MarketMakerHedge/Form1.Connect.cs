@@ -25,18 +25,18 @@ namespace MarketMakerHedge
                 return;
             }
 
-            // All settings go to the file path held in ApiSecret. Section Str(876) holds the
+            // All settings go to the file path held in SettingsFile. Section Str(876) holds the
             // encoded keys, and section Str(1014) holds the options read back below.
-            Win32.WritePrivateProfileString(Str(876), Str(896), Ticker, ApiSecret);
-            Win32.WritePrivateProfileString(Str(876), Str(980), Side2, ApiSecret);
-            Win32.WritePrivateProfileString(Str(876), Str(996), ApiSecretTextBox.Text, ApiSecret);
+            Win32.WritePrivateProfileString(Str(876), Str(896), Ticker, SettingsFile);
+            Win32.WritePrivateProfileString(Str(876), Str(980), Side2, SettingsFile);
+            Win32.WritePrivateProfileString(Str(876), Str(996), ApiSecretTextBox.Text, SettingsFile);
             // HedgeEnabled is taken from the box before it is locked. It later decides whether
             // open positions are checked.
             HedgeEnabled = HedgeCheckBox.Checked;
             if (!HedgeCheckBox.Checked)
-                Win32.WritePrivateProfileString(Str(1014), Str(1028), Str(8626), ApiSecret);
+                Win32.WritePrivateProfileString(Str(1014), Str(1028), Str(8626), SettingsFile);
             else
-                Win32.WritePrivateProfileString(Str(1014), Str(1028), Str(1052), ApiSecret);
+                Win32.WritePrivateProfileString(Str(1014), Str(1028), Str(1052), SettingsFile);
 
             if (ApiSecretTextBox.Text.Contains(Str(8632)))
             {
@@ -144,31 +144,31 @@ namespace MarketMakerHedge
                     return;
                 }
 
-                if (IntervalComboBox.Items != null) IntervalComboBox.Items.Clear();
-                if (ExchangeComboBox.Items != null) ExchangeComboBox.Items.Clear();
-                if (ContractComboBox.Items != null) ContractComboBox.Items.Clear();
-                if (SymbolComboBox.Items != null) SymbolComboBox.Items.Clear();
-                if (MarginModeComboBox.Items != null) MarginModeComboBox.Items.Clear();
-                if (TimeInForceComboBox.Items != null) TimeInForceComboBox.Items.Clear();
-                if (TypeComboBox.Items != null) TypeComboBox.Items.Clear();
-                if (SideComboBox.Items != null) SideComboBox.Items.Clear();
+                if (MainLegComboBox.Items != null) MainLegComboBox.Items.Clear();
+                if (Leg2ComboBox.Items != null) Leg2ComboBox.Items.Clear();
+                if (Leg3ComboBox.Items != null) Leg3ComboBox.Items.Clear();
+                if (Leg4ComboBox.Items != null) Leg4ComboBox.Items.Clear();
+                if (Leg5ComboBox.Items != null) Leg5ComboBox.Items.Clear();
+                if (Leg6ComboBox.Items != null) Leg6ComboBox.Items.Clear();
+                if (Leg7ComboBox.Items != null) Leg7ComboBox.Items.Clear();
+                if (Leg8ComboBox.Items != null) Leg8ComboBox.Items.Clear();
                 if (QuoteSymbols != null) QuoteSymbols.Clear();
 
                 for (int Index = 0; Index < Quotes.Count; Index++)
                 {
                     // Entries are skipped by matching on both Symbol and ToString().
-                    // ExchangeComboBox gets Symbol while the other lists get ToString(), so their
+                    // Leg2ComboBox gets Symbol while the other lists get ToString(), so their
                     // contents can differ.
                     if (Quotes[Index].Symbol.Contains(Str(560)) || Quotes[Index].Symbol.Contains(Str(9866)) || Quotes[Index].ToString().Contains(Str(9876)))
                         continue;
-                    IntervalComboBox.Items.Add(Quotes[Index].ToString());
-                    ExchangeComboBox.Items.Add(Quotes[Index].Symbol);
-                    ContractComboBox.Items.Add(Quotes[Index].ToString());
-                    SymbolComboBox.Items.Add(Quotes[Index].ToString());
-                    MarginModeComboBox.Items.Add(Quotes[Index].ToString());
-                    TimeInForceComboBox.Items.Add(Quotes[Index].ToString());
-                    TypeComboBox.Items.Add(Quotes[Index].ToString());
-                    SideComboBox.Items.Add(Quotes[Index].ToString());
+                    MainLegComboBox.Items.Add(Quotes[Index].ToString());
+                    Leg2ComboBox.Items.Add(Quotes[Index].Symbol);
+                    Leg3ComboBox.Items.Add(Quotes[Index].ToString());
+                    Leg4ComboBox.Items.Add(Quotes[Index].ToString());
+                    Leg5ComboBox.Items.Add(Quotes[Index].ToString());
+                    Leg6ComboBox.Items.Add(Quotes[Index].ToString());
+                    Leg7ComboBox.Items.Add(Quotes[Index].ToString());
+                    Leg8ComboBox.Items.Add(Quotes[Index].ToString());
                     QuoteSymbols.Add(Quotes[Index].ToString());
                 }
             }
@@ -179,7 +179,7 @@ namespace MarketMakerHedge
             {
                 // The same 255-character buffer is reused by every read. A missing key returns "",
                 // and longer stored values come back truncated.
-                Win32.GetPrivateProfileString(Str(1014), Str(key), "", Report, 255, ApiSecret);
+                Win32.GetPrivateProfileString(Str(1014), Str(key), "", Report, 255, SettingsFile);
                 return Report.ToString();
             }
 
@@ -210,46 +210,46 @@ namespace MarketMakerHedge
 
             // Settings are applied only after the selectors are filled, so ReadChoice can match
             // saved values against the current symbols.
-            ReadCheck(ShowChartCheckBox, 9886);
-            ReadCheck(HedgeModeCheckBox, 9908);
-            ReadCheck(PostOnlyCheckBox, 9930);
-            ReadCheck(ReduceOnlyCheckBox, 9952);
-            ReadCheck(LogEnabledCheckBox, 9974);
-            ReadCheck(AutoReconnectCheckBox, 9996);
-            ReadCheck(AskFillCheckBox, 10018);
-            ReadCheck(ChartEnabledCheckBox, 10038);
-            ReadCheck(DepthEnabledCheckBox, 10054);
-            ReadCheck(AlertEnabledCheckBox, 10072);
-            ReadCheck(MuteCheckBox, 10084);
-            ReadCheck(DarkModeCheckBox, 10104);
-            ReadCheck(AutoScrollCheckBox, 10122);
-            ReadCheck(ConfirmCheckBox, 10142);
+            ReadCheck(Leg3CheckBox, 9886);
+            ReadCheck(Leg4CheckBox, 9908);
+            ReadCheck(Leg5CheckBox, 9930);
+            ReadCheck(Leg6CheckBox, 9952);
+            ReadCheck(Leg7CheckBox, 9974);
+            ReadCheck(Leg8CheckBox, 9996);
+            ReadCheck(SoundCheckBox, 10018);
+            ReadCheck(DataFileCheckBox, 10038);
+            ReadCheck(Option3CheckBox, 10054);
+            ReadCheck(Option4CheckBox, 10072);
+            ReadCheck(Option5CheckBox, 10084);
+            ReadCheck(Option6CheckBox, 10104);
+            ReadCheck(Option7CheckBox, 10122);
+            ReadCheck(Option8CheckBox, 10142);
 
-            ReadChoice(IntervalComboBox, 10156);
-            ReadChoice(ExchangeComboBox, 10172);
-            ReadChoice(ContractComboBox, 10188);
-            ReadChoice(SymbolComboBox, 10204);
-            ReadChoice(MarginModeComboBox, 10220);
-            ReadChoice(TimeInForceComboBox, 10236);
-            ReadChoice(TypeComboBox, 10252);
-            ReadChoice(SideComboBox, 10268);
+            ReadChoice(MainLegComboBox, 10156);
+            ReadChoice(Leg2ComboBox, 10172);
+            ReadChoice(Leg3ComboBox, 10188);
+            ReadChoice(Leg4ComboBox, 10204);
+            ReadChoice(Leg5ComboBox, 10220);
+            ReadChoice(Leg6ComboBox, 10236);
+            ReadChoice(Leg7ComboBox, 10252);
+            ReadChoice(Leg8ComboBox, 10268);
 
             ReadNumber(CooldownUpDown, 10284);
             ReadNumber(ToleranceUpDown, 10296);
-            ReadNumber(MaxPositionUpDown, 10312);
-            ReadNumber(MinSpreadUpDown, 10330);
+            ReadNumber(Leg2SizeUpDown, 10312);
+            ReadNumber(StatusIntervalUpDown, 10330);
             ReadNumber(TargetDeltaUpDown, 10346);
             ReadNumber(LeverageUpDown, 10366);
-            ReadNumber(MaxDrawdownUpDown, 10374);
-            ReadNumber(LotSizeUpDown, 10392);
-            ReadNumber(SpreadUpDown, 10410);
-            ReadNumber(HedgeSizeUpDown, 10428);
-            ReadNumber(TypeSizeUpDown, 10446);
-            ReadNumber(MaxOrdersUpDown, 10464);
+            ReadNumber(Leg3SizeUpDown, 10374);
+            ReadNumber(Leg4SizeUpDown, 10392);
+            ReadNumber(Leg5SizeUpDown, 10410);
+            ReadNumber(Leg6SizeUpDown, 10428);
+            ReadNumber(Leg7SizeUpDown, 10446);
+            ReadNumber(Leg8SizeUpDown, 10464);
             ReadNumber(ChartPointsUpDown, 10482);
             ReadNumber(DepthLevelsUpDown, 10504);
             ReadNumber(DepthIntervalUpDown, 10524);
-            ReadNumber(AlertThresholdUpDown, 10532);
+            ReadNumber(BandWidthUpDown, 10532);
 
             NoteTextBox.Text = ReadSetting(10548);
 
@@ -258,9 +258,9 @@ namespace MarketMakerHedge
             ChartGroup.Enabled = true;
             OrdersGroup.Enabled = true;
             LogGroup.Enabled = true;
-            ReconnectButton.Enabled = false;
-            ActionButton.Enabled = true;
-            StopButton.Enabled = true;
+            ConnectButton.Enabled = false;
+            BalanceButton.Enabled = true;
+            CloseAllButton.Enabled = true;
             ApiSecretTextBox.Enabled = false;
             ApiKeyTextBox.Enabled = false;
             SymbolTextBox.Enabled = false;
@@ -271,51 +271,51 @@ namespace MarketMakerHedge
 
             if (!HedgeEnabled)
             {
-                // Only runs when hedging is off. The result is read from OrderGateway.DefaultPrice
+                // Only runs when hedging is off. The result is read from OrderGateway.PositionCount
                 // rather than returned.
                 await OrderGateway.GetPositionsAsync("");
                 // The sign of DefaultPrice after the positions call picks the outcome. Negative
                 // marks the form disconnected, positive locks the trading inputs, and exactly 0
                 // leaves everything enabled.
-                if (OrderGateway.DefaultPrice < 0d)
+                if (OrderGateway.PositionCount < 0d)
                 {
                     Savelog(Str(10564), Color.Red);
                     IsConnected = false;
                 }
-                else if (OrderGateway.DefaultPrice > 0d)
+                else if (OrderGateway.PositionCount > 0d)
                 {
                     Savelog(Str(10650), Color.Orange);
-                    MaxDrawdownLabel.Enabled = false;
-                    LotSizeLabel.Enabled = false;
-                    IntervalLabel.Enabled = false;
-                    MaxPositionLabel.Enabled = false;
-                    MinSpreadLabel.Enabled = false;
-                    SpreadLabel.Enabled = false;
-                    HedgeSizeLabel.Enabled = false;
-                    OrderSizeLabel.Enabled = false;
-                    MaxOrdersLabel.Enabled = false;
-                    ShowChartCheckBox.Enabled = false;
-                    HedgeModeCheckBox.Enabled = false;
-                    PostOnlyCheckBox.Enabled = false;
-                    ReduceOnlyCheckBox.Enabled = false;
-                    LogEnabledCheckBox.Enabled = false;
-                    AutoReconnectCheckBox.Enabled = false;
-                    IntervalComboBox.Enabled = false;
-                    ExchangeComboBox.Enabled = false;
-                    ContractComboBox.Enabled = false;
-                    SymbolComboBox.Enabled = false;
-                    MarginModeComboBox.Enabled = false;
-                    TimeInForceComboBox.Enabled = false;
-                    TypeComboBox.Enabled = false;
-                    SideComboBox.Enabled = false;
+                    Leg3SizeLabel.Enabled = false;
+                    Leg4SizeLabel.Enabled = false;
+                    MainLegLabel.Enabled = false;
+                    Leg2Label.Enabled = false;
+                    StatusIntervalLabel.Enabled = false;
+                    Leg5SizeLabel.Enabled = false;
+                    Leg6SizeLabel.Enabled = false;
+                    Leg7SizeLabel.Enabled = false;
+                    Leg8SizeLabel.Enabled = false;
+                    Leg3CheckBox.Enabled = false;
+                    Leg4CheckBox.Enabled = false;
+                    Leg5CheckBox.Enabled = false;
+                    Leg6CheckBox.Enabled = false;
+                    Leg7CheckBox.Enabled = false;
+                    Leg8CheckBox.Enabled = false;
+                    MainLegComboBox.Enabled = false;
+                    Leg2ComboBox.Enabled = false;
+                    Leg3ComboBox.Enabled = false;
+                    Leg4ComboBox.Enabled = false;
+                    Leg5ComboBox.Enabled = false;
+                    Leg6ComboBox.Enabled = false;
+                    Leg7ComboBox.Enabled = false;
+                    Leg8ComboBox.Enabled = false;
                     StartButton.Enabled = false;
-                    MaxPositionUpDown.Enabled = false;
-                    MaxDrawdownUpDown.Enabled = false;
-                    LotSizeUpDown.Enabled = false;
-                    SpreadUpDown.Enabled = false;
-                    HedgeSizeUpDown.Enabled = false;
-                    TypeSizeUpDown.Enabled = false;
-                    MaxOrdersUpDown.Enabled = false;
+                    Leg2SizeUpDown.Enabled = false;
+                    Leg3SizeUpDown.Enabled = false;
+                    Leg4SizeUpDown.Enabled = false;
+                    Leg5SizeUpDown.Enabled = false;
+                    Leg6SizeUpDown.Enabled = false;
+                    Leg7SizeUpDown.Enabled = false;
+                    Leg8SizeUpDown.Enabled = false;
                 }
             }
         }

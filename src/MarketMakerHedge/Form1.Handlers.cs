@@ -89,7 +89,7 @@ namespace MarketMakerHedge
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void OnTpRequested(object sender, EventArgs e)
+        private void SaveLegSizes(object sender, EventArgs e)
         {
             AsyncSaveHandler stateMachine = new AsyncSaveHandler();
             stateMachine.owner = this;
@@ -102,7 +102,7 @@ namespace MarketMakerHedge
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void OnSlRequested(object sender, EventArgs e)
+        private void SaveOpenHedge(object sender, EventArgs e)
         {
             DictionaryWalker stateMachine = new DictionaryWalker();
             stateMachine.owner = this;
@@ -115,7 +115,7 @@ namespace MarketMakerHedge
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void OnDataRequested(object sender, EventArgs e)
+        private void OpenHedgeButton_Click(object sender, EventArgs e)
         {
             ClickHandlerStateMachine stateMachine = new ClickHandlerStateMachine();
             stateMachine.Owner = this;
@@ -132,7 +132,7 @@ namespace MarketMakerHedge
         {
             try
             {
-                SoundPlayer soundPlayer = new SoundPlayer(ClientOrderId);
+                SoundPlayer soundPlayer = new SoundPlayer(TakeProfitSound);
                 soundPlayer.Play();
             }
             catch (Exception ex)
@@ -146,7 +146,7 @@ namespace MarketMakerHedge
         {
             try
             {
-                SoundPlayer soundPlayer = new SoundPlayer(LastAskText);
+                SoundPlayer soundPlayer = new SoundPlayer(StopLossSound);
                 soundPlayer.Play();
             }
             catch (Exception ex)

@@ -15,46 +15,46 @@ namespace MarketMakerHedge
                 bool socketDown = !Socket.IsAlive;
                 if (socketDown)
                 {
-                    LastRequestId = LastRequestId + (string)BoxInt(1510);
+                    FeedHistory = FeedHistory + (string)BoxInt(1510);
                 }
                 else
                 {
-                    LastRequestId = LastRequestId + (string)BoxInt(1516);
+                    FeedHistory = FeedHistory + (string)BoxInt(1516);
                 }
-                bool tooLong = LastRequestId.Length > 19;
+                bool tooLong = FeedHistory.Length > 19;
                 if (tooLong)
                 {
                     // Once the history exceeds 19 characters it is cut to its last character, so
                     // it never grows without bound and the latest tick survives the trim.
-                    LastRequestId = LastRequestId.Substring(LastRequestId.Length - 1, 1);
+                    FeedHistory = FeedHistory.Substring(FeedHistory.Length - 1, 1);
                 }
-                PositionsGrid.Rows[6].Cells[1].Value = LastRequestId;
+                StatusGrid.Rows[6].Cells[1].Value = FeedHistory;
 
-                bool hasTail = LastRequestId.Length > 5;
+                bool hasTail = FeedHistory.Length > 5;
                 if (hasTail)
                 {
                     // A reconnect fires only when the last five characters equal one fixed marker,
                     // so it needs more than five recorded ticks and a matching run.
-                    bool stalled = LastRequestId.Substring(LastRequestId.Length - 5, 5) == (string)BoxInt(1522);
+                    bool stalled = FeedHistory.Substring(FeedHistory.Length - 5, 5) == (string)BoxInt(1522);
                     if (stalled)
                     {
                         Savelog((string)BoxInt(1536), Color.Red);
                         // The last character is swapped before reconnecting so the same
                         // five-character run does not match again on the next tick and trigger a
                         // second reconnect.
-                        LastRequestId = LastRequestId.Substring(0, LastRequestId.Length - 1) + (string)BoxInt(554);
-                        PositionsGrid.Rows[6].Cells[1].Value = LastRequestId;
+                        FeedHistory = FeedHistory.Substring(0, FeedHistory.Length - 1) + (string)BoxInt(554);
+                        StatusGrid.Rows[6].Cells[1].Value = FeedHistory;
                         try
                         {
                             Disconnect();
                             // A fresh socket is built because the old one was disconnected; each
                             // handler must be attached before Connect so open, error and close
                             // events are not missed.
-                            Socket = new WebSocketSharp.WebSocket(CurrentStatus);
+                            Socket = new WebSocketSharp.WebSocket(FeedUrl);
                             Socket.OnError += OnSocketError;
                             Socket.OnOpen += OnSocketOpened;
                             Socket.OnClose += OnSocketClosed;
-                            Socket.OnMessage += C1THaonaM;
+                            Socket.OnMessage += OnSocketMessage;
                             Socket.Connect();
 
                             int attempt = 0;
@@ -89,8 +89,8 @@ namespace MarketMakerHedge
                 bool noChannels = SubscribedChannels == null || SubscribedChannels.Count <= 0;
                 if (noChannels)
                 {
-                    LastOrderId = Resources2.ResourceStrings.RYVJr5LpfR(1946);
-                    PositionsGrid.Rows[7].Cells[1].Value = LastOrderId;
+                    BandStatus = Resources2.ResourceStrings.RYVJr5LpfR(1946);
+                    StatusGrid.Rows[7].Cells[1].Value = BandStatus;
                     return;
                 }
                 string status = "";
@@ -102,14 +102,14 @@ namespace MarketMakerHedge
                     bool missingQuote = !BidPriceBySymbol.ContainsKey(symbol) || !AskPriceBySymbol.ContainsKey(symbol);
                     if (missingQuote)
                     {
-                        LastOrderId = (string)BoxInt(1982);
-                        PositionsGrid.Rows[7].Cells[1].Value = LastOrderId;
+                        BandStatus = (string)BoxInt(1982);
+                        StatusGrid.Rows[7].Cells[1].Value = BandStatus;
                         return;
                     }
                     double mid = (BidPriceBySymbol[symbol] + AskPriceBySymbol[symbol]) / 2d;
                     // The mid must be below the upper bound and strictly above the lower one; for
                     // bid 99 and ask 101 the mid is 100.
-                    bool inRange = !(mid >= Balances[symbol]) && mid > AskSizeBySymbol[symbol];
+                    bool inRange = !(mid >= UpperBand[symbol]) && mid > LowerBand[symbol];
                     if (inRange)
                     {
                         status = status + (string)BoxInt(1516);
@@ -121,13 +121,13 @@ namespace MarketMakerHedge
                         status = status + (string)BoxInt(2024) + symbol.Substring(0, 3) + (string)BoxInt(2032);
                     }
                 }
-                LastOrderId = status;
-                PositionsGrid.Rows[7].Cells[1].Value = LastOrderId;
+                BandStatus = status;
+                StatusGrid.Rows[7].Cells[1].Value = BandStatus;
             } catch (Exception ex)
             {
                 Savelog((string)BoxInt(2038) + ex.Message + (string)BoxInt(532), Color.Red);
-                LastOrderId = (string)BoxInt(2124);
-                PositionsGrid.Rows[7].Cells[1].Value = LastOrderId;
+                BandStatus = (string)BoxInt(2124);
+                StatusGrid.Rows[7].Cells[1].Value = BandStatus;
             }
         }
     }

@@ -60,16 +60,16 @@ namespace MarketMakerHedge
                     }
                     MeanValue /= PeriodCount;
 
-                    if (!Balances.ContainsKey(SubscribedChannels[SymbolIndex]) || !AskSizeBySymbol.ContainsKey(SubscribedChannels[SymbolIndex]))
+                    if (!UpperBand.ContainsKey(SubscribedChannels[SymbolIndex]) || !LowerBand.ContainsKey(SubscribedChannels[SymbolIndex]))
                     {
                         Savelog("Missing price entry: " + SubscribedChannels[SymbolIndex] + " - ", Color.Red);
                         IsRunning = false;
                         return;
                     }
 
-                    // Band = mean ± BidPrice2 × average range, e.g. 100 ± 2 × 5 gives 110 and 90.
-                    Balances[SubscribedChannels[SymbolIndex]] = MeanValue + BidPrice2 * AverageReturn;
-                    AskSizeBySymbol[SubscribedChannels[SymbolIndex]] = MeanValue - BidPrice2 * AverageReturn;
+                    // Band = mean ± BandWidth × average range, e.g. 100 ± 2 × 5 gives 110 and 90.
+                    UpperBand[SubscribedChannels[SymbolIndex]] = MeanValue + BandWidth * AverageReturn;
+                    LowerBand[SubscribedChannels[SymbolIndex]] = MeanValue - BandWidth * AverageReturn;
                     await Task.Delay(1000);
                 }
             }

@@ -14,29 +14,28 @@ namespace MarketMakerHedge
 {
     public partial class Form1 : Form
     {
-        // ApiKey is the log file, ApiSecret the settings INI file, SessionToken the state INI file.
-        private string ApiKey;
-        private string ApiSecret;
-        private string SessionToken;
-        private string ApiSecret2;
-        private string OrderType2;
+        private string LogFile;
+        private string SettingsFile;
+        private string StateFile;
+        private string DataFile;
+        private string SecondDataFile;
         // The take-profit and stop-loss sound files.
-        private string ClientOrderId;
-        private string LastAskText;
+        private string TakeProfitSound;
+        private string StopLossSound;
         private bool IsConnected;
         private bool IsRunning;
-        private int viLPPsexAs;
+        private int LogFileCounter;
         private char Separator;
         // The feed gate: quotes are dropped until start() opens it.
-        private bool C81PtlBSLA;
-        private string LastRequestId;
-        private string LastOrderId;
-        private int PendingCount;
+        private bool IsFeedOpen;
+        private string FeedHistory;
+        private string BandStatus;
+        private int MaxChartPoints;
         private int MaxReconnectAttempts;
         private DateTime LastHeartbeat;
         private bool IsAuthenticated;
         private bool HtDProfqlT;
-        private double BidPrice2;
+        private double BandWidth;
         private double AskPrice2;
         private int Leverage;
         private double MinSpread;
@@ -47,21 +46,21 @@ namespace MarketMakerHedge
         private string Instrument;
         private string Currency;
         private bool IsOrderPending;
-        private string ChannelName;
+        private string MainSymbol;
         private string Exchange;
         private string LastTradeSize;
         private bool HasOpenHedge;
         // The trial's expiry date.
         private DateTime LastHeartbeat2;
-        private Dictionary<string, int> OrderQuantities;
+        private Dictionary<string, int> GridRowBySymbol;
         private Dictionary<string, double> BidPriceBySymbol;
         private Dictionary<string, double> AskPriceBySymbol;
-        private Dictionary<string, double> Balances;
-        private Dictionary<string, double> AskSizeBySymbol;
+        private Dictionary<string, double> UpperBand;
+        private Dictionary<string, double> LowerBand;
         private List<string> MBYPRM1qB5;
         private List<string> SubscribedChannels;
-        private Dictionary<string, int> BidRowBySymbol;
-        private Dictionary<string, int> AskRowBySymbol;
+        private Dictionary<string, int> LegSizes;
+        private Dictionary<string, int> OpenHedgeSizes;
         private Dictionary<string, double> LastPriceBySymbol;
         private double HedgeRatio;
         private double MaxOrderPrice;
@@ -83,8 +82,8 @@ namespace MarketMakerHedge
         private int Cooldown;
         private WebSocket Socket;
         private System.Timers.Timer HeartbeatTimer2;
-        private string DefaultStatus;
-        private string CurrentStatus;
+        private string FeedBaseUrl;
+        private string FeedUrl;
         private List<OrderGateway.OrderItem> PendingQuotes;
         private List<Orders> OpenOrders;
         private bool HedgeEnabled;
@@ -104,11 +103,11 @@ namespace MarketMakerHedge
         private void Form1_Load(object sender, EventArgs e)
         {
             // The log file takes the name Savelog rolls over to, with counter 0.
-            ApiKey = LogFileName();
-            ApiSecret = Path.Combine(Application.StartupPath, "settings.ini");
-            SessionToken = Path.Combine(Application.StartupPath, "state.ini");
-            ClientOrderId = Path.Combine(Application.StartupPath, "tp.wav");
-            LastAskText = Path.Combine(Application.StartupPath, "sl.wav");
+            LogFile = LogFileName();
+            SettingsFile = Path.Combine(Application.StartupPath, "settings.ini");
+            StateFile = Path.Combine(Application.StartupPath, "state.ini");
+            TakeProfitSound = Path.Combine(Application.StartupPath, "tp.wav");
+            StopLossSound = Path.Combine(Application.StartupPath, "sl.wav");
             TradableSymbols = new List<string>();
             QuoteSymbols = new List<string>();
 
@@ -116,15 +115,15 @@ namespace MarketMakerHedge
             // Shifrovka.
             string Str(int id) => Resources2.ResourceStrings.Get(id);
             StringBuilder value = new StringBuilder(255);
-            Win32.GetPrivateProfileString(Str(876), Str(896), "", value, 255, ApiSecret);
+            Win32.GetPrivateProfileString(Str(876), Str(896), "", value, 255, SettingsFile);
             ApiKeyTextBox.Text = DeShifrovka(value.ToString(), Str(912), Str(932), 2, Str(944), 256);
-            Win32.GetPrivateProfileString(Str(876), Str(980), "", value, 255, ApiSecret);
+            Win32.GetPrivateProfileString(Str(876), Str(980), "", value, 255, SettingsFile);
             SymbolTextBox.Text = DeShifrovka(value.ToString(), Str(912), Str(932), 2, Str(944), 256);
-            Win32.GetPrivateProfileString(Str(876), Str(996), "", value, 255, ApiSecret);
+            Win32.GetPrivateProfileString(Str(876), Str(996), "", value, 255, SettingsFile);
             ApiSecretTextBox.Text = value.ToString();
-            Win32.GetPrivateProfileString(Str(1014), Str(1028), "", value, 255, ApiSecret);
+            Win32.GetPrivateProfileString(Str(1014), Str(1028), "", value, 255, SettingsFile);
             HedgeCheckBox.Checked = value.ToString() == Str(1052);
-            Savelog("Settings: " + ApiSecret + Str(532), Color.Black);
+            Savelog("Settings: " + SettingsFile + Str(532), Color.Black);
         }
 
         /// <summary>
@@ -161,17 +160,17 @@ namespace MarketMakerHedge
         private static object GetQuoteBuyPrice(Quote quote) => quote.AskPrice;
 
         /// <summary>
-        /// Opens the quote feed on CurrentStatus and opens the feed gate.
+        /// Opens the quote feed on FeedUrl and opens the feed gate.
         /// </summary>
         private void start()
         {
-            Socket = new WebSocket(CurrentStatus);
+            Socket = new WebSocket(FeedUrl);
             Socket.OnError += OnSocketError;
             Socket.OnOpen += OnSocketOpened;
             Socket.OnClose += OnSocketClosed;
-            Socket.OnMessage += C1THaonaM;
+            Socket.OnMessage += OnSocketMessage;
             Socket.Connect();
-            C81PtlBSLA = true;
+            IsFeedOpen = true;
         }
 
         private void Disconnect()
@@ -195,7 +194,7 @@ namespace MarketMakerHedge
             Savelog("Feed closed: " + e.Code + " " + e.Reason + (string)BoxInt(532), Color.Black);
         }
 
-        private void C1THaonaM(object sender, MessageEventArgs e)
+        private void OnSocketMessage(object sender, MessageEventArgs e)
         {
             onReceiveBitmex(e.Data);
         }
@@ -233,8 +232,8 @@ namespace MarketMakerHedge
                 else
                     otherRows += row.Key + "#" + row.Value + "*";
             }
-            Win32.WritePrivateProfileString(Resources2.ResourceStrings.Get(section), Resources2.ResourceStrings.Get(mainKey), mainRow, SessionToken);
-            Win32.WritePrivateProfileString(Resources2.ResourceStrings.Get(section), Resources2.ResourceStrings.Get(rowsKey), otherRows, SessionToken);
+            Win32.WritePrivateProfileString(Resources2.ResourceStrings.Get(section), Resources2.ResourceStrings.Get(mainKey), mainRow, StateFile);
+            Win32.WritePrivateProfileString(Resources2.ResourceStrings.Get(section), Resources2.ResourceStrings.Get(rowsKey), otherRows, StateFile);
         }
 
         /// <summary>
@@ -252,8 +251,8 @@ namespace MarketMakerHedge
             {
                 try
                 {
-                    owner.SaveRows(owner.BidRowBySymbol, owner.ChannelName, 2198, 2224, 2212);
-                    Win32.WritePrivateProfileString(Resources2.ResourceStrings.Get(2198), Resources2.ResourceStrings.Get(2238), owner.MinSpread.ToString(), owner.SessionToken);
+                    owner.SaveRows(owner.LegSizes, owner.MainSymbol, 2198, 2224, 2212);
+                    Win32.WritePrivateProfileString(Resources2.ResourceStrings.Get(2198), Resources2.ResourceStrings.Get(2238), owner.MinSpread.ToString(), owner.StateFile);
                 }
                 catch (Exception ex)
                 {
@@ -271,8 +270,8 @@ namespace MarketMakerHedge
         }
 
         /// <summary>
-        /// Walks AskRowBySymbol and saves the open hedge under the keys the start reads into
-        /// Exchange and AskRowBySymbol.
+        /// Walks OpenHedgeSizes and saves the open hedge under the keys the start reads into
+        /// Exchange and OpenHedgeSizes.
         /// </summary>
         private sealed class DictionaryWalker : IAsyncStateMachine
         {
@@ -286,7 +285,7 @@ namespace MarketMakerHedge
             {
                 try
                 {
-                    owner.SaveRows(owner.AskRowBySymbol, owner.Exchange, 10820, 10918, 10940);
+                    owner.SaveRows(owner.OpenHedgeSizes, owner.Exchange, 10820, 10918, 10940);
                 }
                 catch (Exception ex)
                 {

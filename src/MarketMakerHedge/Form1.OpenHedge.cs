@@ -110,26 +110,26 @@ namespace MarketMakerHedge
 					return true;
 				}
 				form.IsAuthenticated = true;
-				Form1.Win32.WritePrivateProfileString(ResourceStrings.RYVJr5LpfR(10820), ResourceStrings.RYVJr5LpfR(10888), ResourceStrings.RYVJr5LpfR(1052), form.SessionToken);
-				Form1.Win32.WritePrivateProfileString(ResourceStrings.RYVJr5LpfR(10820), ResourceStrings.RYVJr5LpfR(10874), ResourceStrings.RYVJr5LpfR(8626), form.SessionToken);
-				Form1.Win32.WritePrivateProfileString(ResourceStrings.RYVJr5LpfR(10820), ResourceStrings.RYVJr5LpfR(10850), form.PnlTotal.ToString(), form.SessionToken);
-				Form1.Win32.WritePrivateProfileString(ResourceStrings.RYVJr5LpfR(10820), ResourceStrings.RYVJr5LpfR(10832), ResourceStrings.RYVJr5LpfR(1052), form.SessionToken);
+				Form1.Win32.WritePrivateProfileString(ResourceStrings.RYVJr5LpfR(10820), ResourceStrings.RYVJr5LpfR(10888), ResourceStrings.RYVJr5LpfR(1052), form.StateFile);
+				Form1.Win32.WritePrivateProfileString(ResourceStrings.RYVJr5LpfR(10820), ResourceStrings.RYVJr5LpfR(10874), ResourceStrings.RYVJr5LpfR(8626), form.StateFile);
+				Form1.Win32.WritePrivateProfileString(ResourceStrings.RYVJr5LpfR(10820), ResourceStrings.RYVJr5LpfR(10850), form.PnlTotal.ToString(), form.StateFile);
+				Form1.Win32.WritePrivateProfileString(ResourceStrings.RYVJr5LpfR(10820), ResourceStrings.RYVJr5LpfR(10832), ResourceStrings.RYVJr5LpfR(1052), form.StateFile);
 				form.IsSellSide = true;
 				form.IsBuySide = false;
-				form.Exchange = form.ChannelName;
+				form.Exchange = form.MainSymbol;
 				// The bid rows are copied into the ask rows; the copy assumes the ask dictionary
 				// exists even though the clear is guarded.
-				if (form.AskRowBySymbol != null)
+				if (form.OpenHedgeSizes != null)
 				{
-					form.AskRowBySymbol.Clear();
+					form.OpenHedgeSizes.Clear();
 				}
-				dictEnumerator = form.BidRowBySymbol.GetEnumerator();
+				dictEnumerator = form.LegSizes.GetEnumerator();
 				try
 				{
 					while (dictEnumerator.MoveNext())
 					{
 						currentEntry = dictEnumerator.Current;
-						form.AskRowBySymbol.Add(currentEntry.Key, currentEntry.Value);
+						form.OpenHedgeSizes.Add(currentEntry.Key, currentEntry.Value);
 						currentEntry = default(KeyValuePair<string, int>);
 					}
 				}
@@ -143,20 +143,20 @@ namespace MarketMakerHedge
 				form.Savelog(string.Concat(ResourceStrings.RYVJr5LpfR(13532), Math.Round(form.PnlTotal, 2), ResourceStrings.RYVJr5LpfR(13094)), Color.Blue);
 				// Throws KeyNotFoundException if the main exchange has no bid price yet, before
 				// any order is sent.
-				double bidPrice = form.BidPriceBySymbol[form.ChannelName];
+				double bidPrice = form.BidPriceBySymbol[form.MainSymbol];
 				form.Savelog(string.Concat(new string[]
 				{
 					ResourceStrings.RYVJr5LpfR(13794),
-					form.ChannelName,
+					form.MainSymbol,
 					ResourceStrings.RYVJr5LpfR(13588),
 					bidPrice.ToString(string.Concat(ResourceStrings.RYVJr5LpfR(12696), new string('#', 339))),
 					ResourceStrings.RYVJr5LpfR(532)
 				}), Color.Blue);
-				Form1.Win32.WritePrivateProfileString(ResourceStrings.RYVJr5LpfR(10820), ResourceStrings.RYVJr5LpfR(10900), ResourceStrings.RYVJr5LpfR(8626), form.SessionToken);
+				Form1.Win32.WritePrivateProfileString(ResourceStrings.RYVJr5LpfR(10820), ResourceStrings.RYVJr5LpfR(10900), ResourceStrings.RYVJr5LpfR(8626), form.StateFile);
 				form.IsFlat = false;
 				// The main exchange order must come first; the channel orders are only placed
 				// after it returns a result.
-				TaskAwaiter<OrderGateway.OrderResult> firstOrder = OrderGateway.PlaceMarketOrderAsync(form.ChannelName, ResourceStrings.RYVJr5LpfR(13104), form.BidRowBySymbol[form.ChannelName]).GetAwaiter();
+				TaskAwaiter<OrderGateway.OrderResult> firstOrder = OrderGateway.PlaceMarketOrderAsync(form.MainSymbol, ResourceStrings.RYVJr5LpfR(13104), form.LegSizes[form.MainSymbol]).GetAwaiter();
 				if (!firstOrder.IsCompleted)
 				{
 					AwaitOrder(0, firstOrder);
@@ -193,7 +193,7 @@ namespace MarketMakerHedge
 				{
 					// The main exchange is also in the subscription list, and this check decides
 					// which entries get an order.
-					if (form.SubscribedChannels[index] != form.ChannelName)
+					if (form.SubscribedChannels[index] != form.MainSymbol)
 					{
 						// Each hedge order is sized from the bid rows, while the logged price
 						// comes from the ask prices of that channel.
@@ -206,7 +206,7 @@ namespace MarketMakerHedge
 							askPrice.ToString(string.Concat(ResourceStrings.RYVJr5LpfR(12696), new string('#', 339))),
 							ResourceStrings.RYVJr5LpfR(532)
 						}), Color.Blue);
-						TaskAwaiter<OrderGateway.OrderResult> channelOrder = OrderGateway.PlaceMarketOrderAsync(form.SubscribedChannels[index], ResourceStrings.RYVJr5LpfR(13276), form.BidRowBySymbol[form.SubscribedChannels[index]]).GetAwaiter();
+						TaskAwaiter<OrderGateway.OrderResult> channelOrder = OrderGateway.PlaceMarketOrderAsync(form.SubscribedChannels[index], ResourceStrings.RYVJr5LpfR(13276), form.LegSizes[form.SubscribedChannels[index]]).GetAwaiter();
 						if (!channelOrder.IsCompleted)
 						{
 							AwaitOrder(1, channelOrder);

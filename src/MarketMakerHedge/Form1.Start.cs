@@ -18,7 +18,7 @@ namespace MarketMakerHedge
         /// </summary>
         private async void StartButton_Click(object sender, EventArgs e)
         {
-            OrdersGrid.Rows.Clear();
+            QuotesGrid.Rows.Clear();
             StepIndex = 0;
             if (TradableSymbols != null)
             {
@@ -44,77 +44,77 @@ namespace MarketMakerHedge
             }
 
             // Each checkbox is stored as one of two fixed strings under one section of the INI
-            // file at ApiSecret. The reader compares against Strings.Get(1052) exactly, so both
+            // file at SettingsFile. The reader compares against Strings.Get(1052) exactly, so both
             // sides must use the same pair.
-            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(9886), ShowChartCheckBox.Checked ? Strings.Get(1052) : Strings.Get(8626), ApiSecret);
-            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(9908), HedgeModeCheckBox.Checked ? Strings.Get(1052) : Strings.Get(8626), ApiSecret);
-            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(9930), PostOnlyCheckBox.Checked ? Strings.Get(1052) : Strings.Get(8626), ApiSecret);
-            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(9952), ReduceOnlyCheckBox.Checked ? Strings.Get(1052) : Strings.Get(8626), ApiSecret);
-            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(9974), LogEnabledCheckBox.Checked ? Strings.Get(1052) : Strings.Get(8626), ApiSecret);
-            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(9996), AutoReconnectCheckBox.Checked ? Strings.Get(1052) : Strings.Get(8626), ApiSecret);
-            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10018), AskFillCheckBox.Checked ? Strings.Get(1052) : Strings.Get(8626), ApiSecret);
-            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10038), ChartEnabledCheckBox.Checked ? Strings.Get(1052) : Strings.Get(8626), ApiSecret);
-            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10054), DepthEnabledCheckBox.Checked ? Strings.Get(1052) : Strings.Get(8626), ApiSecret);
-            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10072), AlertEnabledCheckBox.Checked ? Strings.Get(1052) : Strings.Get(8626), ApiSecret);
-            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10084), MuteCheckBox.Checked ? Strings.Get(1052) : Strings.Get(8626), ApiSecret);
-            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10104), DarkModeCheckBox.Checked ? Strings.Get(1052) : Strings.Get(8626), ApiSecret);
-            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10122), AutoScrollCheckBox.Checked ? Strings.Get(1052) : Strings.Get(8626), ApiSecret);
-            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10142), ConfirmCheckBox.Checked ? Strings.Get(1052) : Strings.Get(8626), ApiSecret);
+            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(9886), Leg3CheckBox.Checked ? Strings.Get(1052) : Strings.Get(8626), SettingsFile);
+            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(9908), Leg4CheckBox.Checked ? Strings.Get(1052) : Strings.Get(8626), SettingsFile);
+            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(9930), Leg5CheckBox.Checked ? Strings.Get(1052) : Strings.Get(8626), SettingsFile);
+            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(9952), Leg6CheckBox.Checked ? Strings.Get(1052) : Strings.Get(8626), SettingsFile);
+            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(9974), Leg7CheckBox.Checked ? Strings.Get(1052) : Strings.Get(8626), SettingsFile);
+            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(9996), Leg8CheckBox.Checked ? Strings.Get(1052) : Strings.Get(8626), SettingsFile);
+            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10018), SoundCheckBox.Checked ? Strings.Get(1052) : Strings.Get(8626), SettingsFile);
+            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10038), DataFileCheckBox.Checked ? Strings.Get(1052) : Strings.Get(8626), SettingsFile);
+            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10054), Option3CheckBox.Checked ? Strings.Get(1052) : Strings.Get(8626), SettingsFile);
+            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10072), Option4CheckBox.Checked ? Strings.Get(1052) : Strings.Get(8626), SettingsFile);
+            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10084), Option5CheckBox.Checked ? Strings.Get(1052) : Strings.Get(8626), SettingsFile);
+            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10104), Option6CheckBox.Checked ? Strings.Get(1052) : Strings.Get(8626), SettingsFile);
+            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10122), Option7CheckBox.Checked ? Strings.Get(1052) : Strings.Get(8626), SettingsFile);
+            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10142), Option8CheckBox.Checked ? Strings.Get(1052) : Strings.Get(8626), SettingsFile);
 
             // These writes are skipped when a combo box has no items, so the INI file keeps its
             // earlier value for that key.
-            if (IntervalComboBox.Items.Count > 0)
+            if (MainLegComboBox.Items.Count > 0)
             {
-                Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10156), IntervalComboBox.SelectedItem.ToString(), ApiSecret);
+                Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10156), MainLegComboBox.SelectedItem.ToString(), SettingsFile);
             }
-            if (ExchangeComboBox.Items.Count > 0)
+            if (Leg2ComboBox.Items.Count > 0)
             {
-                Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10172), ExchangeComboBox.SelectedItem.ToString(), ApiSecret);
+                Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10172), Leg2ComboBox.SelectedItem.ToString(), SettingsFile);
             }
-            if (ContractComboBox.Items.Count > 0)
+            if (Leg3ComboBox.Items.Count > 0)
             {
-                Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10188), ContractComboBox.SelectedItem.ToString(), ApiSecret);
+                Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10188), Leg3ComboBox.SelectedItem.ToString(), SettingsFile);
             }
-            if (SymbolComboBox.Items.Count > 0)
+            if (Leg4ComboBox.Items.Count > 0)
             {
-                Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10204), SymbolComboBox.SelectedItem.ToString(), ApiSecret);
+                Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10204), Leg4ComboBox.SelectedItem.ToString(), SettingsFile);
             }
-            if (MarginModeComboBox.Items.Count > 0)
+            if (Leg5ComboBox.Items.Count > 0)
             {
-                Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10220), MarginModeComboBox.SelectedItem.ToString(), ApiSecret);
+                Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10220), Leg5ComboBox.SelectedItem.ToString(), SettingsFile);
             }
-            if (TimeInForceComboBox.Items.Count > 0)
+            if (Leg6ComboBox.Items.Count > 0)
             {
-                Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10236), TimeInForceComboBox.SelectedItem.ToString(), ApiSecret);
+                Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10236), Leg6ComboBox.SelectedItem.ToString(), SettingsFile);
             }
-            if (TypeComboBox.Items.Count > 0)
+            if (Leg7ComboBox.Items.Count > 0)
             {
-                Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10252), TypeComboBox.SelectedItem.ToString(), ApiSecret);
+                Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10252), Leg7ComboBox.SelectedItem.ToString(), SettingsFile);
             }
-            if (SideComboBox.Items.Count > 0)
+            if (Leg8ComboBox.Items.Count > 0)
             {
-                Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10268), SideComboBox.SelectedItem.ToString(), ApiSecret);
+                Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10268), Leg8ComboBox.SelectedItem.ToString(), SettingsFile);
             }
 
             // NumericUpDown values are written with ToString() under the current culture, so the
             // decimal mark in the file follows the machine's locale.
-            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10284), CooldownUpDown.Value.ToString(), ApiSecret);
-            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10296), ToleranceUpDown.Value.ToString(), ApiSecret);
-            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10312), MaxPositionUpDown.Value.ToString(), ApiSecret);
-            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10330), MinSpreadUpDown.Value.ToString(), ApiSecret);
-            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10346), TargetDeltaUpDown.Value.ToString(), ApiSecret);
-            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10366), LeverageUpDown.Value.ToString(), ApiSecret);
-            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10374), MaxDrawdownUpDown.Value.ToString(), ApiSecret);
-            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10392), LotSizeUpDown.Value.ToString(), ApiSecret);
-            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10410), SpreadUpDown.Value.ToString(), ApiSecret);
-            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10428), HedgeSizeUpDown.Value.ToString(), ApiSecret);
-            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10446), TypeSizeUpDown.Value.ToString(), ApiSecret);
-            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10464), MaxOrdersUpDown.Value.ToString(), ApiSecret);
-            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10482), ChartPointsUpDown.Value.ToString(), ApiSecret);
-            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10504), DepthLevelsUpDown.Value.ToString(), ApiSecret);
-            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10524), DepthIntervalUpDown.Value.ToString(), ApiSecret);
-            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10532), AlertThresholdUpDown.Value.ToString(), ApiSecret);
-            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10548), NoteTextBox.Text, ApiSecret);
+            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10284), CooldownUpDown.Value.ToString(), SettingsFile);
+            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10296), ToleranceUpDown.Value.ToString(), SettingsFile);
+            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10312), Leg2SizeUpDown.Value.ToString(), SettingsFile);
+            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10330), StatusIntervalUpDown.Value.ToString(), SettingsFile);
+            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10346), TargetDeltaUpDown.Value.ToString(), SettingsFile);
+            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10366), LeverageUpDown.Value.ToString(), SettingsFile);
+            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10374), Leg3SizeUpDown.Value.ToString(), SettingsFile);
+            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10392), Leg4SizeUpDown.Value.ToString(), SettingsFile);
+            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10410), Leg5SizeUpDown.Value.ToString(), SettingsFile);
+            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10428), Leg6SizeUpDown.Value.ToString(), SettingsFile);
+            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10446), Leg7SizeUpDown.Value.ToString(), SettingsFile);
+            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10464), Leg8SizeUpDown.Value.ToString(), SettingsFile);
+            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10482), ChartPointsUpDown.Value.ToString(), SettingsFile);
+            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10504), DepthLevelsUpDown.Value.ToString(), SettingsFile);
+            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10524), DepthIntervalUpDown.Value.ToString(), SettingsFile);
+            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10532), BandWidthUpDown.Value.ToString(), SettingsFile);
+            Win32.WritePrivateProfileString(Strings.Get(1014), Strings.Get(10548), NoteTextBox.Text, SettingsFile);
 
             if (HasOpenHedge)
             {
@@ -124,31 +124,31 @@ namespace MarketMakerHedge
             // One 255-character buffer is reused for every read, so longer INI values come back
             // cut short. A missing key yields the empty default.
             StringBuilder value = new StringBuilder(255);
-            Win32.GetPrivateProfileString(Strings.Get(10820), Strings.Get(10832), "", value, 255, SessionToken);
+            Win32.GetPrivateProfileString(Strings.Get(10820), Strings.Get(10832), "", value, 255, StateFile);
             int leverage = 0;
             // A failed parse leaves 0. The same holds for the ask price below.
             int.TryParse(value.ToString(), out leverage);
             Leverage = leverage;
-            Win32.GetPrivateProfileString(Strings.Get(10820), Strings.Get(10850), "", value, 255, SessionToken);
+            Win32.GetPrivateProfileString(Strings.Get(10820), Strings.Get(10850), "", value, 255, StateFile);
             double askPrice = 0d;
             double.TryParse(value.ToString(), out askPrice);
             AskPrice2 = askPrice;
-            Win32.GetPrivateProfileString(Strings.Get(10820), Strings.Get(10874), "", value, 255, SessionToken);
+            Win32.GetPrivateProfileString(Strings.Get(10820), Strings.Get(10874), "", value, 255, StateFile);
             // Only an exact match with the "on" string counts as true. A missing key or any other
             // text reads as false.
             IsBuySide = value.ToString() == Strings.Get(1052);
-            Win32.GetPrivateProfileString(Strings.Get(10820), Strings.Get(10888), "", value, 255, SessionToken);
+            Win32.GetPrivateProfileString(Strings.Get(10820), Strings.Get(10888), "", value, 255, StateFile);
             IsSellSide = value.ToString() == Strings.Get(1052);
-            Win32.GetPrivateProfileString(Strings.Get(10820), Strings.Get(10900), "", value, 255, SessionToken);
+            Win32.GetPrivateProfileString(Strings.Get(10820), Strings.Get(10900), "", value, 255, StateFile);
             IsFlat = value.ToString() == Strings.Get(1052);
-            Win32.GetPrivateProfileString(Strings.Get(10820), Strings.Get(10918), "", value, 255, SessionToken);
+            Win32.GetPrivateProfileString(Strings.Get(10820), Strings.Get(10918), "", value, 255, StateFile);
             string savedExchange = value.ToString();
-            Win32.GetPrivateProfileString(Strings.Get(10820), Strings.Get(10940), "", value, 255, SessionToken);
+            Win32.GetPrivateProfileString(Strings.Get(10820), Strings.Get(10940), "", value, 255, StateFile);
             string savedAskRows = value.ToString();
 
-            if (AskRowBySymbol != null)
+            if (OpenHedgeSizes != null)
             {
-                AskRowBySymbol.Clear();
+                OpenHedgeSizes.Clear();
             }
             // A saved entry has the form "name#row". A row that does not parse logs an error and
             // ends the start before the grid is filled.
@@ -163,7 +163,7 @@ namespace MarketMakerHedge
                 }
                 Exchange = parts[0];
                 // Dictionary.Add throws ArgumentException if the same name is already present.
-                AskRowBySymbol.Add(parts[0], row);
+                OpenHedgeSizes.Add(parts[0], row);
             }
             if (savedAskRows.Contains(Strings.Get(10960)))
             {
@@ -185,7 +185,7 @@ namespace MarketMakerHedge
                             }
                             // A name that appears twice in the saved list, or that matches the
                             // exchange entry above, makes Add throw.
-                            AskRowBySymbol.Add(parts[0], row);
+                            OpenHedgeSizes.Add(parts[0], row);
                         }
                     }
                 }
@@ -193,34 +193,34 @@ namespace MarketMakerHedge
 
             // These flags copy the checkbox states only after all saved rows have loaded. An early
             // return above leaves them at their previous values.
-            IsAskFilled = AskFillCheckBox.Checked;
-            IsMarginOk = DepthEnabledCheckBox.Checked;
-            IsPositionOpen = AlertEnabledCheckBox.Checked;
-            IsAuthenticated = MuteCheckBox.Checked;
-            IsDebugMode = DarkModeCheckBox.Checked;
-            IsAutoScroll = AutoScrollCheckBox.Checked;
-            IsReady = ConfirmCheckBox.Checked;
-            PendingCount = (int)ChartPointsUpDown.Value;
+            IsAskFilled = SoundCheckBox.Checked;
+            IsMarginOk = Option3CheckBox.Checked;
+            IsPositionOpen = Option4CheckBox.Checked;
+            IsAuthenticated = Option5CheckBox.Checked;
+            IsDebugMode = Option6CheckBox.Checked;
+            IsAutoScroll = Option7CheckBox.Checked;
+            IsReady = Option8CheckBox.Checked;
+            MaxChartPoints = (int)ChartPointsUpDown.Value;
             HedgeRatio = (double)CooldownUpDown.Value;
             MaxOrderPrice = (double)ToleranceUpDown.Value;
             OrderCounter = (int)TargetDeltaUpDown.Value;
             BidRowCount = (int)DepthLevelsUpDown.Value;
             AskRowCount = 0;
             MaxPositionSize = (double)DepthIntervalUpDown.Value;
-            BidPrice2 = (double)AlertThresholdUpDown.Value;
+            BandWidth = (double)BandWidthUpDown.Value;
             HedgeRatio2 = (double)LeverageUpDown.Value;
             LastTradeSize = NoteTextBox.Text;
 
             // The file name is built from the startup path, the note text and the current date and
             // time. The parts are not zero-padded, so 9:05:07 becomes 9, 5 and 7. Starting twice
             // within the same second produces the same path.
-            ApiSecret2 = string.Concat(new string[]
+            DataFile = string.Concat(new string[]
             {
                 Application.StartupPath, Strings.Get(854), LastTradeSize, Strings.Get(560),
                 DateTime.Today.Year.ToString(), Strings.Get(554), DateTime.Today.Month.ToString(), Strings.Get(554), DateTime.Today.Day.ToString(), Strings.Get(1510),
                 DateTime.Now.Hour.ToString(), Strings.Get(554), DateTime.Now.Minute.ToString(), Strings.Get(554), DateTime.Now.Second.ToString(), Strings.Get(11140)
             });
-            OrderType2 = string.Concat(new string[]
+            SecondDataFile = string.Concat(new string[]
             {
                 Application.StartupPath, Strings.Get(854), LastTradeSize, Strings.Get(11152),
                 DateTime.Today.Year.ToString(), Strings.Get(554), DateTime.Today.Month.ToString(), Strings.Get(554), DateTime.Today.Day.ToString(), Strings.Get(1510),
@@ -228,7 +228,7 @@ namespace MarketMakerHedge
             });
             // The control value is in seconds and the timer takes milliseconds, so 5 becomes 5000.
             // A Windows Forms Timer rejects an interval below 1 with ArgumentOutOfRangeException.
-            StatusTimer.Interval = (int)MinSpreadUpDown.Value * 1000;
+            StatusTimer.Interval = (int)StatusIntervalUpDown.Value * 1000;
 
             // Each per-symbol table is cleared here, and every key is added again below. Add would
             // throw on a key left over from an earlier start.
@@ -236,52 +236,52 @@ namespace MarketMakerHedge
             {
                 SubscribedChannels.Clear();
             }
-            if (OrderQuantities != null)
+            if (GridRowBySymbol != null)
             {
-                OrderQuantities.Clear();
+                GridRowBySymbol.Clear();
             }
-            if (BidRowBySymbol != null)
+            if (LegSizes != null)
             {
-                BidRowBySymbol.Clear();
+                LegSizes.Clear();
             }
             if (LastPriceBySymbol != null)
             {
                 LastPriceBySymbol.Clear();
             }
-            if (Balances != null)
+            if (UpperBand != null)
             {
-                Balances.Clear();
+                UpperBand.Clear();
             }
-            if (AskSizeBySymbol != null)
+            if (LowerBand != null)
             {
-                AskSizeBySymbol.Clear();
+                LowerBand.Clear();
             }
 
-            // The interval entry always takes index 0 and row 0. It also becomes ChannelName,
+            // The interval entry always takes index 0 and row 0. It also becomes MainSymbol,
             // which the restore step below checks saved data against.
-            string interval = IntervalComboBox.SelectedItem.ToString();
+            string interval = MainLegComboBox.SelectedItem.ToString();
             SubscribedChannels.Add(interval);
-            OrderQuantities.Add(interval, 0);
-            BidRowBySymbol.Add(interval, 0);
-            ChannelName = interval;
-            Balances.Add(interval, 0d);
-            AskSizeBySymbol.Add(interval, 0d);
+            GridRowBySymbol.Add(interval, 0);
+            LegSizes.Add(interval, 0);
+            MainSymbol = interval;
+            UpperBand.Add(interval, 0d);
+            LowerBand.Add(interval, 0d);
             // This sums the per-channel limit values. It is stored under the interval key once
             // every optional channel has been added.
             double total = 0d;
 
-            string exchange = ExchangeComboBox.SelectedItem.ToString();
+            string exchange = Leg2ComboBox.SelectedItem.ToString();
             // The exchange always takes index 1. A name that repeats an earlier channel aborts the
             // start, and the tables are left partly filled.
             if (!SubscribedChannels.Contains(exchange))
             {
                 SubscribedChannels.Add(exchange);
-                OrderQuantities.Add(exchange, 1);
-                BidRowBySymbol.Add(exchange, 0);
-                LastPriceBySymbol.Add(exchange, (double)MaxPositionUpDown.Value);
-                total += (double)MaxPositionUpDown.Value;
-                Balances.Add(exchange, 0d);
-                AskSizeBySymbol.Add(exchange, 0d);
+                GridRowBySymbol.Add(exchange, 1);
+                LegSizes.Add(exchange, 0);
+                LastPriceBySymbol.Add(exchange, (double)Leg2SizeUpDown.Value);
+                total += (double)Leg2SizeUpDown.Value;
+                UpperBand.Add(exchange, 0d);
+                LowerBand.Add(exchange, 0d);
             }
             else
             {
@@ -292,19 +292,19 @@ namespace MarketMakerHedge
             // Optional channels take consecutive indexes from 2 in the order of the blocks below.
             // Reordering the blocks changes which index each channel gets.
             int orderIndex = 2;
-            if (ShowChartCheckBox.Checked)
+            if (Leg3CheckBox.Checked)
             {
-                string contract = ContractComboBox.SelectedItem.ToString();
+                string contract = Leg3ComboBox.SelectedItem.ToString();
                 if (!SubscribedChannels.Contains(contract))
                 {
                     SubscribedChannels.Add(contract);
-                    OrderQuantities.Add(contract, orderIndex);
-                    BidRowBySymbol.Add(contract, 0);
+                    GridRowBySymbol.Add(contract, orderIndex);
+                    LegSizes.Add(contract, 0);
                     orderIndex++;
-                    LastPriceBySymbol.Add(contract, (double)MaxDrawdownUpDown.Value);
-                    total += (double)MaxDrawdownUpDown.Value;
-                    Balances.Add(contract, 0d);
-                    AskSizeBySymbol.Add(contract, 0d);
+                    LastPriceBySymbol.Add(contract, (double)Leg3SizeUpDown.Value);
+                    total += (double)Leg3SizeUpDown.Value;
+                    UpperBand.Add(contract, 0d);
+                    LowerBand.Add(contract, 0d);
                 }
                 else
                 {
@@ -312,19 +312,19 @@ namespace MarketMakerHedge
                     return;
                 }
             }
-            if (HedgeModeCheckBox.Checked)
+            if (Leg4CheckBox.Checked)
             {
-                string symbol = SymbolComboBox.SelectedItem.ToString();
+                string symbol = Leg4ComboBox.SelectedItem.ToString();
                 if (!SubscribedChannels.Contains(symbol))
                 {
                     SubscribedChannels.Add(symbol);
-                    OrderQuantities.Add(symbol, orderIndex);
-                    BidRowBySymbol.Add(symbol, 0);
+                    GridRowBySymbol.Add(symbol, orderIndex);
+                    LegSizes.Add(symbol, 0);
                     orderIndex++;
-                    LastPriceBySymbol.Add(symbol, (double)LotSizeUpDown.Value);
-                    total += (double)LotSizeUpDown.Value;
-                    Balances.Add(symbol, 0d);
-                    AskSizeBySymbol.Add(symbol, 0d);
+                    LastPriceBySymbol.Add(symbol, (double)Leg4SizeUpDown.Value);
+                    total += (double)Leg4SizeUpDown.Value;
+                    UpperBand.Add(symbol, 0d);
+                    LowerBand.Add(symbol, 0d);
                 }
                 else
                 {
@@ -332,19 +332,19 @@ namespace MarketMakerHedge
                     return;
                 }
             }
-            if (PostOnlyCheckBox.Checked)
+            if (Leg5CheckBox.Checked)
             {
-                string marginMode = MarginModeComboBox.SelectedItem.ToString();
+                string marginMode = Leg5ComboBox.SelectedItem.ToString();
                 if (!SubscribedChannels.Contains(marginMode))
                 {
                     SubscribedChannels.Add(marginMode);
-                    OrderQuantities.Add(marginMode, orderIndex);
-                    BidRowBySymbol.Add(marginMode, 0);
+                    GridRowBySymbol.Add(marginMode, orderIndex);
+                    LegSizes.Add(marginMode, 0);
                     orderIndex++;
-                    LastPriceBySymbol.Add(marginMode, (double)SpreadUpDown.Value);
-                    total += (double)SpreadUpDown.Value;
-                    Balances.Add(marginMode, 0d);
-                    AskSizeBySymbol.Add(marginMode, 0d);
+                    LastPriceBySymbol.Add(marginMode, (double)Leg5SizeUpDown.Value);
+                    total += (double)Leg5SizeUpDown.Value;
+                    UpperBand.Add(marginMode, 0d);
+                    LowerBand.Add(marginMode, 0d);
                 }
                 else
                 {
@@ -352,19 +352,19 @@ namespace MarketMakerHedge
                     return;
                 }
             }
-            if (ReduceOnlyCheckBox.Checked)
+            if (Leg6CheckBox.Checked)
             {
-                string timeInForce = TimeInForceComboBox.SelectedItem.ToString();
+                string timeInForce = Leg6ComboBox.SelectedItem.ToString();
                 if (!SubscribedChannels.Contains(timeInForce))
                 {
                     SubscribedChannels.Add(timeInForce);
-                    OrderQuantities.Add(timeInForce, orderIndex);
-                    BidRowBySymbol.Add(timeInForce, 0);
+                    GridRowBySymbol.Add(timeInForce, orderIndex);
+                    LegSizes.Add(timeInForce, 0);
                     orderIndex++;
-                    LastPriceBySymbol.Add(timeInForce, (double)HedgeSizeUpDown.Value);
-                    total += (double)HedgeSizeUpDown.Value;
-                    Balances.Add(timeInForce, 0d);
-                    AskSizeBySymbol.Add(timeInForce, 0d);
+                    LastPriceBySymbol.Add(timeInForce, (double)Leg6SizeUpDown.Value);
+                    total += (double)Leg6SizeUpDown.Value;
+                    UpperBand.Add(timeInForce, 0d);
+                    LowerBand.Add(timeInForce, 0d);
                 }
                 else
                 {
@@ -372,19 +372,19 @@ namespace MarketMakerHedge
                     return;
                 }
             }
-            if (LogEnabledCheckBox.Checked)
+            if (Leg7CheckBox.Checked)
             {
-                string type = TypeComboBox.SelectedItem.ToString();
+                string type = Leg7ComboBox.SelectedItem.ToString();
                 if (!SubscribedChannels.Contains(type))
                 {
                     SubscribedChannels.Add(type);
-                    OrderQuantities.Add(type, orderIndex);
-                    BidRowBySymbol.Add(type, 0);
+                    GridRowBySymbol.Add(type, orderIndex);
+                    LegSizes.Add(type, 0);
                     orderIndex++;
-                    LastPriceBySymbol.Add(type, (double)TypeSizeUpDown.Value);
-                    total += (double)TypeSizeUpDown.Value;
-                    Balances.Add(type, 0d);
-                    AskSizeBySymbol.Add(type, 0d);
+                    LastPriceBySymbol.Add(type, (double)Leg7SizeUpDown.Value);
+                    total += (double)Leg7SizeUpDown.Value;
+                    UpperBand.Add(type, 0d);
+                    LowerBand.Add(type, 0d);
                 }
                 else
                 {
@@ -392,19 +392,19 @@ namespace MarketMakerHedge
                     return;
                 }
             }
-            if (AutoReconnectCheckBox.Checked)
+            if (Leg8CheckBox.Checked)
             {
-                string side = SideComboBox.SelectedItem.ToString();
+                string side = Leg8ComboBox.SelectedItem.ToString();
                 if (!SubscribedChannels.Contains(side))
                 {
                     SubscribedChannels.Add(side);
-                    OrderQuantities.Add(side, orderIndex);
-                    BidRowBySymbol.Add(side, 0);
+                    GridRowBySymbol.Add(side, orderIndex);
+                    LegSizes.Add(side, 0);
                     orderIndex++;
-                    LastPriceBySymbol.Add(side, (double)MaxOrdersUpDown.Value);
-                    total += (double)MaxOrdersUpDown.Value;
-                    Balances.Add(side, 0d);
-                    AskSizeBySymbol.Add(side, 0d);
+                    LastPriceBySymbol.Add(side, (double)Leg8SizeUpDown.Value);
+                    total += (double)Leg8SizeUpDown.Value;
+                    UpperBand.Add(side, 0d);
+                    LowerBand.Add(side, 0d);
                 }
                 else
                 {
@@ -425,22 +425,22 @@ namespace MarketMakerHedge
             // Grid rows follow SubscribedChannels order, so row i shows channel i.
             for (int i = 0; i < SubscribedChannels.Count; i++)
             {
-                int row = OrdersGrid.Rows.Add();
-                OrdersGrid.Rows[row].Cells[0].Value = SubscribedChannels[i];
+                int row = QuotesGrid.Rows.Add();
+                QuotesGrid.Rows[row].Cells[0].Value = SubscribedChannels[i];
             }
 
             // The data file's header names each leg, so it is written once the grid holds them.
-            if (ChartEnabledCheckBox.Checked)
+            if (DataFileCheckBox.Checked)
             {
-                Savelog(Strings.Get(11172) + ApiSecret2 + Strings.Get(532), Color.Blue);
+                Savelog(Strings.Get(11172) + DataFile + Strings.Get(532), Color.Blue);
                 try
                 {
                     string text = "";
-                    for (int i = 0; i < OrdersGrid.Rows.Count; i++)
+                    for (int i = 0; i < QuotesGrid.Rows.Count; i++)
                     {
-                        text = text + Strings.Get(2250) + OrdersGrid.Rows[i].Cells[0].Value + Strings.Get(11232) + OrdersGrid.Rows[i].Cells[0].Value + Strings.Get(11250);
+                        text = text + Strings.Get(2250) + QuotesGrid.Rows[i].Cells[0].Value + Strings.Get(11232) + QuotesGrid.Rows[i].Cells[0].Value + Strings.Get(11250);
                     }
-                    File.WriteAllText(ApiSecret2, text + Strings.Get(532), Encoding.UTF8);
+                    File.WriteAllText(DataFile, text + Strings.Get(532), Encoding.UTF8);
                 }
                 catch
                 {
@@ -450,18 +450,18 @@ namespace MarketMakerHedge
             }
 
             int count = 0;
-            // The first channel is prefixed with DefaultStatus, and each later one is joined with
+            // The first channel is prefixed with FeedBaseUrl, and each later one is joined with
             // the separator string.
             for (int i = 0; i < SubscribedChannels.Count; i++)
             {
                 if (count == 0)
                 {
-                    CurrentStatus = DefaultStatus + Strings.Get(11460) + SubscribedChannels[i];
+                    FeedUrl = FeedBaseUrl + Strings.Get(11460) + SubscribedChannels[i];
                     count++;
                 }
                 else if (count > 0)
                 {
-                    CurrentStatus = CurrentStatus + Strings.Get(11476) + SubscribedChannels[i];
+                    FeedUrl = FeedUrl + Strings.Get(11476) + SubscribedChannels[i];
                     count++;
                 }
             }
@@ -484,11 +484,11 @@ namespace MarketMakerHedge
             if (!IsOrderPending)
             {
                 StringBuilder saved = new StringBuilder(255);
-                Win32.GetPrivateProfileString(Strings.Get(2198), Strings.Get(2224), "", saved, 255, SessionToken);
+                Win32.GetPrivateProfileString(Strings.Get(2198), Strings.Get(2224), "", saved, 255, StateFile);
                 string savedChannel = saved.ToString();
-                Win32.GetPrivateProfileString(Strings.Get(2198), Strings.Get(2212), "", saved, 255, SessionToken);
+                Win32.GetPrivateProfileString(Strings.Get(2198), Strings.Get(2212), "", saved, 255, StateFile);
                 string savedRows = saved.ToString();
-                Win32.GetPrivateProfileString(Strings.Get(2198), Strings.Get(2238), "", saved, 255, SessionToken);
+                Win32.GetPrivateProfileString(Strings.Get(2198), Strings.Get(2238), "", saved, 255, StateFile);
                 double minSpread = 0d;
                 // The decimal mark is normalized first to ',' and then to Separator. With
                 // Separator '.', both "0.5" and "0,5" parse as 0.5. A failed parse leaves
@@ -502,9 +502,9 @@ namespace MarketMakerHedge
                     savedSymbols.Add(parts[0]);
                     // A saved main channel that differs from the current interval is logged, and
                     // the saved state is marked as not usable.
-                    if (parts[0] != ChannelName)
+                    if (parts[0] != MainSymbol)
                     {
-                        Savelog(string.Concat(new string[] { Strings.Get(11626), parts[0], Strings.Get(11660), ChannelName, Strings.Get(532) }), Color.Red);
+                        Savelog(string.Concat(new string[] { Strings.Get(11626), parts[0], Strings.Get(11660), MainSymbol, Strings.Get(532) }), Color.Red);
                         IsOrderPending = true;
                     }
                     int row = 0;
@@ -517,9 +517,9 @@ namespace MarketMakerHedge
                     }
                     // Rows are applied only to channels that exist in this session. Unknown names
                     // are logged and mark the saved state as not usable.
-                    if (BidRowBySymbol.ContainsKey(parts[0]))
+                    if (LegSizes.ContainsKey(parts[0]))
                     {
-                        BidRowBySymbol[parts[0]] = row;
+                        LegSizes[parts[0]] = row;
                     }
                     else
                     {
@@ -550,9 +550,9 @@ namespace MarketMakerHedge
                                     Savelog(string.Concat(new string[] { Strings.Get(11072), parts[1], Strings.Get(11034), parts[0], Strings.Get(532) }), Color.Black);
                                     return;
                                 }
-                                if (BidRowBySymbol.ContainsKey(parts[0]))
+                                if (LegSizes.ContainsKey(parts[0]))
                                 {
-                                    BidRowBySymbol[parts[0]] = row;
+                                    LegSizes[parts[0]] = row;
                                 }
                                 else
                                 {
@@ -565,7 +565,7 @@ namespace MarketMakerHedge
                 }
                 // Every current channel must appear in the saved data. A count mismatch, including
                 // one caused by a name listed twice, marks the saved state as not usable.
-                if (savedSymbols.Count != BidRowBySymbol.Count)
+                if (savedSymbols.Count != LegSizes.Count)
                 {
                     Savelog(Strings.Get(11784), Color.Red);
                     IsOrderPending = true;
@@ -574,14 +574,14 @@ namespace MarketMakerHedge
                 {
                     Savelog(Strings.Get(11940), Color.Blue);
                     // This indexing is reached only when IsOrderPending is false, which requires
-                    // the saved main channel to equal ChannelName and to be present in
-                    // BidRowBySymbol.
-                    Savelog(string.Concat(new object[] { Strings.Get(11984), ChannelName, Strings.Get(12002), BidRowBySymbol[ChannelName], Strings.Get(11388) }), Color.Blue);
+                    // the saved main channel to equal MainSymbol and to be present in
+                    // LegSizes.
+                    Savelog(string.Concat(new object[] { Strings.Get(11984), MainSymbol, Strings.Get(12002), LegSizes[MainSymbol], Strings.Get(11388) }), Color.Blue);
                     for (int i = 0; i < savedSymbols.Count; i++)
                     {
-                        if (savedSymbols[i] != ChannelName)
+                        if (savedSymbols[i] != MainSymbol)
                         {
-                            Savelog(string.Concat(new object[] { Strings.Get(12022), savedSymbols[i], Strings.Get(12002), BidRowBySymbol[savedSymbols[i]], Strings.Get(11388) }), Color.Blue);
+                            Savelog(string.Concat(new object[] { Strings.Get(12022), savedSymbols[i], Strings.Get(12002), LegSizes[savedSymbols[i]], Strings.Get(11388) }), Color.Blue);
                         }
                     }
                     Savelog(Strings.Get(12042) + MinSpread + Strings.Get(532), Color.Blue);
@@ -590,33 +590,33 @@ namespace MarketMakerHedge
 
             // State is reset before the timers start. The timers tick on the UI thread, so no tick
             // runs until this handler yields at the next await.
-            LastRequestId = "";
-            LastOrderId = "";
+            FeedHistory = "";
+            BandStatus = "";
             IsLoggedIn = false;
             HeartbeatTimer.Start();
             IsConnected = false;
-            OrderTimer.Start();
+            OpenHedgeTimer.Start();
             IsRunning = false;
-            ChartTimer.Start();
+            MarketStatsTimer.Start();
             // The two handlers are called directly with a null sender, so they must not rely on
             // sender.
             SetMarketStats(null, EventArgs.Empty);
-            DepthTimer.Start();
-            OnTpRequested(null, EventArgs.Empty);
+            LegSizesTimer.Start();
+            SaveLegSizes(null, EventArgs.Empty);
             Savelog(Strings.Get(12070), Color.DarkGreen);
             IsStarted = true;
             SettingsGroup.Enabled = false;
             StartButton.Enabled = false;
             // Start and Stop are both disabled, which leaves only Connect available after a start.
-            StopButton.Enabled = false;
-            ConnectButton.Enabled = true;
+            CloseAllButton.Enabled = false;
+            StopButton.Enabled = true;
 
             // This runs after the timers are already running, so a failure here does not stop
             // them.
             await OrderGateway.GetPositionsAsync("");
             // A negative DefaultPrice is treated as a failed position check. IsConnected is
             // cleared, and LastHeartbeat and PnlTotal are not set.
-            if (OrderGateway.DefaultPrice < 0d)
+            if (OrderGateway.PositionCount < 0d)
             {
                 Savelog(Strings.Get(10564), Color.Black);
                 IsConnected = false;
@@ -624,15 +624,15 @@ namespace MarketMakerHedge
             }
             // A positive value is treated as an open position, so Reset and Export stay disabled.
             // A value of exactly 0 enables them.
-            if (OrderGateway.DefaultPrice > 0d)
+            if (OrderGateway.PositionCount > 0d)
             {
                 ResetButton.Enabled = false;
-                ExportButton.Enabled = false;
+                OpenHedgeButton.Enabled = false;
             }
             else
             {
                 ResetButton.Enabled = true;
-                ExportButton.Enabled = true;
+                OpenHedgeButton.Enabled = true;
             }
             LastHeartbeat = DateTime.Now;
             // PnlTotal starts at -100 at the end of each successful start.

@@ -12,52 +12,52 @@ namespace MarketMakerHedge
     {
         /// <summary>
         /// Tears down a trading session on the UI thread: disconnects, stops timers, clears chart
-        /// and status grid, then sets the settings controls from OrderGateway.DefaultPrice. async
+        /// and status grid, then sets the settings controls from OrderGateway.PositionCount. async
         /// void, so callers cannot await it and exceptions from the await surface on the UI
         /// context.
         /// </summary>
-        async void WF()
+        async void StopTrading()
         {
             Disconnect();
             ResetButton.Enabled = false;
-            ExportButton.Enabled = false;
+            OpenHedgeButton.Enabled = false;
             HeartbeatTimer.Stop();
-            LastRequestId = "";
+            FeedHistory = "";
             // Row 6 is written here and nulled again further down, so the grid ends empty either
             // way.
-            PositionsGrid.Rows[6].Cells[1].Value = LastRequestId;
-            OrderTimer.Stop();
+            StatusGrid.Rows[6].Cells[1].Value = FeedHistory;
+            OpenHedgeTimer.Stop();
             // Thread.Sleep blocks the UI thread for a full second; no messages, timer ticks or
             // repaints are processed during it.
             Thread.Sleep(1000);
-            ChartTimer.Stop();
+            MarketStatsTimer.Stop();
             StatusTimer.Stop();
             // Assumes the chart has at least two series; fewer throws ArgumentOutOfRangeException.
             PriceChart.Series[0].Points.Clear();
             PriceChart.Series[1].Points.Clear();
             IsTrading = false;
             SettingsGroup.Enabled = true;
-            ConnectButton.Enabled = false;
+            StopButton.Enabled = false;
             CloseButton.Enabled = true;
-            StopButton.Enabled = true;
+            CloseAllButton.Enabled = true;
             Thread.Sleep(1000);
-            DepthTimer.Stop();
-            // Assumes PositionsGrid has at least eight rows and two columns; indexing past them
+            LegSizesTimer.Stop();
+            // Assumes StatusGrid has at least eight rows and two columns; indexing past them
             // throws.
-            PositionsGrid.Rows[0].Cells[1].Value = null;
-            PositionsGrid.Rows[1].Cells[1].Value = null;
-            PositionsGrid.Rows[2].Cells[1].Value = null;
-            PositionsGrid.Rows[3].Cells[1].Value = null;
-            PositionsGrid.Rows[4].Cells[1].Value = null;
-            PositionsGrid.Rows[5].Cells[1].Value = null;
-            PositionsGrid.Rows[6].Cells[1].Value = null;
-            PositionsGrid.Rows[7].Cells[1].Value = null;
+            StatusGrid.Rows[0].Cells[1].Value = null;
+            StatusGrid.Rows[1].Cells[1].Value = null;
+            StatusGrid.Rows[2].Cells[1].Value = null;
+            StatusGrid.Rows[3].Cells[1].Value = null;
+            StatusGrid.Rows[4].Cells[1].Value = null;
+            StatusGrid.Rows[5].Cells[1].Value = null;
+            StatusGrid.Rows[6].Cells[1].Value = null;
+            StatusGrid.Rows[7].Cells[1].Value = null;
             // The returned list is not used; the call is awaited before DefaultPrice is read
             // below.
             var list = await OrderGateway.GetPositionsAsync("");
             // A negative DefaultPrice is treated as a failed check: the settings controls keep
             // whatever Enabled state they had, and only IsConnected changes.
-            if (OrderGateway.DefaultPrice < 0)
+            if (OrderGateway.PositionCount < 0)
             {
                 Savelog("Position check failed.", Color.Red);
                 IsConnected = false;
@@ -65,73 +65,73 @@ namespace MarketMakerHedge
             }
             // A positive DefaultPrice locks every settings control and the Start button; zero
             // unlocks them all. The two branches must list the same controls or some stay stuck.
-            if (OrderGateway.DefaultPrice > 0)
+            if (OrderGateway.PositionCount > 0)
             {
-                MaxDrawdownLabel.Enabled = false;
-                LotSizeLabel.Enabled = false;
-                IntervalLabel.Enabled = false;
-                MaxPositionLabel.Enabled = false;
-                MinSpreadLabel.Enabled = false;
-                SpreadLabel.Enabled = false;
-                HedgeSizeLabel.Enabled = false;
-                OrderSizeLabel.Enabled = false;
-                MaxOrdersLabel.Enabled = false;
-                ShowChartCheckBox.Enabled = false;
-                HedgeModeCheckBox.Enabled = false;
-                PostOnlyCheckBox.Enabled = false;
-                ReduceOnlyCheckBox.Enabled = false;
-                LogEnabledCheckBox.Enabled = false;
-                AutoReconnectCheckBox.Enabled = false;
-                IntervalComboBox.Enabled = false;
-                ExchangeComboBox.Enabled = false;
-                ContractComboBox.Enabled = false;
-                SymbolComboBox.Enabled = false;
-                MarginModeComboBox.Enabled = false;
-                TimeInForceComboBox.Enabled = false;
-                TypeComboBox.Enabled = false;
-                SideComboBox.Enabled = false;
+                Leg3SizeLabel.Enabled = false;
+                Leg4SizeLabel.Enabled = false;
+                MainLegLabel.Enabled = false;
+                Leg2Label.Enabled = false;
+                StatusIntervalLabel.Enabled = false;
+                Leg5SizeLabel.Enabled = false;
+                Leg6SizeLabel.Enabled = false;
+                Leg7SizeLabel.Enabled = false;
+                Leg8SizeLabel.Enabled = false;
+                Leg3CheckBox.Enabled = false;
+                Leg4CheckBox.Enabled = false;
+                Leg5CheckBox.Enabled = false;
+                Leg6CheckBox.Enabled = false;
+                Leg7CheckBox.Enabled = false;
+                Leg8CheckBox.Enabled = false;
+                MainLegComboBox.Enabled = false;
+                Leg2ComboBox.Enabled = false;
+                Leg3ComboBox.Enabled = false;
+                Leg4ComboBox.Enabled = false;
+                Leg5ComboBox.Enabled = false;
+                Leg6ComboBox.Enabled = false;
+                Leg7ComboBox.Enabled = false;
+                Leg8ComboBox.Enabled = false;
                 StartButton.Enabled = false;
-                MaxPositionUpDown.Enabled = false;
-                MaxDrawdownUpDown.Enabled = false;
-                LotSizeUpDown.Enabled = false;
-                SpreadUpDown.Enabled = false;
-                HedgeSizeUpDown.Enabled = false;
-                MinSpreadUpDown.Enabled = false;
-                MaxOrdersUpDown.Enabled = false;
+                Leg2SizeUpDown.Enabled = false;
+                Leg3SizeUpDown.Enabled = false;
+                Leg4SizeUpDown.Enabled = false;
+                Leg5SizeUpDown.Enabled = false;
+                Leg6SizeUpDown.Enabled = false;
+                StatusIntervalUpDown.Enabled = false;
+                Leg8SizeUpDown.Enabled = false;
             }
             else
             {
-                MaxDrawdownLabel.Enabled = true;
-                LotSizeLabel.Enabled = true;
-                IntervalLabel.Enabled = true;
-                MaxPositionLabel.Enabled = true;
-                MinSpreadLabel.Enabled = true;
-                SpreadLabel.Enabled = true;
-                HedgeSizeLabel.Enabled = true;
-                OrderSizeLabel.Enabled = true;
-                MaxOrdersLabel.Enabled = true;
-                ShowChartCheckBox.Enabled = true;
-                HedgeModeCheckBox.Enabled = true;
-                PostOnlyCheckBox.Enabled = true;
-                ReduceOnlyCheckBox.Enabled = true;
-                LogEnabledCheckBox.Enabled = true;
-                AutoReconnectCheckBox.Enabled = true;
-                IntervalComboBox.Enabled = true;
-                ExchangeComboBox.Enabled = true;
-                ContractComboBox.Enabled = true;
-                SymbolComboBox.Enabled = true;
-                MarginModeComboBox.Enabled = true;
-                TimeInForceComboBox.Enabled = true;
-                TypeComboBox.Enabled = true;
-                SideComboBox.Enabled = true;
+                Leg3SizeLabel.Enabled = true;
+                Leg4SizeLabel.Enabled = true;
+                MainLegLabel.Enabled = true;
+                Leg2Label.Enabled = true;
+                StatusIntervalLabel.Enabled = true;
+                Leg5SizeLabel.Enabled = true;
+                Leg6SizeLabel.Enabled = true;
+                Leg7SizeLabel.Enabled = true;
+                Leg8SizeLabel.Enabled = true;
+                Leg3CheckBox.Enabled = true;
+                Leg4CheckBox.Enabled = true;
+                Leg5CheckBox.Enabled = true;
+                Leg6CheckBox.Enabled = true;
+                Leg7CheckBox.Enabled = true;
+                Leg8CheckBox.Enabled = true;
+                MainLegComboBox.Enabled = true;
+                Leg2ComboBox.Enabled = true;
+                Leg3ComboBox.Enabled = true;
+                Leg4ComboBox.Enabled = true;
+                Leg5ComboBox.Enabled = true;
+                Leg6ComboBox.Enabled = true;
+                Leg7ComboBox.Enabled = true;
+                Leg8ComboBox.Enabled = true;
                 StartButton.Enabled = true;
-                MaxPositionUpDown.Enabled = true;
-                MaxDrawdownUpDown.Enabled = true;
-                LotSizeUpDown.Enabled = true;
-                SpreadUpDown.Enabled = true;
-                HedgeSizeUpDown.Enabled = true;
-                MinSpreadUpDown.Enabled = true;
-                MaxOrdersUpDown.Enabled = true;
+                Leg2SizeUpDown.Enabled = true;
+                Leg3SizeUpDown.Enabled = true;
+                Leg4SizeUpDown.Enabled = true;
+                Leg5SizeUpDown.Enabled = true;
+                Leg6SizeUpDown.Enabled = true;
+                StatusIntervalUpDown.Enabled = true;
+                Leg8SizeUpDown.Enabled = true;
             }
         }
     }

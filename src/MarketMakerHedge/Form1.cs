@@ -14,28 +14,28 @@ namespace MarketMakerHedge
         [MethodImpl(MethodImplOptions.NoInlining)]
         public Form1()
         {
-            ApiKey = "";
-            ApiSecret = "";
-            SessionToken = "";
-            ApiSecret2 = "";
-            OrderType2 = "";
-            ClientOrderId = "";
-            LastAskText = "";
+            LogFile = "";
+            SettingsFile = "";
+            StateFile = "";
+            DataFile = "";
+            SecondDataFile = "";
+            TakeProfitSound = "";
+            StopLossSound = "";
             IsConnected = false;
             IsRunning = false;
-            viLPPsexAs = 0;
+            LogFileCounter = 0;
             // Takes the current culture's decimal separator from how 1.2 formats, so quote prices
             // can be rewritten into a form double.Parse accepts under that culture.
             Separator = (1.2).ToString()[1];
-            C81PtlBSLA = false;
-            LastRequestId = "";
-            LastOrderId = "";
-            PendingCount = 0;
+            IsFeedOpen = false;
+            FeedHistory = "";
+            BandStatus = "";
+            MaxChartPoints = 0;
             MaxReconnectAttempts = 0;
             LastHeartbeat = DateTime.Now;
             IsAuthenticated = false;
             HtDProfqlT = false;
-            BidPrice2 = 0d;
+            BandWidth = 0d;
             AskPrice2 = 0d;
             Leverage = 0;
             MinSpread = 0d;
@@ -46,20 +46,20 @@ namespace MarketMakerHedge
             Instrument = "";
             Currency = "";
             IsOrderPending = false;
-            ChannelName = "";
+            MainSymbol = "";
             Exchange = "";
             LastTradeSize = "";
             HasOpenHedge = false;
             LastHeartbeat2 = new DateTime(2018, 3, 26);
-            OrderQuantities = new Dictionary<string, int>();
+            GridRowBySymbol = new Dictionary<string, int>();
             BidPriceBySymbol = new Dictionary<string, double>();
             AskPriceBySymbol = new Dictionary<string, double>();
-            Balances = new Dictionary<string, double>();
-            AskSizeBySymbol = new Dictionary<string, double>();
+            UpperBand = new Dictionary<string, double>();
+            LowerBand = new Dictionary<string, double>();
             MBYPRM1qB5 = new List<string>();
             SubscribedChannels = new List<string>();
-            BidRowBySymbol = new Dictionary<string, int>();
-            AskRowBySymbol = new Dictionary<string, int>();
+            LegSizes = new Dictionary<string, int>();
+            OpenHedgeSizes = new Dictionary<string, int>();
             LastPriceBySymbol = new Dictionary<string, double>();
             HedgeRatio = 0d;
             MaxOrderPrice = 0d;
@@ -81,8 +81,8 @@ namespace MarketMakerHedge
             Cooldown = 1265445;
             Socket = null;
             HeartbeatTimer2 = new System.Timers.Timer(2000d);
-            DefaultStatus = (string)BoxInt(682);
-            CurrentStatus = "";
+            FeedBaseUrl = (string)BoxInt(682);
+            FeedUrl = "";
             PendingQuotes = new List<App.Trading.OrderGateway.OrderItem>();
             OpenOrders = new List<Orders>();
             components = null;
@@ -92,9 +92,9 @@ namespace MarketMakerHedge
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void onReceiveBitmex(string msg)
         {
-            // Messages are dropped until C81PtlBSLA is set. The catch checks it again, so nothing
+            // Messages are dropped until IsFeedOpen is set. The catch checks it again, so nothing
             // is logged once it has been cleared.
-            if (!C81PtlBSLA)
+            if (!IsFeedOpen)
                 return;
             try
             {
@@ -127,16 +127,16 @@ namespace MarketMakerHedge
                     // has thousands separators would lose the difference between the two marks.
                     BidPriceBySymbol[symbol] = double.Parse(bid.Replace('.', ',').Replace(',', Separator));
                     AskPriceBySymbol[symbol] = double.Parse(ask.Replace('.', ',').Replace(',', Separator));
-                    // OrderQuantities is read here as the grid row for the symbol. A subscribed
+                    // GridRowBySymbol is read here as the grid row for the symbol. A subscribed
                     // symbol with no entry throws KeyNotFoundException, which the catch below
                     // logs.
-                    SetGrid(1, OrderQuantities[symbol], ask);
-                    SetGrid(2, OrderQuantities[symbol], bid);
+                    SetGrid(1, GridRowBySymbol[symbol], ask);
+                    SetGrid(2, GridRowBySymbol[symbol], bid);
                 }
             }
             catch (Exception ex)
             {
-                if (C81PtlBSLA)
+                if (IsFeedOpen)
                 {
                     Savelog(string.Concat((string)BoxInt(472), msg, (string)BoxInt(532), ex.Message, (string)BoxInt(532)), Color.Red);
                 }
@@ -154,22 +154,22 @@ namespace MarketMakerHedge
                 return;
             }
 
-            // ApiKey holds the log file path here. A file over 5,000,000 bytes triggers a new
+            // LogFile holds the log file path here. A file over 5,000,000 bytes triggers a new
             // dated name with a higher counter; a file that does not exist yet is never rolled.
-            var logFile = new FileInfo(ApiKey);
+            var logFile = new FileInfo(LogFile);
             if (logFile.Exists && logFile.Length > 5000000L)
             {
-                viLPPsexAs++;
-                ApiKey = LogFileName();
+                LogFileCounter++;
+                LogFile = LogFileName();
             }
 
             try
             {
                 tolog = string.Concat(DateTime.Now.ToString(), (string)BoxInt(578), tolog);
-                if (!File.Exists(ApiKey))
-                    File.WriteAllText(ApiKey, tolog, Encoding.UTF8);
+                if (!File.Exists(LogFile))
+                    File.WriteAllText(LogFile, tolog, Encoding.UTF8);
                 else
-                    File.AppendAllText(ApiKey, tolog, Encoding.UTF8);
+                    File.AppendAllText(LogFile, tolog, Encoding.UTF8);
             }
             catch { }
 
@@ -200,7 +200,7 @@ namespace MarketMakerHedge
                 (string)BoxInt(554),
                 DateTime.Now.Day.ToString(),
                 Resources2.ResourceStrings.GetString(560),
-                viLPPsexAs.ToString(),
+                LogFileCounter.ToString(),
                 (string)BoxInt(566));
         }
 
@@ -212,7 +212,7 @@ namespace MarketMakerHedge
                 Invoke(new SetGridDelegate(SetGrid), new object[] { col, row, quote });
                 return;
             }
-            OrdersGrid.Rows[row].Cells[col].Value = quote;
+            QuotesGrid.Rows[row].Cells[col].Value = quote;
         }
     }
 }

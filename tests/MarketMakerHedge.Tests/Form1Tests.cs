@@ -28,9 +28,9 @@ namespace MarketMakerHedge.Tests
 
         private static void Legs(Form1 form, params string[] names)
         {
-            Set(form, "ChannelName", names[0]);
+            Set(form, "MainSymbol", names[0]);
             Set(form, "SubscribedChannels", names.ToList());
-            Set(form, "BidRowBySymbol", names.ToDictionary(name => name, name => name.Length - 3));
+            Set(form, "LegSizes", names.ToDictionary(name => name, name => name.Length - 3));
         }
 
         [Fact]
@@ -39,14 +39,14 @@ namespace MarketMakerHedge.Tests
             Run(form =>
             {
                 Assert.True(form.Visible);
-                Assert.Equal(10, Control<DataGridView>(form, "PositionsGrid").Rows.Count);
-                Assert.Equal(3, Control<DataGridView>(form, "OrdersGrid").Columns.Count);
+                Assert.Equal(10, Control<DataGridView>(form, "StatusGrid").Rows.Count);
+                Assert.Equal(3, Control<DataGridView>(form, "QuotesGrid").Columns.Count);
                 Assert.Equal(2, Control<Chart>(form, "PriceChart").Series.Count);
                 Assert.False(Control<GroupBox>(form, "SettingsGroup").Enabled);
-                Assert.True(Control<Button>(form, "ReconnectButton").Enabled);
+                Assert.True(Control<Button>(form, "ConnectButton").Enabled);
                 string line = "Settings: " + Path.Combine(Application.StartupPath, "settings.ini") + S(532);
                 Assert.Contains(line, Log(form));
-                Assert.Contains(line, File.ReadAllText(Get<string>(form, "ApiKey")));
+                Assert.Contains(line, File.ReadAllText(Get<string>(form, "LogFile")));
             }, keepPaths: true);
         }
 
@@ -57,7 +57,7 @@ namespace MarketMakerHedge.Tests
             {
                 string log = Path.GetTempFileName();
                 File.Delete(log);
-                Set(form, "ApiKey", log);
+                Set(form, "LogFile", log);
                 form.Savelog("first", Color.Black);
                 Assert.EndsWith(S(578) + "first", File.ReadAllText(log));
                 Assert.EndsWith("first", Log(form));
@@ -65,7 +65,7 @@ namespace MarketMakerHedge.Tests
                 form.Savelog("second", Color.Red);
                 DateTime now = DateTime.Now;
                 string next = string.Concat(Application.StartupPath, S(538), now.Year, S(554), now.Month, S(554), now.Day, S(560), "1", S(566));
-                Assert.Equal(next, Get<string>(form, "ApiKey"));
+                Assert.Equal(next, Get<string>(form, "LogFile"));
                 Assert.EndsWith("second", File.ReadAllText(next));
                 File.Delete(log);
             });
@@ -76,9 +76,9 @@ namespace MarketMakerHedge.Tests
         {
             Run(form =>
             {
-                Control<Button>(form, "ReconnectButton").PerformClick();
+                Control<Button>(form, "ConnectButton").PerformClick();
                 Pump(() => Log(form).Contains(S(8534)));
-                Assert.False(File.Exists(Get<string>(form, "ApiSecret")));
+                Assert.False(File.Exists(Get<string>(form, "SettingsFile")));
                 Assert.False(Control<GroupBox>(form, "SettingsGroup").Enabled);
             });
         }
@@ -139,12 +139,12 @@ namespace MarketMakerHedge.Tests
 
         private static void ClickStart(Form1 form, Exchange exchange, string savedMain, string savedRows)
         {
-            Control<ComboBox>(form, "IntervalComboBox").Items.Add("XBTUSD");
-            Control<ComboBox>(form, "IntervalComboBox").SelectedIndex = 0;
-            Control<ComboBox>(form, "ExchangeComboBox").Items.Add("ETHUSD");
-            Control<ComboBox>(form, "ExchangeComboBox").SelectedIndex = 0;
-            Set(form, "DefaultStatus", exchange.Address.Replace("http", "ws") + "feed");
-            string state = Get<string>(form, "SessionToken");
+            Control<ComboBox>(form, "MainLegComboBox").Items.Add("XBTUSD");
+            Control<ComboBox>(form, "MainLegComboBox").SelectedIndex = 0;
+            Control<ComboBox>(form, "Leg2ComboBox").Items.Add("ETHUSD");
+            Control<ComboBox>(form, "Leg2ComboBox").SelectedIndex = 0;
+            Set(form, "FeedBaseUrl", exchange.Address.Replace("http", "ws") + "feed");
+            string state = Get<string>(form, "StateFile");
             Form1.Win32.WritePrivateProfileString(S(2198), S(2224), savedMain, state);
             Form1.Win32.WritePrivateProfileString(S(2198), S(2212), savedRows, state);
             Form1.Win32.WritePrivateProfileString(S(2198), S(2238), (0.5).ToString(), state);
@@ -165,23 +165,23 @@ namespace MarketMakerHedge.Tests
                 {
                     // The saved rows carry the start's own marker lookup, as its check requires.
                     Control<GroupBox>(form, "OrdersGroup").Enabled = true;
-                    Control<CheckBox>(form, "ChartEnabledCheckBox").Checked = true;
+                    Control<CheckBox>(form, "DataFileCheckBox").Checked = true;
                     ClickStart(form, exchange, "XBTUSD#3#" + S(10960), "ETHUSD#2#" + S(10960) + "*");
                     Pump(() => Get<double>(form, "PnlTotal") == -100d);
-                    string dataFile = Get<string>(form, "ApiSecret2");
+                    string dataFile = Get<string>(form, "DataFile");
                     Assert.Equal(string.Concat(S(2250), "XBTUSD", S(11232), "XBTUSD", S(11250), S(2250), "ETHUSD", S(11232), "ETHUSD", S(11250), S(532)), File.ReadAllText(dataFile));
                     File.Delete(dataFile);
                     Assert.Equal(new[] { "XBTUSD", "ETHUSD" }, Get<List<string>>(form, "SubscribedChannels"));
-                    Assert.Equal(new object[] { "XBTUSD", "ETHUSD" }, Control<DataGridView>(form, "OrdersGrid").Rows.Cast<DataGridViewRow>().Select(row => row.Cells[0].Value));
-                    Assert.Equal(Get<string>(form, "DefaultStatus") + S(11460) + "XBTUSD" + S(11476) + "ETHUSD", Get<string>(form, "CurrentStatus"));
+                    Assert.Equal(new object[] { "XBTUSD", "ETHUSD" }, Control<DataGridView>(form, "QuotesGrid").Rows.Cast<DataGridViewRow>().Select(row => row.Cells[0].Value));
+                    Assert.Equal(Get<string>(form, "FeedBaseUrl") + S(11460) + "XBTUSD" + S(11476) + "ETHUSD", Get<string>(form, "FeedUrl"));
                     Assert.NotNull(Get<WebSocket>(form, "Socket"));
-                    Assert.True(Get<bool>(form, "C81PtlBSLA"));
-                    Assert.Equal(new Dictionary<string, int> { { "XBTUSD", 3 }, { "ETHUSD", 2 } }, Get<Dictionary<string, int>>(form, "BidRowBySymbol"));
+                    Assert.True(Get<bool>(form, "IsFeedOpen"));
+                    Assert.Equal(new Dictionary<string, int> { { "XBTUSD", 3 }, { "ETHUSD", 2 } }, Get<Dictionary<string, int>>(form, "LegSizes"));
                     Assert.Equal(0.5d, Get<double>(form, "MinSpread"));
                     Assert.Contains(S(11940), Log(form));
                     Assert.True(Control<System.Windows.Forms.Timer>(form, "HeartbeatTimer").Enabled);
                     Assert.True(Control<Button>(form, "ResetButton").Enabled);
-                    Assert.Equal(S(8626), Read(Get<string>(form, "ApiSecret"), 1014, 9886));
+                    Assert.Equal(S(8626), Read(Get<string>(form, "SettingsFile"), 1014, 9886));
                 }
             });
         }
@@ -220,7 +220,7 @@ namespace MarketMakerHedge.Tests
                 string before = Log(form);
                 form.onReceiveBitmex(message);
                 Assert.Equal(before, Log(form));
-                Set(form, "C81PtlBSLA", true);
+                Set(form, "IsFeedOpen", true);
                 form.onReceiveBitmex(message);
                 Assert.Contains(S(472) + message, Log(form));
             });
@@ -232,7 +232,7 @@ namespace MarketMakerHedge.Tests
             Run(form =>
             {
                 Set(form, "Socket", new WebSocket("ws://127.0.0.1:9/"));
-                DataGridView grid = Control<DataGridView>(form, "PositionsGrid");
+                DataGridView grid = Control<DataGridView>(form, "StatusGrid");
                 Raise(form, "HeartbeatTimer");
                 Assert.Equal(S(1946), grid.Rows[7].Cells[1].Value);
                 Legs(form, "XBTUSD", "ETHUSD");
@@ -240,14 +240,14 @@ namespace MarketMakerHedge.Tests
                 Raise(form, "HeartbeatTimer");
                 Assert.Equal(S(1982), grid.Rows[7].Cells[1].Value);
                 Set(form, "AskPriceBySymbol", new Dictionary<string, double> { { "XBTUSD", 101d }, { "ETHUSD", 201d } });
-                Set(form, "Balances", new Dictionary<string, double> { { "XBTUSD", 110d }, { "ETHUSD", 110d } });
-                Set(form, "AskSizeBySymbol", new Dictionary<string, double> { { "XBTUSD", 90d }, { "ETHUSD", 90d } });
+                Set(form, "UpperBand", new Dictionary<string, double> { { "XBTUSD", 110d }, { "ETHUSD", 110d } });
+                Set(form, "LowerBand", new Dictionary<string, double> { { "XBTUSD", 90d }, { "ETHUSD", 90d } });
                 Raise(form, "HeartbeatTimer");
                 Assert.Equal(S(1510) + S(1510) + S(1510), grid.Rows[6].Cells[1].Value);
                 Assert.Equal(S(1516) + S(2024) + "ETH" + S(2032), grid.Rows[7].Cells[1].Value);
                 Raise(form, "HeartbeatTimer");
                 string history = S(1510) + S(1510) + S(1510) + S(1510);
-                Assert.Equal(history.Substring(history.Length - 1), Get<string>(form, "LastRequestId"));
+                Assert.Equal(history.Substring(history.Length - 1), Get<string>(form, "FeedHistory"));
             });
         }
 
@@ -262,16 +262,16 @@ namespace MarketMakerHedge.Tests
                 using (new Exchange(candles.Append("]").ToString()))
                 {
                     Legs(form, "XBTUSD");
-                    Set(form, "Balances", new Dictionary<string, double> { { "XBTUSD", 0d } });
-                    Set(form, "AskSizeBySymbol", new Dictionary<string, double> { { "XBTUSD", 0d } });
-                    Set(form, "BidPrice2", 2d);
-                    Raise(form, "ChartTimer");
+                    Set(form, "UpperBand", new Dictionary<string, double> { { "XBTUSD", 0d } });
+                    Set(form, "LowerBand", new Dictionary<string, double> { { "XBTUSD", 0d } });
+                    Set(form, "BandWidth", 2d);
+                    Raise(form, "MarketStatsTimer");
                     Pump(() => !Get<bool>(form, "IsRunning"));
-                    Assert.Equal(110d, Get<Dictionary<string, double>>(form, "Balances")["XBTUSD"], 6);
-                    Assert.Equal(90d, Get<Dictionary<string, double>>(form, "AskSizeBySymbol")["XBTUSD"], 6);
+                    Assert.Equal(110d, Get<Dictionary<string, double>>(form, "UpperBand")["XBTUSD"], 6);
+                    Assert.Equal(90d, Get<Dictionary<string, double>>(form, "LowerBand")["XBTUSD"], 6);
                     // A restart empties the legs while the candles are on their way: the run throws
                     // and still frees its re-entry guard.
-                    Raise(form, "ChartTimer");
+                    Raise(form, "MarketStatsTimer");
                     Get<List<string>>(form, "SubscribedChannels").Clear();
                     Pump(() => !Get<bool>(form, "IsRunning"));
                 }
@@ -284,25 +284,25 @@ namespace MarketMakerHedge.Tests
             Run(form =>
             {
                 Set(form, "PnlTotal", -100d);
-                Raise(form, "ExportButton");
+                Raise(form, "OpenHedgeButton");
                 Assert.Contains(S(16212), Log(form));
-                Assert.False(File.Exists(Get<string>(form, "SessionToken")));
+                Assert.False(File.Exists(Get<string>(form, "StateFile")));
 
-                OrderGateway.Prices["XBTUSD"] = 1d;
+                OrderGateway.LotSizes["XBTUSD"] = 1d;
                 Legs(form, "XBTUSD", "ETHUSD");
                 Set(form, "BidPriceBySymbol", new Dictionary<string, double> { { "XBTUSD", 100d } });
                 Set(form, "PnlTotal", 5d);
                 using (new Exchange("{\"orderID\":\"o1\"}"))
                 {
-                    Raise(form, "ExportButton");
+                    Raise(form, "OpenHedgeButton");
                     Pump(() => !Get<bool>(form, "IsAuthenticated"));
                 }
-                string state = Get<string>(form, "SessionToken");
+                string state = Get<string>(form, "StateFile");
                 Assert.Equal(S(1052), Read(state, 10820, 10888));
                 Assert.Equal(S(8626), Read(state, 10820, 10874));
                 Assert.Equal((5d).ToString(), Read(state, 10820, 10850));
                 Assert.Equal(S(8626), Read(state, 10820, 10900));
-                Assert.Equal(Get<Dictionary<string, int>>(form, "BidRowBySymbol"), Get<Dictionary<string, int>>(form, "AskRowBySymbol"));
+                Assert.Equal(Get<Dictionary<string, int>>(form, "LegSizes"), Get<Dictionary<string, int>>(form, "OpenHedgeSizes"));
                 // The signed order stops at its hidden content type; the log keeps the sell it built.
                 Assert.Contains(S(14048) + string.Concat(S(7016), "XBTUSD", S(7042), S(13104), S(7070), "3", S(7592)), Log(form));
                 // The per-second copy of the pass opens the hedge the same way.
@@ -324,10 +324,10 @@ namespace MarketMakerHedge.Tests
                 Legs(form, "XBTUSD", "ETHUSD");
                 Set(form, "MinSpread", 0.5d);
                 Set(form, "Exchange", "XBTUSD");
-                Set(form, "AskRowBySymbol", new Dictionary<string, int> { { "ETHUSD", 4 }, { "XBTUSD", 1 } });
-                Raise(form, "DepthTimer");
-                Raise(form, "OrderTimer");
-                string state = Get<string>(form, "SessionToken");
+                Set(form, "OpenHedgeSizes", new Dictionary<string, int> { { "ETHUSD", 4 }, { "XBTUSD", 1 } });
+                Raise(form, "LegSizesTimer");
+                Raise(form, "OpenHedgeTimer");
+                string state = Get<string>(form, "StateFile");
                 Assert.Equal("XBTUSD#3", Read(state, 2198, 2224));
                 Assert.Equal("ETHUSD#3*", Read(state, 2198, 2212));
                 Assert.Equal((0.5d).ToString(), Read(state, 2198, 2238));
@@ -341,14 +341,14 @@ namespace MarketMakerHedge.Tests
         {
             Run(form =>
             {
-                OrderGateway.Prices["XBTUSD"] = 1d;
-                OrderGateway.Prices["ETHUSD"] = 1d;
+                OrderGateway.LotSizes["XBTUSD"] = 1d;
+                OrderGateway.LotSizes["ETHUSD"] = 1d;
                 Control<GroupBox>(form, "SettingsGroup").Enabled = true;
                 foreach (var close in new[] { Tuple.Create("[{\"symbol\":\"XBTUSD\",\"currentQty\":5}]", "XBTUSD", "sell", "5"), Tuple.Create("[{\"symbol\":\"ETHUSD\",\"currentQty\":-3}]", "ETHUSD", "buy", "3") })
                 {
                     using (new Exchange(close.Item1))
                     {
-                        Raise(form, "StopButton");
+                        Raise(form, "CloseAllButton");
                         Pump(() => Log(form).Contains("(" + string.Concat(S(7016), close.Item2, S(7042), close.Item3, S(7070), close.Item4, S(7592))));
                     }
                 }
@@ -356,7 +356,7 @@ namespace MarketMakerHedge.Tests
                 Control<Button>(form, "StartButton").Enabled = false;
                 using (new Exchange(request => request.Contains("/position") ? S(7504) : orders))
                 {
-                    Raise(form, "StopButton");
+                    Raise(form, "CloseAllButton");
                     Pump(() => Control<Button>(form, "StartButton").Enabled);
                 }
                 Assert.Equal(2, Log(form).Split(new[] { "●注文取消(" }, StringSplitOptions.None).Length - 1);
@@ -371,16 +371,16 @@ namespace MarketMakerHedge.Tests
             {
                 using (new Exchange("[{\"symbol\":\"XBTUSD\",\"currentQty\":2}]"))
                 {
-                    foreach (string timer in new[] { "HeartbeatTimer", "OrderTimer", "ChartTimer", "StatusTimer", "DepthTimer" })
+                    foreach (string timer in new[] { "HeartbeatTimer", "OpenHedgeTimer", "MarketStatsTimer", "StatusTimer", "LegSizesTimer" })
                         Control<System.Windows.Forms.Timer>(form, timer).Interval = 3600000;
-                    foreach (string timer in new[] { "HeartbeatTimer", "OrderTimer", "ChartTimer", "StatusTimer", "DepthTimer" })
+                    foreach (string timer in new[] { "HeartbeatTimer", "OpenHedgeTimer", "MarketStatsTimer", "StatusTimer", "LegSizesTimer" })
                         Control<System.Windows.Forms.Timer>(form, timer).Start();
-                    DataGridView grid = Control<DataGridView>(form, "PositionsGrid");
+                    DataGridView grid = Control<DataGridView>(form, "StatusGrid");
                     grid.Rows[3].Cells[1].Value = "x";
-                    Set(form, "PendingCount", 5);
+                    Set(form, "MaxChartPoints", 5);
                     form.AddPoints(1d, 2d);
-                    Raise(form, "ConnectButton");
-                    Assert.All(new[] { "HeartbeatTimer", "OrderTimer", "ChartTimer", "StatusTimer", "DepthTimer" }, timer => Assert.False(Control<System.Windows.Forms.Timer>(form, timer).Enabled));
+                    Raise(form, "StopButton");
+                    Assert.All(new[] { "HeartbeatTimer", "OpenHedgeTimer", "MarketStatsTimer", "StatusTimer", "LegSizesTimer" }, timer => Assert.False(Control<System.Windows.Forms.Timer>(form, timer).Enabled));
                     Assert.Null(grid.Rows[3].Cells[1].Value);
                     Assert.Equal(0, Control<Chart>(form, "PriceChart").Series[1].Points.Count);
                     Assert.True(Control<GroupBox>(form, "SettingsGroup").Enabled);
@@ -396,8 +396,8 @@ namespace MarketMakerHedge.Tests
             {
                 using (new Exchange("x#y"))
                 {
-                    Raise(form, "ActionButton");
-                    DataGridView grid = Control<DataGridView>(form, "PositionsGrid");
+                    Raise(form, "BalanceButton");
+                    DataGridView grid = Control<DataGridView>(form, "StatusGrid");
                     Pump(() => "y".Equals(grid.Rows[9].Cells[1].Value));
                     Assert.Equal(S(532) + "x", grid.Rows[8].Cells[1].Value);
                 }
@@ -409,7 +409,7 @@ namespace MarketMakerHedge.Tests
         {
             Run(form =>
             {
-                string state = Get<string>(form, "SessionToken");
+                string state = Get<string>(form, "StateFile");
                 Form1.Win32.WritePrivateProfileString("STFLAGS", "S_CNT", "4", state);
                 Raise(form, "ResetButton");
                 StringBuilder value = new StringBuilder(255);
@@ -425,7 +425,7 @@ namespace MarketMakerHedge.Tests
         {
             Run(form =>
             {
-                Set(form, "PendingCount", 2);
+                Set(form, "MaxChartPoints", 2);
                 Set(form, "MinSpread", 1d);
                 form.AddPoints(1d, 10d);
                 form.AddPoints(2d, 20d);
@@ -448,7 +448,7 @@ namespace MarketMakerHedge.Tests
             {
                 // The names Form1_Load gives, beside the program (the runner's folder is the start-up one).
                 string folder = Path.GetDirectoryName(new Uri(typeof(Form1).Assembly.CodeBase).LocalPath);
-                foreach (string sound in new[] { "ClientOrderId", "LastAskText" })
+                foreach (string sound in new[] { "TakeProfitSound", "StopLossSound" })
                     Set(form, sound, Path.Combine(folder, Path.GetFileName(Get<string>(form, sound))));
                 form.PlayTP();
                 form.PlaySL();

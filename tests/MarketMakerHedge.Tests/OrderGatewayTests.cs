@@ -19,8 +19,8 @@ namespace MarketMakerHedge.Tests
             using (Exchange exchange = new Exchange(Instruments))
             {
                 Assert.True(await OrderGateway.CheckConnectionAsync());
-                Assert.Equal(10d, OrderGateway.Prices["ETHUSD"]);
-                Assert.Equal(0.5d, OrderGateway.Balances["XBTUSD"]);
+                Assert.Equal(10d, OrderGateway.LotSizes["ETHUSD"]);
+                Assert.Equal(0.5d, OrderGateway.TickSizes["XBTUSD"]);
                 Assert.StartsWith("GET ", exchange.Seen().Single());
             }
             using (new Exchange("{\"error\":{\"message\":\"bad\"}}"))
@@ -44,15 +44,15 @@ namespace MarketMakerHedge.Tests
             {
                 var all = await OrderGateway.GetPositionsAsync("");
                 Assert.Equal(new[] { "XBTUSD", "ADAZ" }, all.Select(position => position.Symbol));
-                Assert.Equal(2d, OrderGateway.DefaultPrice);
+                Assert.Equal(2d, OrderGateway.PositionCount);
                 var one = await OrderGateway.GetPositionsAsync("ADAZ");
                 Assert.Equal(-2d, one.Single().CurrentQty);
-                Assert.Equal(1d, OrderGateway.DefaultPrice);
+                Assert.Equal(1d, OrderGateway.PositionCount);
             }
             using (new Exchange(S(7206) + "{\"message\":\"denied\"}"))
             {
                 Assert.Null(await OrderGateway.GetPositionsAsync(""));
-                Assert.Equal(-1d, OrderGateway.DefaultPrice);
+                Assert.Equal(-1d, OrderGateway.PositionCount);
             }
         }
 
@@ -67,14 +67,14 @@ namespace MarketMakerHedge.Tests
             using (new Exchange(reply))
             {
                 Assert.Equal(new[] { "a", "b" }, (await OrderGateway.GetOrdersAsync("")).Select(order => order.OrderId));
-                Assert.Equal(2d, OrderGateway.DefaultQuantity);
+                Assert.Equal(2d, OrderGateway.OrderCount);
                 Assert.Equal(new[] { "a" }, (await OrderGateway.GetOrdersAsync("XBTUSD")).Select(order => order.OrderId));
-                Assert.Equal(1d, OrderGateway.DefaultQuantity);
+                Assert.Equal(1d, OrderGateway.OrderCount);
             }
             using (new Exchange(S(7504)))
             {
                 Assert.Null(await OrderGateway.GetOrdersAsync(""));
-                Assert.Equal(0d, OrderGateway.DefaultQuantity);
+                Assert.Equal(0d, OrderGateway.OrderCount);
             }
         }
 
@@ -83,8 +83,8 @@ namespace MarketMakerHedge.Tests
         [Fact]
         public async Task PlaceOrderCutsQuantityToTheLotAndPriceToTheTick()
         {
-            OrderGateway.Prices["XBTUSD"] = 2d;
-            OrderGateway.Balances["XBTUSD"] = 0.5d;
+            OrderGateway.LotSizes["XBTUSD"] = 2d;
+            OrderGateway.TickSizes["XBTUSD"] = 0.5d;
             using (new Exchange("{\"orderID\":\"o1\"}"))
             {
                 Assert.Null(await OrderGateway.PlaceOrderAsync("XBTUSD", "side", 7d, 100.3d));
@@ -96,7 +96,7 @@ namespace MarketMakerHedge.Tests
         [Fact]
         public async Task PlaceMarketOrderBuildsTheCutQuantityWithoutPrice()
         {
-            OrderGateway.Prices["XBTUSD"] = 2d;
+            OrderGateway.LotSizes["XBTUSD"] = 2d;
             using (new Exchange("{\"orderID\":\"o2\"}"))
             {
                 Assert.Null(await OrderGateway.PlaceMarketOrderAsync("XBTUSD", "sell", 5d));

@@ -142,15 +142,15 @@ namespace MarketMakerHedge.Tests
                     try
                     {
                         uiError = null;
-                        OrderGateway.Prices.Clear();
-                        OrderGateway.Balances.Clear();
+                        OrderGateway.LotSizes.Clear();
+                        OrderGateway.TickSizes.Clear();
                         form = new Form1();
                         form.Show();
                         if (!keepPaths)
                         {
                             Directory.CreateDirectory(folder);
-                            Priv.Set(form, "ApiSecret", Path.Combine(folder, "settings.ini"));
-                            Priv.Set(form, "SessionToken", Path.Combine(folder, "state.ini"));
+                            Priv.Set(form, "SettingsFile", Path.Combine(folder, "settings.ini"));
+                            Priv.Set(form, "StateFile", Path.Combine(folder, "state.ini"));
                         }
                         body(form);
                         Pump(() => true);
@@ -163,7 +163,7 @@ namespace MarketMakerHedge.Tests
                     {
                         if (form != null)
                         {
-                            File.Delete(Priv.Get<string>(form, "ApiKey"));
+                            File.Delete(Priv.Get<string>(form, "LogFile"));
                             form.Dispose();
                         }
                         if (Directory.Exists(folder))

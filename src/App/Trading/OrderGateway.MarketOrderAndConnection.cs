@@ -9,7 +9,7 @@ namespace App.Trading
     {
         static async Task<OrderResult> SubmitOrderAsync(string symbol, string side, double quantity)
         {
-            var roundedQuantity = quantity - quantity % Prices[symbol];
+            var roundedQuantity = quantity - quantity % LotSizes[symbol];
 
             var query = string.Concat(new string[]
             {
@@ -71,13 +71,13 @@ namespace App.Trading
 
             if (symbolInfos == null || symbolInfos.Count <= 0) { return false; }
 
-            if (Prices != null) { Prices.Clear(); }
-            if (Balances != null) { Balances.Clear(); }
+            if (LotSizes != null) { LotSizes.Clear(); }
+            if (TickSizes != null) { TickSizes.Clear(); }
 
             for (var index = 0; index < symbolInfos.Count; index++)
             {
-                Prices.Add(symbolInfos[index].Symbol, symbolInfos[index].LotSize);
-                Balances.Add(symbolInfos[index].Symbol, symbolInfos[index].TickSize);
+                LotSizes.Add(symbolInfos[index].Symbol, symbolInfos[index].LotSize);
+                TickSizes.Add(symbolInfos[index].Symbol, symbolInfos[index].TickSize);
             }
 
             return true;

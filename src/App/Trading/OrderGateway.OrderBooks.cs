@@ -26,10 +26,10 @@ namespace App.Trading
             BaseUrl = string.Concat(baseUrl, ResourceStrings.RYVJr5LpfR(532), cursor);
             // -1 marks a failed or rejected answer; it is overwritten with 0 or the kept count
             // only on the paths below.
-            DefaultQuantity = -1;
+            OrderCount = -1;
 
             if (cursor == ResourceStrings.RYVJr5LpfR(7504)) {
-                DefaultQuantity = 0;
+                OrderCount = 0;
                 return null;
             }
             // The five-character prefix check below needs at least five characters, so shorter
@@ -56,7 +56,7 @@ namespace App.Trading
                         }
                     }
                 }
-                DefaultQuantity = orderList.Count;
+                OrderCount = orderList.Count;
                 // Only the count and the filtered list outlive this block.
                 result = null;
             }

@@ -23,16 +23,16 @@ namespace App.Trading
 					TaskAwaiter<string> awaiter;
 					if (num != 0)
 					{
-						// Trims quantity down to a multiple of the symbol's entry in Prices
+						// Trims quantity down to a multiple of the symbol's entry in LotSizes
 						// (remainder dropped, never rounded up); e.g. 1.2345 with step 0.01 gives
 						// 1.23. A zero entry makes the decimal remainder throw, and the exception
 						// reaches the builder.
-						this.RoundedQuantity = this.quantity - this.quantity % OrderGateway.Prices[this.symbol];
-						// Price is rescaled by the symbol's Balances entry,
+						this.RoundedQuantity = this.quantity - this.quantity % OrderGateway.LotSizes[this.symbol];
+						// Price is rescaled by the symbol's TickSizes entry,
 						// rounded to a whole number, then multiplied back, so the result
 						// lands on a multiple of that entry. Both dictionary lookups throw on an
 						// unknown symbol.
-						this.RoundedPrice = Math.Round(this.price / OrderGateway.Balances[this.symbol]) * OrderGateway.Balances[this.symbol];
+						this.RoundedPrice = Math.Round(this.price / OrderGateway.TickSizes[this.symbol]) * OrderGateway.TickSizes[this.symbol];
 						// Commas in the formatted numbers are replaced by dots, so the body
 						// carries a dot decimal separator whatever the machine's culture.
 						this.RequestBody = string.Concat(new string[]

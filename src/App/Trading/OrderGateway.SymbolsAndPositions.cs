@@ -37,18 +37,18 @@ namespace App.Trading
 
         /// <summary>
         /// The account's open positions: the entries with a non-zero quantity (and the given
-        /// symbol, when one is given). DefaultPrice is -1 on any failure, else the count kept.
+        /// symbol, when one is given). PositionCount is -1 on any failure, else the count kept.
         /// </summary>
         private static async Task<List<OrderItem>> GetPositionsAsync(string symbol)
         {
             string baseUrl = "";
             string response = await SendPublicAsync(baseUrl, "/position");
             BaseUrl = string.Concat(baseUrl, Resources2.ResourceStrings.RYVJr5LpfR(532), response);
-            DefaultPrice = -1;
+            PositionCount = -1;
 
             if (response == Resources2.ResourceStrings.RYVJr5LpfR(7504))
             {
-                DefaultPrice = 0;
+                PositionCount = 0;
                 return null;
             }
             if (response.Length < 5) return null;
@@ -64,7 +64,7 @@ namespace App.Trading
                     if (result[index].CurrentQty != 0d && (symbol == "" || result[index].Symbol == symbol))
                         positions.Add(result[index]);
                 }
-                DefaultPrice = positions.Count;
+                PositionCount = positions.Count;
             }
             catch { return null; }
             return positions;

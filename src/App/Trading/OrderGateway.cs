@@ -19,11 +19,11 @@ namespace App.Trading
         /// Last known price per symbol, shared by every caller because it is static. A plain
         /// Dictionary has no locking, so concurrent writers need outside coordination.
         /// </summary>
-        public static Dictionary<string, double> Prices = new Dictionary<string, double>();
+        public static Dictionary<string, double> LotSizes = new Dictionary<string, double>();
         /// <summary>
-        /// Balance per asset, shared process-wide like Prices.
+        /// Balance per asset, shared process-wide like LotSizes.
         /// </summary>
-        public static Dictionary<string, double> Balances = new Dictionary<string, double>();
+        public static Dictionary<string, double> TickSizes = new Dictionary<string, double>();
         /// <summary>
         /// Held as object; the signing and request paths must cast it to the type they expect
         /// before use.
@@ -36,8 +36,8 @@ namespace App.Trading
         /// Order defaults start at zero until the caller sets them, so an unset default sends a
         /// zero quantity or price.
         /// </summary>
-        public static double DefaultQuantity = 0.0;
-        public static double DefaultPrice = 0.0;
+        public static double OrderCount = 0.0;
+        public static double PositionCount = 0.0;
         public static double Leverage;
         /// <summary>
         /// Highest nonce handed out so far. It is static, so every request in the process draws
