@@ -24,8 +24,7 @@ namespace MarketMakerHedge
             try
             {
                 string password = (string)BoxInt(2328);
-                bool flag = string.IsNullOrEmpty(ciphText);
-                if (flag)
+                if (string.IsNullOrEmpty(ciphText))
                 {
                     text = "";
                 }
@@ -158,11 +157,9 @@ namespace MarketMakerHedge
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void Dispose(bool disposing)
         {
-            bool num = disposing;
-            if (num)
+            if (disposing)
             {
-                bool num2 = components != null;
-                if (num2)
+                if (components != null)
                 {
                     components.Dispose();
                 }

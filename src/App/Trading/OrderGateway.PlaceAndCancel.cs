@@ -80,8 +80,7 @@ namespace App.Trading
 					OrderGateway.BaseUrl = string.Concat(this.RequestBody, (string)PlaceOrderStateMachine.GetResource(532), this.ResponseText);
 					// Replies shorter than five characters are treated as no order and give null,
 					// never an exception.
-					bool flag = this.ResponseText.Length < 5;
-					if (flag)
+					if (this.ResponseText.Length < 5)
 					{
 						result2 = null;
 					}
@@ -89,16 +88,14 @@ namespace App.Trading
 					{
 						// Replies whose first five characters match a fixed resource string give
 						// null and set OrderGateway.BaseUrl to another fixed string.
-						bool flag3 = this.ResponseText.Substring(0, 5) == Resources2.ResourceStrings.RYVJr5LpfR(7206);
-						if (flag3)
+						if (this.ResponseText.Substring(0, 5) == Resources2.ResourceStrings.RYVJr5LpfR(7206))
 						{
 							OrderGateway.BaseUrl = (string)PlaceOrderStateMachine.GetResource(7220);
 							result2 = null;
 						}
 						else
 						{
-							bool flag2 = this.ResponseText.ToLower().Contains(Resources2.ResourceStrings.RYVJr5LpfR(398));
-							if (flag2)
+							if (this.ResponseText.ToLower().Contains(Resources2.ResourceStrings.RYVJr5LpfR(398)))
 							{
 								result2 = null;
 							}
@@ -204,22 +201,19 @@ namespace App.Trading
 					OrderGateway.BaseUrl = string.Concat(this.Url, (string)CancelOrderState.GetResource(532), this.ResponseBody);
 					// The same short, fixed-prefix and marker checks as for placing an order apply
 					// here, but failure yields an empty string instead of null.
-					bool flag = this.ResponseBody.Length < 5;
-					if (flag)
+					if (this.ResponseBody.Length < 5)
 					{
 						result2 = "";
 					}
 					else
 					{
-						bool flag3 = this.ResponseBody.Substring(0, 5) == (string)CancelOrderState.GetResource(7206);
-						if (flag3)
+						if (this.ResponseBody.Substring(0, 5) == (string)CancelOrderState.GetResource(7206))
 						{
 							result2 = "";
 						}
 						else
 						{
-							bool flag2 = this.ResponseBody.ToLower().Contains((string)CancelOrderState.GetResource(398));
-							if (flag2)
+							if (this.ResponseBody.ToLower().Contains((string)CancelOrderState.GetResource(398)))
 							{
 								result2 = "";
 							}

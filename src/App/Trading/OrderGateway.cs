@@ -96,7 +96,7 @@ namespace App.Trading
                 byte value = data[i];
                 // Appends one formatted entry per byte, in array order, so the output keeps the
                 // byte order of the input.
-                builder.AppendFormat((string) LookupString(0), (object) value);
+                builder.AppendFormat((string) LookupString(0), value);
             }
 
             // An empty array yields an empty string.
