@@ -78,7 +78,7 @@ namespace MarketMakerHedge.Tests
             }
         }
 
-        // The signed calls stop at their hidden content type (DESIGN section 1) and take their
+        // The signed calls stop at their hidden content type and take their
         // error path; BaseUrl keeps the request they built and the error text.
         [Fact]
         public async Task PlaceOrderCutsQuantityToTheLotAndPriceToTheTick()

@@ -19,11 +19,11 @@ namespace App.Trading
                     TaskAwaiter<string> taskAwaiter;
                     if (num != 0)
                     {
-                        // pageUrl is reset to an empty string before each request; the composed
-                        // query text goes in pageSymbol and is sent as the body.
-                        pageUrl = "";
-                        pageSymbol = string.Concat((string)GetString(7990), symbol, (string)GetString(8050));
-                        taskAwaiter = OrderGateway.PostJsonAsync(pageUrl, pageSymbol).GetAwaiter();
+                        // body is reset to an empty string before each request; the composed
+                        // query goes in path, which the unsigned GET fetches.
+                        body = "";
+                        path = string.Concat((string)GetString(7990), symbol, (string)GetString(8050));
+                        taskAwaiter = OrderGateway.PostJsonAsync(body, path).GetAwaiter();
                         if (!taskAwaiter.IsCompleted)
                         {
                             // Setting State to 0 before registering the continuation lets the
@@ -45,26 +45,26 @@ namespace App.Trading
                         State = num = -1;
                     }
 
-                    pageBody = taskAwaiter.GetResult();
-                    json2 = pageBody;
-                    // pageBody is cleared once copied to json2, leaving only one field holding the
-                    // response text.
-                    pageBody = null;
+                    rawResponse = taskAwaiter.GetResult();
+                    responseText = rawResponse;
+                    // rawResponse is cleared once copied to responseText, leaving only one field
+                    // holding the response text.
+                    rawResponse = null;
                     // BaseUrl is overwritten on every call that gets a response, including ones
                     // that later return null, so it always reflects the latest query.
-                    OrderGateway.BaseUrl = string.Concat(pageSymbol, Resources2.ResourceStrings.RYVJr5LpfR(532), json2);
+                    OrderGateway.BaseUrl = string.Concat(path, Resources2.ResourceStrings.RYVJr5LpfR(532), responseText);
 
                     // Answers shorter than five characters are treated as no data; for example
                     // "[]" has length 2 and returns null without being parsed.
-                    if (json2.Length < 5)
+                    if (responseText.Length < 5)
                     {
                         result = null;
                     }
-                    else if (json2.Substring(0, 5) == (string)GetString(7206))
+                    else if (responseText.Substring(0, 5) == (string)GetString(7206))
                     {
                         result = null;
                     }
-                    else if (json2.ToLower().Contains(Resources2.ResourceStrings.RYVJr5LpfR(398)))
+                    else if (responseText.ToLower().Contains(Resources2.ResourceStrings.RYVJr5LpfR(398)))
                     {
                         result = null;
                     }
@@ -74,7 +74,7 @@ namespace App.Trading
                         // and turns into a null result instead of a faulted task.
                         try
                         {
-                            records = JsonConvert.DeserializeObject<List<PageRecord>>(json2);
+                            records = JsonConvert.DeserializeObject<List<PageRecord>>(responseText);
                             // A null or empty list yields no result, so callers never get an
                             // AccountBalance with both sides empty from this path.
                             if (records == null || CountRecords(records) <= 0)
@@ -83,47 +83,47 @@ namespace App.Trading
                             }
                             else
                             {
-                                forwardPoints = new List<DataPoint2>();
-                                for (forwardIndex = 0; forwardIndex < records.Count; forwardIndex++)
+                                bids = new List<DataPoint2>();
+                                for (bidIndex = 0; bidIndex < records.Count; bidIndex++)
                                 {
                                     // Records whose Side matches this label go to the bid list in
                                     // response order.
-                                    if (((string)GetLabel(records[forwardIndex])).ToLower() == (string)GetString(8072))
+                                    if (((string)GetSide(records[bidIndex])).ToLower() == (string)GetString(8072))
                                     {
-                                        currentLink = new DataPoint2();
-                                        SetLow(currentLink, GetLow(records[forwardIndex]));
-                                        SetHigh(currentLink, records[forwardIndex].Price);
-                                        forwardPoints.Add(currentLink);
-                                        currentLink = null;
+                                        bid = new DataPoint2();
+                                        SetSize(bid, GetSize(records[bidIndex]));
+                                        SetPrice(bid, records[bidIndex].Price);
+                                        bids.Add(bid);
+                                        bid = null;
                                     }
                                 }
 
-                                pendingLinks = new List<DataPoint2>();
+                                asks = new List<DataPoint2>();
                                 // The second side is walked from the last record to the first, so
                                 // its points come out in reverse of the response order; charts
                                 // that read this list rely on that order.
-                                for (linkCount = CountRecords(records) - 1; linkCount >= 0; linkCount--)
+                                for (askIndex = CountRecords(records) - 1; askIndex >= 0; askIndex--)
                                 {
-                                    if (((string)GetLabel(records[linkCount])).ToLower() == (string)GetString(8082))
+                                    if (((string)GetSide(records[askIndex])).ToLower() == (string)GetString(8082))
                                     {
-                                        lastLink = new DataPoint2();
+                                        ask = new DataPoint2();
                                         // On this side Size is read straight from the record and
-                                        // Price through GetHigh, the reverse of the first loop's
+                                        // Price through GetPrice, the reverse of the first loop's
                                         // accessors, but each DataPoint2 still gets the record's
                                         // size and price.
-                                        SetLow(lastLink, records[linkCount].Size);
-                                        SetHigh(lastLink, GetHigh(records[linkCount]));
-                                        pendingLinks.Add(lastLink);
-                                        lastLink = null;
+                                        SetSize(ask, records[askIndex].Size);
+                                        SetPrice(ask, GetPrice(records[askIndex]));
+                                        asks.Add(ask);
+                                        ask = null;
                                     }
                                 }
 
                                 // Both lists are set even when one is empty, so a response holding
                                 // only one side still gives a result.
-                                seriesBuilder = new AccountBalance();
-                                seriesBuilder.SetBids(forwardPoints);
-                                seriesBuilder.SetAsks(pendingLinks);
-                                result = seriesBuilder;
+                                book = new AccountBalance();
+                                book.SetBids(bids);
+                                book.SetAsks(asks);
+                                result = book;
                             }
                         }
                         catch
@@ -179,15 +179,15 @@ namespace App.Trading
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal static int CountRecords(object e) => ((List<PageRecord>)e).Count;
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static object GetLabel(object e) => ((PageRecord)e).Side;
+            internal static object GetSide(object e) => ((PageRecord)e).Side;
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static double GetLow(object e) => ((PageRecord)e).Size;
+            internal static double GetSize(object e) => ((PageRecord)e).Size;
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static void SetLow(object e, double value) => ((DataPoint2)e).Size = value;
+            internal static void SetSize(object e, double value) => ((DataPoint2)e).Size = value;
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static void SetHigh(object e, double value) => ((DataPoint2)e).Price = value;
+            internal static void SetPrice(object e, double value) => ((DataPoint2)e).Price = value;
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static double GetHigh(object e) => ((PageRecord)e).Price;
+            internal static double GetPrice(object e) => ((PageRecord)e).Price;
         }
     }
 }

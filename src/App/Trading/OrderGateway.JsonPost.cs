@@ -22,9 +22,9 @@ namespace App.Trading
                     // on first entry and is skipped when resuming at await points 0 or 1.
                     if ((uint)state > 1u)
                     {
-                        // contentType doubles as the result holder; this resource string is what
+                        // responseText doubles as the result holder; this resource string is what
                         // is returned if nothing later overwrites it.
-                        contentType = Resources2.ResourceStrings.RYVJr5LpfR(6850);
+                        responseText = Resources2.ResourceStrings.RYVJr5LpfR(6850);
                         // This sets the protocol for the whole process, not just this request, and
                         // it must happen before any connection is opened.
                         ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
@@ -36,19 +36,19 @@ namespace App.Trading
                         {
                             // The same nonce value is both signed and sent as a header, so it must
                             // be read once and reused.
-                            boundary = GetTickSeed().ToString();
-                            jsonText = string.Concat((string)GetResourceString(6658), url, boundary, json);
+                            nonce = TakeNonce().ToString();
+                            signedText = string.Concat((string)GetResourceString(6658), url, nonce, json);
                             // The signature covers the prefix, url, nonce and body in this exact
                             // order, so changing any of them, or the order, without changing the
                             // payload breaks the match on the server side.
-                            rawBytes = OrderGateway.ComputeHmac(Encoding.UTF8.GetBytes((string)OrderGateway.ApiSecret), Encoding.UTF8.GetBytes(jsonText));
-                            decodedText = OrderGateway.ToHexString(rawBytes);
+                            signatureBytes = OrderGateway.ComputeHmac(Encoding.UTF8.GetBytes((string)OrderGateway.ApiSecret), Encoding.UTF8.GetBytes(signedText));
+                            signature = OrderGateway.ToHexString(signatureBytes);
                             jsonBytes = Encoding.UTF8.GetBytes(json);
                             content = new ByteArrayContent(jsonBytes);
                             content.Headers.ContentType = new MediaTypeHeaderValue((string)GetResourceString(6670));
-                            content.Headers.Add((string)GetResourceString(6894), boundary);
+                            content.Headers.Add((string)GetResourceString(6894), nonce);
                             content.Headers.Add((string)GetResourceString(6916), (string)OrderGateway.ApiKey);
-                            content.Headers.Add(Resources2.ResourceStrings.RYVJr5LpfR(6934), decodedText);
+                            content.Headers.Add(Resources2.ResourceStrings.RYVJr5LpfR(6934), signature);
                             client = new HttpClient();
                         }
 
@@ -117,7 +117,7 @@ namespace App.Trading
                                 readBytes = readAwaiter.GetResult();
                                 bodyBytes = readBytes;
                                 readBytes = null;
-                                contentType = Encoding.UTF8.GetString(bodyBytes, 0, bodyBytes.Length);
+                                responseText = Encoding.UTF8.GetString(bodyBytes, 0, bodyBytes.Length);
                                 bodyBytes = null;
                             }
                             finally
@@ -145,10 +145,10 @@ namespace App.Trading
                         // Clearing the fields drops references held by the machine once the
                         // request is done.
                         client = null;
-                        boundary = null;
-                        jsonText = null;
-                        rawBytes = null;
-                        decodedText = null;
+                        nonce = null;
+                        signedText = null;
+                        signatureBytes = null;
+                        signature = null;
                         jsonBytes = null;
                         content = null;
                     }
@@ -157,10 +157,10 @@ namespace App.Trading
                         // Network and HTTP failures become a returned message string, so callers
                         // see text rather than a faulted task.
                         error = ex;
-                        contentType = string.Concat((string)GetResourceString(6876), error.Message);
+                        responseText = string.Concat((string)GetResourceString(6876), error.Message);
                     }
 
-                    result = contentType;
+                    result = responseText;
                 }
                 catch (Exception ex)
                 {
@@ -194,7 +194,7 @@ namespace App.Trading
             /// Each call asks the gateway for a new nonce, so calling it twice per request would
             /// sign one value and send another.
             /// </summary>
-            internal static long GetTickSeed()
+            internal static long TakeNonce()
             {
                 return OrderGateway.NextNonce();
             }
@@ -212,10 +212,10 @@ namespace App.Trading
             public string json;
             public string url;
             private string responseText;
-            private string boundary;
-            private string requestUrl;
-            private byte[] responseBytes;
-            private string decodedText;
+            private string nonce;
+            private string signedText;
+            private byte[] signatureBytes;
+            private string signature;
             private byte[] jsonBytes;
             private ByteArrayContent content;
             private HttpClient client;

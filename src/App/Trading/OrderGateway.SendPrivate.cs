@@ -38,21 +38,21 @@ namespace App.Trading
 							// both the signed path and the header sent beside it, so both must
 							// come from this one value.
 							long nonceValue = NextNonce();
-							boundary = nonceValue.ToString();
-							requestUrl = string.Concat((string)LookupString(6964), url, boundary);
+							nonce = nonceValue.ToString();
+							signedText = string.Concat((string)LookupString(6964), url, nonce);
 							// The HMAC key is the API secret and the message is the path built
 							// from the url and nonce; both are encoded the same way before
 							// hashing.
-							responseBytes = ComputeHmac(Encoding.UTF8.GetBytes((string)ApiSecret), Encoding.UTF8.GetBytes(requestUrl));
+							signatureBytes = ComputeHmac(Encoding.UTF8.GetBytes((string)ApiSecret), Encoding.UTF8.GetBytes(signedText));
 							// The signature travels as text, so the raw HMAC bytes are turned into
 							// a hex string before they go into a header.
-							decodedText = (string)DecodeBytes(responseBytes);
+							signature = (string)ToHex(signatureBytes);
 							jsonBytes = Encoding.UTF8.GetBytes(json);
 							content = new ByteArrayContent(jsonBytes);
 							content.Headers.ContentType = new MediaTypeHeaderValue((string)LookupString(6670));
-							content.Headers.Add(Resources2.ResourceStrings.RYVJr5LpfR(6894), boundary);
+							content.Headers.Add(Resources2.ResourceStrings.RYVJr5LpfR(6894), nonce);
 							content.Headers.Add((string)LookupString(6916), (string)ApiKey);
-							content.Headers.Add((string)LookupString(6934), decodedText);
+							content.Headers.Add((string)LookupString(6934), signature);
 							// A new client is made per call and disposed in the finally below, so
 							// no headers leak from one request to the next.
 							client = new HttpClient();
@@ -69,9 +69,9 @@ namespace App.Trading
 									// client's default headers, so they go out with the request
 									// itself.
 									client.DefaultRequestHeaders.Add((string)LookupString(6980), (string)LookupString(6670));
-									client.DefaultRequestHeaders.Add(Resources2.ResourceStrings.RYVJr5LpfR(6894), boundary);
+									client.DefaultRequestHeaders.Add(Resources2.ResourceStrings.RYVJr5LpfR(6894), nonce);
 									client.DefaultRequestHeaders.Add((string)LookupString(6916), (string)ApiKey);
-									client.DefaultRequestHeaders.Add((string)LookupString(6934), decodedText);
+									client.DefaultRequestHeaders.Add((string)LookupString(6934), signature);
 									// Awaiting returns right away and leaves state 0 saved, so the
 									// finally blocks skip disposal while the call is still in
 									// flight.
@@ -125,10 +125,10 @@ namespace App.Trading
 							}
 						}
 						client = null;
-						boundary = null;
-						requestUrl = null;
-						responseBytes = null;
-						decodedText = null;
+						nonce = null;
+						signedText = null;
+						signatureBytes = null;
+						signature = null;
 						jsonBytes = null;
 						content = null;
 					} catch (Exception ex) {
@@ -180,7 +180,7 @@ namespace App.Trading
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static object DecodeBytes(object e)
+			internal static object ToHex(object e)
 			{
 				return ToHexString(e);
 			}
