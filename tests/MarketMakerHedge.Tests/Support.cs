@@ -40,7 +40,7 @@ namespace MarketMakerHedge.Tests
             listener.Prefixes.Add(Address);
             listener.Start();
             listener.BeginGetContext(Serve, null);
-            typeof(OrderGateway).GetField("sharedState", Priv.All).SetValue(null, Address);
+            typeof(OrderGateway).GetField("exchangeBaseUrl", Priv.All).SetValue(null, Address);
             OrderGateway.ApiKey = "key";
             OrderGateway.ApiSecret = "secret";
         }

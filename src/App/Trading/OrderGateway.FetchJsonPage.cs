@@ -24,7 +24,7 @@ namespace App.Trading
                     {
                         // The reply body is read whatever the status code, so an error page from
                         // the service is returned as if it were a normal answer.
-                        HttpResponseMessage response = await httpClient.PostAsync(new Uri($"{sharedState}{url}"), content);
+                        HttpResponseMessage response = await httpClient.PostAsync(new Uri($"{exchangeBaseUrl}{url}"), content);
                         byte[] result = await response.Content.ReadAsByteArrayAsync();
                         response.Dispose();
                         res = result;

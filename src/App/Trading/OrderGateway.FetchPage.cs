@@ -18,7 +18,7 @@ namespace App.Trading
                 {
                     // The request address is this field's text followed directly by url, with no
                     // separator added, so any slash must come from one side.
-                    using (HttpResponseMessage response = await httpClient.GetAsync(new Uri($"{sharedState}{url}")))
+                    using (HttpResponseMessage response = await httpClient.GetAsync(new Uri($"{exchangeBaseUrl}{url}")))
                     {
                         string result = await response.Content.ReadAsStringAsync();
                         r = result;

@@ -61,7 +61,7 @@ namespace App.Trading
                                 TaskAwaiter<HttpResponseMessage> postAwaiter;
                                 if (state != 0)
                                 {
-                                    postAwaiter = client.PostAsync(new Uri(string.Concat((string)OrderGateway.sharedState, url)), content).GetAwaiter();
+                                    postAwaiter = client.PostAsync(new Uri(string.Concat((string)OrderGateway.exchangeBaseUrl, url)), content).GetAwaiter();
                                     if (!postAwaiter.IsCompleted)
                                     {
                                         // Recording state 0 before suspending tells the resumed

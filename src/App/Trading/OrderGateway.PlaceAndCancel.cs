@@ -176,10 +176,11 @@ namespace App.Trading
 					TaskAwaiter<string> awaiter;
 					if (num != 0)
 					{
-						// Url and Path are both built from ID, so each ID gets its own request.
-						this.Url = string.Concat(Resources2.ResourceStrings.RYVJr5LpfR(7246), this.ID, (string)CancelOrderState.GetResource(7274));
-						this.Path = string.Concat((string)CancelOrderState.GetResource(7282), this.ID);
-						awaiter = OrderGateway.SendPrivateAsync(this.Url, this.Path).GetAwaiter();
+						// RequestBody and RequestPath are both built from ID, so each ID gets its own
+						// request.
+						this.RequestBody = string.Concat(Resources2.ResourceStrings.RYVJr5LpfR(7246), this.ID, (string)CancelOrderState.GetResource(7274));
+						this.RequestPath = string.Concat((string)CancelOrderState.GetResource(7282), this.ID);
+						awaiter = OrderGateway.SendPrivateAsync(this.RequestBody, this.RequestPath).GetAwaiter();
 						if (!awaiter.IsCompleted)
 						{
 							this.State = num = 0;
@@ -198,7 +199,7 @@ namespace App.Trading
 					this.RawResponse = awaiter.GetResult();
 					this.ResponseBody = this.RawResponse;
 					this.RawResponse = null;
-					OrderGateway.BaseUrl = string.Concat(this.Url, (string)CancelOrderState.GetResource(532), this.ResponseBody);
+					OrderGateway.BaseUrl = string.Concat(this.RequestBody, (string)CancelOrderState.GetResource(532), this.ResponseBody);
 					// The same short, fixed-prefix and marker checks as for placing an order apply
 					// here, but failure yields an empty string instead of null.
 					if (this.ResponseBody.Length < 5)
@@ -254,9 +255,9 @@ namespace App.Trading
 
 			public string ID;
 
-			private string Url;
+			private string RequestBody;
 
-			private string Path;
+			private string RequestPath;
 
 			private string ResponseBody;
 

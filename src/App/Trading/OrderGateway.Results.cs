@@ -19,12 +19,12 @@ namespace App.Trading
 				[MethodImpl(MethodImplOptions.NoInlining)]
 				get
 				{
-					return size;
+					return currentQty;
 				}
 				[MethodImpl(MethodImplOptions.NoInlining)]
 				set
 				{
-					size = value;
+					currentQty = value;
 				}
 			}
 		}

@@ -75,7 +75,7 @@ namespace App.Trading
 									// Awaiting returns right away and leaves state 0 saved, so the
 									// finally blocks skip disposal while the call is still in
 									// flight.
-									responseWait = client.DeleteAsync(new Uri(string.Concat((string)sharedState, url))).GetAwaiter();
+									responseWait = client.DeleteAsync(new Uri(string.Concat((string)exchangeBaseUrl, url))).GetAwaiter();
 									if (!responseWait.IsCompleted) {
 										State = state = 0;
 										responseAwaiter = responseWait;

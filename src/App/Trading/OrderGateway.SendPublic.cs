@@ -42,9 +42,9 @@ namespace App.Trading
                     client.DefaultRequestHeaders.Add("X-Nonce", nonce);
                     client.DefaultRequestHeaders.Add("X-Api-Key", (string)ApiKey);
                     client.DefaultRequestHeaders.Add("X-Signature", signature);
-                    // The address is sharedState followed by url, while the signature covers
+                    // The address is exchangeBaseUrl followed by url, while the signature covers
                     // "/api" + url. A JSON body is posted; without one the request is a GET.
-                    using (var resp = await (json == "" ? client.GetAsync(new Uri(sharedState + url)) : client.PostAsync(new Uri(sharedState + url), byteContent)))
+                    using (var resp = await (json == "" ? client.GetAsync(new Uri(exchangeBaseUrl + url)) : client.PostAsync(new Uri(exchangeBaseUrl + url), byteContent)))
                     {
                         // The body is returned whatever the HTTP status, because no status check
                         // is made.

@@ -61,7 +61,7 @@ namespace App.Trading
             var response = await PostJsonAsync(url, query);
 
             var body = response;
-            BaseUrl = string.Concat((string)sharedState, query);
+            BaseUrl = string.Concat((string)exchangeBaseUrl, query);
 
             if (body.Length < 5)
             {

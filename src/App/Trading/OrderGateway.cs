@@ -44,7 +44,7 @@ namespace App.Trading
         /// from one rising sequence.
         /// </summary>
         public static long LastNonce = 0;
-        private static object sharedState = System.Configuration.ConfigurationManager.AppSettings["ExchangeBaseUrl"];
+        private static object exchangeBaseUrl = System.Configuration.ConfigurationManager.AppSettings["ExchangeBaseUrl"];
         private static object stateHandle;
         [MethodImpl(MethodImplOptions.NoInlining)]
         public OrderGateway()
@@ -298,13 +298,13 @@ namespace App.Trading
         public partial class OrderItem
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            private string symbol2;
+            private string symbol;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             private double unrealisedPnl;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             private double avgEntryPrice;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            private double size;
+            private double currentQty;
             internal static object sharedCache;
             /// <summary>
             /// JSON names must match the server's field names exactly. A name that does not match
@@ -316,12 +316,12 @@ namespace App.Trading
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 get
                 {
-                    return this.symbol2;
+                    return this.symbol;
                 }
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 set
                 {
-                    this.symbol2 = value;
+                    this.symbol = value;
                 }
             }
             /// <summary>
