@@ -16,10 +16,10 @@ namespace MarketMakerHedge
         {
             string Str(int id) => Resources2.ResourceStrings.Get(id);
 
-            string Ticker = Shifrovka(ApiKeyTextBox.Text, Str(912), Str(932), 2, Str(944), 256);
-            string Side2 = Shifrovka(SymbolTextBox.Text, Str(912), Str(932), 2, Str(944), 256);
+            string EncodedKey = Shifrovka(ApiKeyTextBox.Text, Str(912), Str(932), 2, Str(944), 256);
+            string EncodedSecret = Shifrovka(SymbolTextBox.Text, Str(912), Str(932), 2, Str(944), 256);
             // Nothing is written to the INI file unless both encoded values are non-empty.
-            if (Ticker == "" || Side2 == "")
+            if (EncodedKey == "" || EncodedSecret == "")
             {
                 Savelog(Str(8534), Color.Red);
                 return;
@@ -27,8 +27,8 @@ namespace MarketMakerHedge
 
             // All settings go to the file path held in SettingsFile. Section Str(876) holds the
             // encoded keys, and section Str(1014) holds the options read back below.
-            Win32.WritePrivateProfileString(Str(876), Str(896), Ticker, SettingsFile);
-            Win32.WritePrivateProfileString(Str(876), Str(980), Side2, SettingsFile);
+            Win32.WritePrivateProfileString(Str(876), Str(896), EncodedKey, SettingsFile);
+            Win32.WritePrivateProfileString(Str(876), Str(980), EncodedSecret, SettingsFile);
             Win32.WritePrivateProfileString(Str(876), Str(996), ApiSecretTextBox.Text, SettingsFile);
             // HedgeEnabled is taken from the box before it is locked. It later decides whether
             // open positions are checked.
@@ -85,8 +85,8 @@ namespace MarketMakerHedge
                 // saved above.
                 OrderGateway.ApiKey = ApiKeyTextBox.Text;
                 OrderGateway.ApiSecret = SymbolTextBox.Text;
-                bool IsRunning = await OrderGateway.CheckConnectionAsync();
-                if (!IsRunning)
+                bool Connected = await OrderGateway.CheckConnectionAsync();
+                if (!Connected)
                 {
                     Savelog(Str(9086) + OrderGateway.BaseUrl + Str(532), Color.Red);
                     return;
@@ -135,10 +135,10 @@ namespace MarketMakerHedge
                     Savelog(Str(9720), Color.Blue);
                 }
 
-                List<OrderGateway.SymbolInfo2> Quotes = await OrderGateway.GetSymbolsAsync();
+                List<OrderGateway.SymbolInfo2> Instruments = await OrderGateway.GetSymbolsAsync();
                 // A null or empty symbol list stops loading before the selectors are cleared, so
                 // earlier entries stay in them.
-                if (Quotes == null || Quotes.Count <= 0)
+                if (Instruments == null || Instruments.Count <= 0)
                 {
                     Savelog(Str(9784) + OrderGateway.BaseUrl + Str(532), Color.Red);
                     return;
@@ -154,33 +154,33 @@ namespace MarketMakerHedge
                 if (Leg8ComboBox.Items != null) Leg8ComboBox.Items.Clear();
                 if (QuoteSymbols != null) QuoteSymbols.Clear();
 
-                for (int Index = 0; Index < Quotes.Count; Index++)
+                for (int Index = 0; Index < Instruments.Count; Index++)
                 {
                     // Entries are skipped by matching on both Symbol and ToString().
                     // Leg2ComboBox gets Symbol while the other lists get ToString(), so their
                     // contents can differ.
-                    if (Quotes[Index].Symbol.Contains(Str(560)) || Quotes[Index].Symbol.Contains(Str(9866)) || Quotes[Index].ToString().Contains(Str(9876)))
+                    if (Instruments[Index].Symbol.Contains(Str(560)) || Instruments[Index].Symbol.Contains(Str(9866)) || Instruments[Index].ToString().Contains(Str(9876)))
                         continue;
-                    MainLegComboBox.Items.Add(Quotes[Index].ToString());
-                    Leg2ComboBox.Items.Add(Quotes[Index].Symbol);
-                    Leg3ComboBox.Items.Add(Quotes[Index].ToString());
-                    Leg4ComboBox.Items.Add(Quotes[Index].ToString());
-                    Leg5ComboBox.Items.Add(Quotes[Index].ToString());
-                    Leg6ComboBox.Items.Add(Quotes[Index].ToString());
-                    Leg7ComboBox.Items.Add(Quotes[Index].ToString());
-                    Leg8ComboBox.Items.Add(Quotes[Index].ToString());
-                    QuoteSymbols.Add(Quotes[Index].ToString());
+                    MainLegComboBox.Items.Add(Instruments[Index].ToString());
+                    Leg2ComboBox.Items.Add(Instruments[Index].Symbol);
+                    Leg3ComboBox.Items.Add(Instruments[Index].ToString());
+                    Leg4ComboBox.Items.Add(Instruments[Index].ToString());
+                    Leg5ComboBox.Items.Add(Instruments[Index].ToString());
+                    Leg6ComboBox.Items.Add(Instruments[Index].ToString());
+                    Leg7ComboBox.Items.Add(Instruments[Index].ToString());
+                    Leg8ComboBox.Items.Add(Instruments[Index].ToString());
+                    QuoteSymbols.Add(Instruments[Index].ToString());
                 }
             }
 
-            StringBuilder Report = new StringBuilder(255);
+            StringBuilder Buffer = new StringBuilder(255);
 
             string ReadSetting(int key)
             {
                 // The same 255-character buffer is reused by every read. A missing key returns "",
                 // and longer stored values come back truncated.
-                Win32.GetPrivateProfileString(Str(1014), Str(key), "", Report, 255, SettingsFile);
-                return Report.ToString();
+                Win32.GetPrivateProfileString(Str(1014), Str(key), "", Buffer, 255, SettingsFile);
+                return Buffer.ToString();
             }
 
             void ReadCheck(CheckBox box, int key)
@@ -202,10 +202,10 @@ namespace MarketMakerHedge
             void ReadNumber(NumericUpDown box, int key)
             {
                 // Both '.' and ',' become Separator, so "1.5" and "1,5" both turn into "1" +
-                // Separator + "5". If parsing fails, Quantity2 is 0, and NumericUpDown.Value
+                // Separator + "5". If parsing fails, Number is 0, and NumericUpDown.Value
                 // throws when 0 is outside the control's Minimum..Maximum.
-                decimal.TryParse(ReadSetting(key).Replace('.', ',').Replace(',', Separator), out decimal Quantity2);
-                box.Value = Quantity2;
+                decimal.TryParse(ReadSetting(key).Replace('.', ',').Replace(',', Separator), out decimal Number);
+                box.Value = Number;
             }
 
             // Settings are applied only after the selectors are filled, so ReadChoice can match

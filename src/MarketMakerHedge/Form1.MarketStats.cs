@@ -43,13 +43,13 @@ namespace MarketMakerHedge
                         return;
                     }
 
-                    double AverageReturn = 0;
+                    double AverageRange = 0;
                     for (int BarIndex = 0; BarIndex < Bars.Count; BarIndex++)
                     {
-                        AverageReturn += Bars[BarIndex].High - Bars[BarIndex].Low;
+                        AverageRange += Bars[BarIndex].High - Bars[BarIndex].Low;
                     }
                     // Mean of High - Low over all returned bars, e.g. ranges 4, 6, 5 give 5.
-                    AverageReturn /= Bars.Count;
+                    AverageRange /= Bars.Count;
 
                     // calc day moving average
                     double MeanValue = 0;
@@ -68,8 +68,8 @@ namespace MarketMakerHedge
                     }
 
                     // Band = mean ± BandWidth × average range, e.g. 100 ± 2 × 5 gives 110 and 90.
-                    UpperBand[SubscribedChannels[SymbolIndex]] = MeanValue + BandWidth * AverageReturn;
-                    LowerBand[SubscribedChannels[SymbolIndex]] = MeanValue - BandWidth * AverageReturn;
+                    UpperBand[SubscribedChannels[SymbolIndex]] = MeanValue + BandWidth * AverageRange;
+                    LowerBand[SubscribedChannels[SymbolIndex]] = MeanValue - BandWidth * AverageRange;
                     await Task.Delay(1000);
                 }
             }

@@ -22,26 +22,26 @@ namespace App.Trading
             string baseUrl = "";
 
             // baseUrl is the empty body of this signed GET; the path goes second.
-            string cursor = await SendPublicAsync(baseUrl, requestPath);
-            BaseUrl = string.Concat(baseUrl, ResourceStrings.RYVJr5LpfR(532), cursor);
+            string response = await SendPublicAsync(baseUrl, requestPath);
+            BaseUrl = string.Concat(baseUrl, ResourceStrings.RYVJr5LpfR(532), response);
             // -1 marks a failed or rejected answer; it is overwritten with 0 or the kept count
             // only on the paths below.
             OrderCount = -1;
 
-            if (cursor == ResourceStrings.RYVJr5LpfR(7504)) {
+            if (response == ResourceStrings.RYVJr5LpfR(7504)) {
                 OrderCount = 0;
                 return null;
             }
             // The five-character prefix check below needs at least five characters, so shorter
             // answers are rejected first.
-            if (cursor.Length < 5) return null;
-            if (cursor.Substring(0, 5) == ResourceStrings.RYVJr5LpfR(7206)) return null;
-            if (cursor.ToLower().Contains(ResourceStrings.RYVJr5LpfR(398))) return null;
+            if (response.Length < 5) return null;
+            if (response.Substring(0, 5) == ResourceStrings.RYVJr5LpfR(7206)) return null;
+            if (response.ToLower().Contains(ResourceStrings.RYVJr5LpfR(398))) return null;
 
             List<OrderResult> orderList = new List<OrderResult>();
             try
             {
-                List<OrderResult> result = Newtonsoft.Json.JsonConvert.DeserializeObject<List<OrderResult>>(cursor);
+                List<OrderResult> result = Newtonsoft.Json.JsonConvert.DeserializeObject<List<OrderResult>>(response);
                 if (result != null && result.Count > 0) {
                     for (int pageIndex = 0; pageIndex < result.Count; pageIndex++) {
                         // An entry is kept only with an accepted kind and both values present;
