@@ -16,12 +16,13 @@ namespace App.Trading
     internal partial class OrderGateway
     {
         /// <summary>
-        /// Last known price per symbol, shared by every caller because it is static. A plain
-        /// Dictionary has no locking, so concurrent writers need outside coordination.
+        /// Lot size per symbol, as CheckConnectionAsync lists them; shared by every caller because
+        /// it is static. A plain Dictionary has no locking, so concurrent writers need outside
+        /// coordination.
         /// </summary>
         public static Dictionary<string, double> LotSizes = new Dictionary<string, double>();
         /// <summary>
-        /// Balance per asset, shared process-wide like LotSizes.
+        /// Tick size per symbol, shared process-wide like LotSizes.
         /// </summary>
         public static Dictionary<string, double> TickSizes = new Dictionary<string, double>();
         /// <summary>
@@ -33,8 +34,8 @@ namespace App.Trading
         public static object BaseUrl = null;
         
         /// <summary>
-        /// Order defaults start at zero until the caller sets them, so an unset default sends a
-        /// zero quantity or price.
+        /// The open orders and positions the last GetOrdersAsync and GetPositionsAsync kept: -1
+        /// after a failed or rejected reply.
         /// </summary>
         public static double OrderCount = 0.0;
         public static double PositionCount = 0.0;
