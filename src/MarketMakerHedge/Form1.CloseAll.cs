@@ -18,7 +18,7 @@ namespace MarketMakerHedge
             Savelog("★保有ポジション有無チェック！！", Color.Blue);
             var positions = await OrderGateway.GetPositionsAsync("");
 
-            // A negative DefaultPrice aborts before any order is sent; zero skips closing but
+            // A negative PositionCount aborts before any order is sent; zero skips closing but
             // still goes on to the order cancellation step.
             if (OrderGateway.PositionCount < 0d)
             {
@@ -27,7 +27,7 @@ namespace MarketMakerHedge
                 return;
             }
 
-            // Only a positive DefaultPrice closes positions, and the same check later decides
+            // Only a positive PositionCount closes positions, and the same check later decides
             // whether the controls are locked.
             if (OrderGateway.PositionCount > 0d)
             {
@@ -71,7 +71,7 @@ namespace MarketMakerHedge
             // also in this list.
             var orders = await OrderGateway.GetOrdersAsync("");
 
-            // DefaultQuantity gates cancellation the way DefaultPrice gates closing: negative
+            // OrderCount gates cancellation the way PositionCount gates closing: negative
             // aborts, zero skips.
             if (OrderGateway.OrderCount < 0d)
             {
@@ -93,7 +93,7 @@ namespace MarketMakerHedge
                 }
             }
 
-            // DefaultPrice is read again here, so a value that turned negative during the awaits
+            // PositionCount is read again here, so a value that turned negative during the awaits
             // above aborts before the controls change.
             if (OrderGateway.PositionCount < 0d)
             {
@@ -102,7 +102,7 @@ namespace MarketMakerHedge
                 return;
             }
 
-            // A positive DefaultPrice disables every settings control, including StartButton; any
+            // A positive PositionCount disables every settings control, including StartButton; any
             // other value enables them all, so both lists must list the same controls.
             if (OrderGateway.PositionCount > 0d)
             {

@@ -274,7 +274,7 @@ namespace MarketMakerHedge
                 // Only runs when hedging is off. The result is read from OrderGateway.PositionCount
                 // rather than returned.
                 await OrderGateway.GetPositionsAsync("");
-                // The sign of DefaultPrice after the positions call picks the outcome. Negative
+                // The sign of PositionCount after the positions call picks the outcome. Negative
                 // marks the form disconnected, positive locks the trading inputs, and exactly 0
                 // leaves everything enabled.
                 if (OrderGateway.PositionCount < 0d)

@@ -614,7 +614,7 @@ namespace MarketMakerHedge
             // This runs after the timers are already running, so a failure here does not stop
             // them.
             await OrderGateway.GetPositionsAsync("");
-            // A negative DefaultPrice is treated as a failed position check. IsConnected is
+            // A negative PositionCount is treated as a failed position check. IsConnected is
             // cleared, and LastHeartbeat and PnlTotal are not set.
             if (OrderGateway.PositionCount < 0d)
             {

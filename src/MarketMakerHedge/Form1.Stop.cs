@@ -52,10 +52,10 @@ namespace MarketMakerHedge
             StatusGrid.Rows[5].Cells[1].Value = null;
             StatusGrid.Rows[6].Cells[1].Value = null;
             StatusGrid.Rows[7].Cells[1].Value = null;
-            // The returned list is not used; the call is awaited before DefaultPrice is read
+            // The returned list is not used; the call is awaited before PositionCount is read
             // below.
             var list = await OrderGateway.GetPositionsAsync("");
-            // A negative DefaultPrice is treated as a failed check: the settings controls keep
+            // A negative PositionCount is treated as a failed check: the settings controls keep
             // whatever Enabled state they had, and only IsConnected changes.
             if (OrderGateway.PositionCount < 0)
             {
@@ -63,7 +63,7 @@ namespace MarketMakerHedge
                 IsConnected = false;
                 return;
             }
-            // A positive DefaultPrice locks every settings control and the Start button; zero
+            // A positive PositionCount locks every settings control and the Start button; zero
             // unlocks them all. The two branches must list the same controls or some stay stuck.
             if (OrderGateway.PositionCount > 0)
             {
