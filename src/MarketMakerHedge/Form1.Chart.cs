@@ -76,7 +76,7 @@ private void PriceChart_MouseDown(object sender, MouseEventArgs e)
 		}
 
 		[MethodImplAttribute(MethodImplOptions.NoInlining)]
-private void ClearSavedSettings(object sender, EventArgs e)
+private void ResetFlags(object sender, EventArgs e)
 		{
 			Savelog("Reset Flags...", Color.Black);
 			this.IsOrderPending = true;

@@ -415,7 +415,7 @@ namespace MarketMakerHedge
             this.StartButton.Click += new System.EventHandler(this.StartButton_Click);
             this.StopButton.Click += (sender, e) => this.StopTrading();
             this.CloseAllButton.Click += async (sender, e) => await this.CloseAllAsync();
-            this.ResetButton.Click += new System.EventHandler(this.ClearSavedSettings);
+            this.ResetButton.Click += new System.EventHandler(this.ResetFlags);
             this.OpenHedgeButton.Click += new System.EventHandler(this.OpenHedgeButton_Click);
             this.BalanceButton.Click += new System.EventHandler(this.BalanceButton_Click);
             this.CloseButton.Click += (sender, e) => this.Close();

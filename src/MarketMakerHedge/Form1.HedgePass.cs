@@ -12,7 +12,7 @@ namespace MarketMakerHedge
         /// Runs one hedge pass: a sell on MainSymbol, then a buy on every other subscribed symbol,
         /// stopping at the first failed order.
         /// </summary>
-        private async void CalledPerSecond()
+        private async void RunHedgePass()
         {
             // Stops before any flag is written, so a PnlTotal of -99 or lower leaves the settings
             // file untouched.

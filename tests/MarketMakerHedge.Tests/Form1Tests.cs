@@ -309,7 +309,7 @@ namespace MarketMakerHedge.Tests
                 Set(form, "IsFlat", true);
                 using (new Exchange("{\"orderID\":\"o1\"}"))
                 {
-                    Call(form, "CalledPerSecond");
+                    Call(form, "RunHedgePass");
                     Pump(() => !Get<bool>(form, "IsAuthenticated"));
                 }
                 Assert.False(Get<bool>(form, "IsFlat"));
